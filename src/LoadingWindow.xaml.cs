@@ -37,8 +37,13 @@ namespace Nexo_Import_Towarow_XLS
 
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Completed always runs, even after a copy error. That error was already shown and
-            // swallowed in DoWork, so the success message appears in both cases.
+            // A copy error thrown in DoWork arrives here in e.Error.
+            if (e.Error != null)
+            {
+                MessageBox.Show("Nie można dostosować, ponieważ: \n\n" + e.Error.Message, "Błąd", MessageBoxButton.OK, MessageBoxImage.Warning);
+                this.Close();
+                return;
+            }
             KomunikatLabel.Refresh();
             KomunikatLabel2.Content = "";
             KomunikatLabel2.Refresh();
@@ -49,15 +54,8 @@ namespace Nexo_Import_Towarow_XLS
 
         void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            try
-            {
-                // Copies recursively. Existing destination files are overwritten.
-                DirectoryCopy(source, destination, true);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show("Nie można dostosować, ponieważ: \n\n" + ex.Message, "Błąd", MessageBoxButton.OK, MessageBoxImage.Warning);
-            }
+            // Copies recursively. Existing destination files are overwritten.
+            DirectoryCopy(source, destination, true);
 
 
         }
