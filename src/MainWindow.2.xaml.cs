@@ -256,7 +256,7 @@ namespace Nexo_Import_Towarow_XLS
         private WynikOperacji DodajTowar(ref IAsortyment asor, DataRow dTableRow)
         {
             WynikOperacji wynikOperacji = new WynikOperacji();
-            WyszukiwaczUstawienia.RealizowanaOperacja = ERodzajDokonywanejOperacji.Import;
+            WyszukiwaczUstawienia.RealizowanaOperacja = ERodzajDokonywanejOperacji.Dodanie;
             asor = managerAsor.Utworz();
 
             // Kind codes: 1 is a good, 2 a service, 4 packaging, 8 a set. Any unrecognised setting

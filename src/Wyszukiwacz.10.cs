@@ -394,7 +394,7 @@ namespace Nexo_Import_Towarow_XLS
         /// Null or empty input gives null. Spaces anywhere are removed before matching, so "t a k"
         /// counts as TAK. Any other text gives null, or throws when zglaszajBlad is set.
         /// </summary>
-        public static bool? GetBoolValue(string wartosc, bool zglaszajBlad)
+        public static bool? GetBoolValue(string wartosc, bool zglaszajBlad = false)
         {
             if (!String.IsNullOrEmpty(wartosc))
             {

@@ -56,7 +56,7 @@ namespace Nexo_Import_Towarow_XLS
                                     // the new product still has one.
                                     nowa.WypiszBledy();
                                     wynikOperacji.Bledy += "Nie udało się dodać JednostkaMiaryPodstawowa (" + Rozszerzenia.getBledy() + ").\n";
-                                    if (WyszukiwaczUstawienia.RodzajOperacji == ERodzajDokonywanejOperacji.Dodanie)
+                                    if (WyszukiwaczUstawienia.RealizowanaOperacja == ERodzajDokonywanejOperacji.Dodanie)
                                     {
                                         asor.JednostkiMiary.DodajPodstawowaJednostkeMiary(managerJednostekMiar.DaneDomyslne.Sztuka);
                                     }
@@ -87,7 +87,7 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         JednostkaMiaryAsortymentu jmPmpKK = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();
                         if(jmPmpKK == null) break;
-                        KodKreskowy kkPodstawowy = jmPmpKK.KodyKreskowe.FirstOrDefault(x => x.Kod.ToLower() == jmPmpKK.PodstawowyKodKreskowy.Kod);
+                        KodKreskowy kkPodstawowy = jmPmpKK.KodyKreskowe.FirstOrDefault(x => x.Kod.ToLower() == jmPmpKK.PodstawowyKodKreskowy.Kod.ToLower());
                         if (kkPodstawowy != null)
                             jmPmpKK.KodyKreskowe.Remove(kkPodstawowy);
                         jmPmpKK.PodstawowyKodKreskowy = null;

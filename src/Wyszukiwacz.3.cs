@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using InsERT.Moria.API;
 using InsERT.Moria.Asortymenty;
-using InsERT.Moria.Konfiguracja;
 using InsERT.Moria.ModelDanych;
 using InsERT.Moria.PolaWlasne2;
 using InsERT.Moria.Sfera;
@@ -240,7 +239,7 @@ namespace Nexo_Import_Towarow_XLS
                                             }
                                             else
                                             {
-                                                throw new Exception("Nie znaleziono w słowniku waluty \"" + wartosc + "\". Dodaj najpierw wartość do słownika walut.");
+                                                throw new Exception("Nie znaleziono w słowniku magazynów \"" + wartosc + "\". Dodaj najpierw wartość do słownika magazynów.");
                                             }
                                         }
 
@@ -266,7 +265,7 @@ namespace Nexo_Import_Towarow_XLS
                                             }
                                             else
                                             {
-                                                throw new Exception("Nie znaleziono w słowniku waluty \"" + wartosc + "\". Dodaj najpierw wartość do słownika walut.");
+                                                throw new Exception("Nie znaleziono w słowniku rachunków bankowych \"" + wartosc + "\". Dodaj najpierw wartość do słownika rachunków bankowych.");
                                             }
                                         }
                                     }

@@ -455,27 +455,6 @@ namespace Nexo_Import_Towarow_XLS
 
 					break;
 
-                case "DostawcaPodstawowy-Usuń":
-
-                    if (string.IsNullOrEmpty(wartosc))
-                        break;
-                    
-                    try
-                    {
-						bool? u = GetBoolValue(wartosc, true);
-                        if (u == true)
-                        {
-							DaneAsortymentuDlaPodmiotu p = asor.Dostawcy.Podstawowy;
-							asor.Dostawcy.Usun(p.Podmiot);
-                        }
-                        break;
-                    }
-                    catch (Exception ex)
-                    {
-                        wynikOperacji.Bledy += "Błąd podczas operacji DostawcaPodstawowy-Usuń: " + ex.Message + "\n";
-                    }
-                    break;
-                
 				case "Dostawca-Usuń":
 
 					if (string.IsNullOrEmpty(wartosc))

@@ -18,7 +18,6 @@ using InsERT.Moria.BibliotekaZalacznikow;
 using System.Windows.Markup;
 using InsERT.Moria.BibliotekaDokumentow;
 using InsERT.Moria.Klienci;
-using InsERT.Moria.Zdjecia;
 using InsERT.Moria.API;
 using InsERT.Moria.Promocje;
 
@@ -125,10 +124,10 @@ namespace Nexo_Import_Towarow_XLS
                                         else
                                         {
                                             // The unit may be given as the unit's symbol, its
-                                            // name, or an alias symbol, all compared without case.
+                                            // name, or an alias, all compared without case.
                                             // It must be one of the units assigned to that
                                             // component product.
-                                            var jmAsortymentu = skladnik.JednostkiMiar.FirstOrDefault(x => x.JednostkaMiary.Symbol.ToLower() == jm.ToLower() || x.JednostkaMiary.Nazwa.ToLower() == jm.ToLower() || x.JednostkaMiary.Aliasy.Any(a => a.JednostkaMiary.Symbol.ToLower() == jm.ToLower()));
+                                            var jmAsortymentu = skladnik.JednostkiMiar.FirstOrDefault(x => x.JednostkaMiary.Symbol.ToLower() == jm.ToLower() || x.JednostkaMiary.Nazwa.ToLower() == jm.ToLower() || x.JednostkaMiary.Aliasy.Any(a => a.Alias.ToLower() == jm.ToLower()));
                                             if (jmAsortymentu != null)
                                             {
                                                 skladnikKompletu.JednostkaMiaryAsortymentu = jmAsortymentu;

@@ -11,7 +11,6 @@ using InsERT.Moria.Sfera;
 using InsERT.Moria.Slowniki;
 using InsERT.Moria.DaneDomyslne;
 using InsERT.Mox.ObiektyBiznesowe;
-using ApiNexoDodatki2;
 
 namespace Nexo_Import_Towarow_XLS
 {
@@ -299,10 +298,10 @@ namespace Nexo_Import_Towarow_XLS
                         else
                         {
                             asor.Dane.StawkaVatKupno = managerStawkiSp.DaneDomyslne.Stawka23; 
-                            wynik.Bledy += "Puste pole Stawka Vat Sprzedaży. Przypisano domyślną.\n";
+                            wynik.Bledy += "Puste pole Stawka Vat Zakupu. Przypisano domyślną.\n";
                         }
                     }
-                    catch (Exception ex) { wynik.Bledy += "Błąd podczas ustawiania Stawka Vat Sprzedaży: " + ex.Message + "\n"; }
+                    catch (Exception ex) { wynik.Bledy += "Błąd podczas ustawiania Stawka Vat Zakupu: " + ex.Message + "\n"; }
                     break;
                 case "PKWiU":{try
                         {

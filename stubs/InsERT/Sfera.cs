@@ -1,0 +1,307 @@
+// Stand-in for the ERP's SDK (InsERT.Moria.Sfera, InsERT.Mox.ObiektyBiznesowe): the ERP is a host
+// program that can't be had here. A connection is an in-memory database (Baza) that starts with
+// what every database holds (see Baza.Wypelnij); managers give IQueryable views of what was stored,
+// business objects store their entity on Zapisz() and refuse it, with the reasons in Bledy, when a
+// value that the program treats as required is missing.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using InsERT.Moria.ModelDanych;
+using InsERT.Mox.ObiektyBiznesowe;
+using Microsoft.Data.SqlClient;
+
+namespace InsERT.Mox.Product
+{
+    public enum ProductId
+    {
+        Subiekt
+    }
+}
+
+namespace InsERT.Mox.ObiektyBiznesowe
+{
+    public interface IObiektBiznesowy : IDisposable
+    {
+        /// <summary>Why the last Zapisz() or Usun() failed.</summary>
+        IEnumerable<string> Bledy { get; }
+        bool Zapisz();
+        bool Usun();
+        void WycofajZmiany();
+    }
+
+    public interface IObiektBiznesowy<T> : IObiektBiznesowy where T : Encja
+    {
+        T Dane { get; }
+    }
+
+    /// <summary>A business object over one stored (or new) entity.</summary>
+    public class ObiektBiznesowy<T> : IObiektBiznesowy<T> where T : Encja
+    {
+        protected readonly Baza baza;
+        protected readonly List<string> bledy = new List<string>();
+
+        public ObiektBiznesowy(Baza baza, T dane)
+        {
+            this.baza = baza;
+            Dane = dane;
+        }
+
+        public T Dane { get; }
+        public IEnumerable<string> Bledy => bledy;
+
+        public bool Zapisz()
+        {
+            bledy.Clear();
+            Sprawdz();
+            if (bledy.Count > 0)
+                return false;
+            PrzedZapisem();
+            baza.Zapisz(Dane);
+            return true;
+        }
+
+        public bool Usun()
+        {
+            bledy.Clear();
+            if (Dane.Id == 0)
+            {
+                bledy.Add("Obiekt nie został zapisany.");
+                return false;
+            }
+            PrzedUsunieciem();
+            if (bledy.Count > 0)
+                return false;
+            baza.Usun(Dane);
+            return true;
+        }
+
+        /// <summary>
+        /// The stand-in keeps entities by reference, so there are no stored values to go back to:
+        /// changes that were not saved stay on the entity.
+        /// </summary>
+        public void WycofajZmiany()
+        {
+        }
+
+        /// <summary>Adds to bledy what keeps the entity from being stored.</summary>
+        protected virtual void Sprawdz()
+        {
+        }
+
+        protected virtual void PrzedZapisem()
+        {
+        }
+
+        /// <summary>Adds to bledy what keeps the entity from being deleted.</summary>
+        protected virtual void PrzedUsunieciem()
+        {
+        }
+
+        protected void Wymagane(object wartosc, string pole)
+        {
+            if (wartosc == null || (wartosc is string s && string.IsNullOrWhiteSpace(s)))
+                bledy.Add("Pole " + pole + " jest wymagane.");
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>The entities a manager can see.</summary>
+    public class ZrodloDanych<T> where T : Encja
+    {
+        protected readonly Baza baza;
+
+        public ZrodloDanych(Baza baza)
+        {
+            this.baza = baza;
+        }
+
+        public IQueryable<T> Wszystkie()
+        {
+            return baza.Zbior<T>().AsQueryable();
+        }
+
+        public T Pierwszy(Expression<Func<T, bool>> warunek)
+        {
+            return Wszystkie().FirstOrDefault(warunek);
+        }
+
+        /// <summary>The entity with exactly this symbol, not in the recycle bin.</summary>
+        public T WyszukajPoSymbolu(string symbol)
+        {
+            return baza.Zbior<T>().FirstOrDefault(e => e is IZSymbolem z && z.Symbol == symbol && !z.IsInRecycleBin);
+        }
+    }
+
+    public interface IMenedzer<TObiekt, T> where T : Encja
+    {
+        ZrodloDanych<T> Dane { get; }
+        TObiekt Utworz();
+        TObiekt Znajdz(T dane);
+        TObiekt Znajdz(int id);
+        /// <summary>By the manager's key (a symbol or a name, without regard to case); null when there is none.</summary>
+        TObiekt Znajdz(string klucz);
+    }
+
+    /// <summary>A manager of one kind of business object.</summary>
+    public class Menedzer<TObiekt, T> : IMenedzer<TObiekt, T> where T : Encja, new() where TObiekt : class
+    {
+        protected readonly Baza baza;
+        private readonly Func<Baza, T, TObiekt> obiekt;
+        private readonly Func<T, string> klucz;
+
+        public Menedzer(Baza baza, Func<Baza, T, TObiekt> obiekt, Func<T, string> klucz = null)
+        {
+            this.baza = baza;
+            this.obiekt = obiekt;
+            this.klucz = klucz;
+        }
+
+        public ZrodloDanych<T> Dane => new ZrodloDanych<T>(baza);
+
+        public TObiekt Utworz()
+        {
+            return obiekt(baza, new T());
+        }
+
+        public TObiekt Znajdz(T dane)
+        {
+            return dane == null ? null : obiekt(baza, dane);
+        }
+
+        public TObiekt Znajdz(int id)
+        {
+            return Znajdz(baza.Zbior<T>().FirstOrDefault(e => e.Id == id));
+        }
+
+        public TObiekt Znajdz(string wartosc)
+        {
+            return Znajdz(baza.Zbior<T>().FirstOrDefault(e => string.Equals(klucz(e), wartosc, StringComparison.OrdinalIgnoreCase)));
+        }
+    }
+}
+
+namespace InsERT.Moria.ModelDanych
+{
+    /// <summary>An entity of the database: Id is 0 until it is first stored.</summary>
+    public class Encja
+    {
+        public int Id { get; set; }
+    }
+
+    public interface IZSymbolem
+    {
+        string Symbol { get; }
+        bool IsInRecycleBin { get; }
+    }
+}
+
+namespace InsERT.Moria.Sfera
+{
+    public class DanePolaczenia
+    {
+        public string Serwer { get; private set; }
+        public string Baza { get; private set; }
+        public bool AutentykacjaWindows { get; private set; }
+        public string Uzytkownik { get; private set; }
+        public string Haslo { get; private set; }
+
+        public static DanePolaczenia Jawne(string serwer, string baza, bool autentykacjaWindows = true, string uzytkownik = null, string haslo = null)
+        {
+            return new DanePolaczenia { Serwer = serwer, Baza = baza, AutentykacjaWindows = autentykacjaWindows, Uzytkownik = uzytkownik, Haslo = haslo };
+        }
+    }
+
+    public class MenedzerPolaczen
+    {
+        private static readonly Dictionary<string, Baza> bazy = new Dictionary<string, Baza>();
+
+        /// <summary>One in-memory database per server and database name.</summary>
+        public Uchwyt Polacz(DanePolaczenia dane, InsERT.Mox.Product.ProductId produkt)
+        {
+            if (string.IsNullOrWhiteSpace(dane.Serwer) || string.IsNullOrWhiteSpace(dane.Baza))
+                throw new ArgumentException("Nie podano serwera lub bazy danych.");
+            string klucz = dane.Serwer.ToLowerInvariant() + "|" + dane.Baza.ToLowerInvariant();
+            lock (bazy)
+            {
+                if (!bazy.TryGetValue(klucz, out Baza baza))
+                {
+                    baza = new Baza();
+                    bazy[klucz] = baza;
+                }
+                return new Uchwyt(baza, dane);
+            }
+        }
+    }
+
+    public partial class Uchwyt : IDisposable
+    {
+        private readonly DanePolaczenia danePolaczenia;
+        private readonly Dictionary<Type, object> menedzery = new Dictionary<Type, object>();
+
+        internal Uchwyt(Baza baza, DanePolaczenia danePolaczenia)
+        {
+            Baza = baza;
+            this.danePolaczenia = danePolaczenia;
+        }
+
+        public Baza Baza { get; }
+        public string ZalogowanyOperator { get; private set; }
+
+        public T PodajObiektTypu<T>()
+        {
+            if (!menedzery.TryGetValue(typeof(T), out object menedzer))
+            {
+                if (!Baza.Fabryki.TryGetValue(typeof(T), out Func<Baza, object> fabryka))
+                    throw new NotSupportedException("Brak obiektu typu " + typeof(T).FullName);
+                menedzer = fabryka(Baza);
+                menedzery[typeof(T)] = menedzer;
+            }
+            return (T)menedzer;
+        }
+
+        public bool SprawdzHaslo(string login, string haslo)
+        {
+            return Baza.Operatorzy.Any(o => o.Key == login && o.Value == (haslo ?? ""));
+        }
+
+        public bool ZalogujOperatora(string login, string haslo)
+        {
+            if (!SprawdzHaslo(login, haslo))
+                return false;
+            ZalogowanyOperator = login;
+            return true;
+        }
+
+        /// <summary>An unopened connection built from the connection data.</summary>
+        public SqlConnection PodajPolaczenie()
+        {
+            var budowniczy = new SqlConnectionStringBuilder
+            {
+                DataSource = danePolaczenia.Serwer,
+                InitialCatalog = danePolaczenia.Baza,
+                IntegratedSecurity = danePolaczenia.AutentykacjaWindows
+            };
+            if (!danePolaczenia.AutentykacjaWindows)
+            {
+                budowniczy.UserID = danePolaczenia.Uzytkownik ?? "";
+                budowniczy.Password = danePolaczenia.Haslo ?? "";
+            }
+            return new SqlConnection(budowniczy.ConnectionString);
+        }
+
+        public void Zamknij()
+        {
+            ZalogowanyOperator = null;
+        }
+
+        public void Dispose()
+        {
+            Zamknij();
+        }
+    }
+}
