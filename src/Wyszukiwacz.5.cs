@@ -4,7 +4,6 @@ using InsERT.Moria.DaneDomyslne;
 using InsERT.Moria.Klienci;
 using InsERT.Moria.ModelDanych;
 using InsERT.Moria.Waluty;
-using InsERT.Mox.EntityFrameworkSupport;
 using InsERT.Mox.ObiektyBiznesowe;
 using System;
 using System.Collections.Generic;
@@ -428,7 +427,7 @@ namespace Nexo_Import_Towarow_XLS
                         // An existing customer entry for this partner is reused, so re-importing a
                         // row updates that entry instead of adding a second one for the same
                         // partner.
-                        var odbiorca = asor.Dane.DaneAsortymentuDlaPodmiotow.Where(d => d.Podmiot.Id == podmiot.Id).FirstOrDefault();
+                        var odbiorca = asor.Dane.Odbiorcy().Where(d => d.Podmiot.Id == podmiot.Id).FirstOrDefault();
                         if (odbiorca is null)
                         {
                             odbiorca = asor.Odbiorcy.Dodaj(podmiot);
@@ -511,15 +510,17 @@ namespace Nexo_Import_Towarow_XLS
                                 wy.Bledy += "Błąd podczas ustawiania Odbiorca-RodzajRabatu: Nie podano dostępnego rodzaju rabatu (KC/PC/KW/PW)";
                             }
                         }
-                        // The value is stored exactly as parsed, and the type defaults to 2 (PC)
-                        // only when none is set.
+                        // The type defaults to 2 (PC) only when none is set; as for suppliers, a
+                        // percentage over 1 is divided by 100.
                         if (Odbiorca_Rabat > -1)
                         {
-                            odbiorca.RabatDeklarowany = Odbiorca_Rabat;
                             if (!odbiorca.RodzajDeklarowanegoRabatu.HasValue)
                             {
                                 odbiorca.RodzajDeklarowanegoRabatu = 2;//domyslnie percentage
                             }
+                            if ((odbiorca.RodzajDeklarowanegoRabatu == 2 || odbiorca.RodzajDeklarowanegoRabatu == 4) && Odbiorca_Rabat > 1)
+                                Odbiorca_Rabat = Odbiorca_Rabat / 100;
+                            odbiorca.RabatDeklarowany = Odbiorca_Rabat;
                         }
                         if (!string.IsNullOrWhiteSpace(Odbiorca_Ocena))
                         {

@@ -1,12 +1,7 @@
-using InsERT.Mox.Core;
 using InsERT.Mox.ObiektyBiznesowe;
 using InsERT.Moria.API;
 using InsERT.Moria.Asortymenty;
-using InsERT.Moria.Konfiguracja;
-using InsERT.Moria.Magazyny;
-using InsERT.Moria.Magazyny.Operacje;
 using InsERT.Moria.ModelDanych;
-using InsERT.Moria.Rejestry;
 using InsERT.Moria.Sfera;
 using System;
 using System.Collections.Generic;

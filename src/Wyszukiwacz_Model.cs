@@ -9,9 +9,6 @@ using GenericParsing;
 using InsERT.Moria.Asortymenty;
 using InsERT.Moria.Klienci;
 using System.Data;
-using InsERT.Moria.Magazyny;
-using InsERT.Moria.Wydruki;
-using InsERT.Mox.BinaryOperationProvider;
 using SPR = InsERT.Moria.Sfera;
 
 namespace Nexo_Import_Towarow_XLS
@@ -141,10 +138,10 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         // Each variant is unlinked from the model and its properties cleared. A
                         // save failure is only recorded and the loop continues with the next
-                        // variant.
-                        for (int i = 0; i < zmienianyModel.Dane.Asortymenty.Count; i++)
+                        // variant. A saved variant leaves the model's list, so a copy is walked.
+                        foreach (var wariant in zmienianyModel.Dane.Asortymenty.ToList())
                         {
-                            var towar = managerAsortymentow.Znajdz(zmienianyModel.Dane.Asortymenty.ElementAt(i));
+                            var towar = managerAsortymentow.Znajdz(wariant);
                             towar.Dane.Model = null;
                             towar.Dane.WlasciwosciAsortymentu.Clear();
 

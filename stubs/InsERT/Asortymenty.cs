@@ -37,6 +37,8 @@ namespace InsERT.Moria.Asortymenty
         void UstawStanMinimalny(Magazyn magazyn, decimal stan);
         void UstawStanOptymalny(Magazyn magazyn, decimal stan);
         void WypelnijNaPodstawieSzablonu(SzablonAsortymentu szablon);
+        void WygenerujNazweWariantu();
+        void WygenerujOpisWariantu();
     }
 
     public class Asortymenty : Menedzer<IAsortyment, Asortyment>, IAsortymenty
@@ -107,6 +109,18 @@ namespace InsERT.Moria.Asortymenty
             Dane.StawkaVatKupno = szablon.StawkaVatKupno;
             if (Dane.PodstawowaJednostkaMiaryAsortymentu == null && szablon.JednostkaMiary != null)
                 JednostkiMiary.DodajPodstawowaJednostkeMiary(szablon.JednostkaMiary);
+        }
+
+        /// <summary>The model's name followed by the variant's features.</summary>
+        public void WygenerujNazweWariantu()
+        {
+            Dane.Nazwa = string.Join(" ", new[] { Dane.Model?.Nazwa }.Concat(Dane.WlasciwosciAsortymentu.SelectMany(w => w.CechyAsortymentu).Select(c => c.Nazwa)));
+        }
+
+        /// <summary>"Property: feature" for each of the variant's properties.</summary>
+        public void WygenerujOpisWariantu()
+        {
+            Dane.Opis = string.Join(", ", Dane.WlasciwosciAsortymentu.Select(w => w.Wlasciwosc.Nazwa + ": " + string.Join("/", w.CechyAsortymentu.Select(c => c.Nazwa))));
         }
 
         protected override void Sprawdz()
