@@ -1,10 +1,8 @@
 using ApiNexoDodatki;
-using Faktura;
 using InsERT.Moria.API;
 using InsERT.Moria.Asortymenty;
 using InsERT.Moria.ModelDanych;
 using InsERT.Moria.Sfera;
-using InsERT.Mox.Core;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
@@ -501,6 +499,33 @@ namespace Nexo_Import_Towarow_XLS
                 MessageBox.Show($"Nie można otworzyć okna ustawień: {ex.Message}",
                     "Błąd krytyczny", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+
+        /// <summary>
+        /// Opens the list of the loaded sheet's columns, each marked whether it is one of the
+        /// program's field names.
+        /// </summary>
+        private void btnPolaWindow_Click(object sender, RoutedEventArgs e)
+        {
+            Application.Current.Properties["rdoArkusz"] = arkuszeCombo.Text;
+            new PolaWindow(dTable.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName).ToList(), this) { Owner = this }.ShowDialog();
+        }
+
+        /// <summary>
+        /// True when the column's header is one of the program's field names (ignoring case), so
+        /// it is mapped without the user's help.
+        /// </summary>
+        public bool CzyPoleJestZnormalizowane(string nazwaPola)
+        {
+            return ComboboxLista.Any(p => p.Equals(nazwaPola, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// A value kept for the whole program under the given key (the application's properties).
+        /// </summary>
+        public static string WczytajWartoscZInternal(string klucz)
+        {
+            return Application.Current.Properties[klucz] as string;
         }
     }
 }

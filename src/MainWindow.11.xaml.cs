@@ -49,6 +49,8 @@ namespace Nexo_Import_Towarow_XLS
         private static IPozycjeCennika managerPozCen = null;
         private static IProstePolaWlasne prostePolaWlasne = null;
         private static ISzablonyAsortymentu szablony = null;
+        /// <summary>Set when a column is mapped to an invoice field; nothing reads it.</summary>
+        private bool RozpoznawanieFV = false;
 
         #endregion
 	}

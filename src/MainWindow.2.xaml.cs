@@ -3,8 +3,6 @@ using InsERT.Moria.CennikiICeny;
 using InsERT.Moria.ModelDanych;
 using InsERT.Moria.Sfera;
 using InsERT.Mox.ObiektyBiznesowe;
-using PoprawnoscParametrow;
-using Parametry;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -67,7 +65,7 @@ namespace Nexo_Import_Towarow_XLS
                         if (asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary().JednostkaMiary != asor.Dane.JednostkiMiar.ElementAt(x).JednostkaMiary)
                         {
                             asor.JednostkiMiary.UsunJednostkeMiary(asor.Dane.JednostkiMiar.ElementAt(x).JednostkaMiary);
-                            x = 0;
+                            x = -1;
                         }
                     }
                 }

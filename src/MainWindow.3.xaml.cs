@@ -11,13 +11,11 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 using Microsoft.VisualBasic;
 using System.Text.Json;
-using Webshops;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Windows.Threading;
 using System.Threading.Tasks.Dataflow;
 using System.Runtime.InteropServices.ComTypes;
-using Nexo_Import_Towarow_XLS__WinForms_;
 
 
 namespace Nexo_Import_Towarow_XLS
@@ -27,14 +25,6 @@ namespace Nexo_Import_Towarow_XLS
     /// </summary>
     public partial class MainWindow : Window
     {
-        DataTable dTable;
-
-        private string[] schemat;
-        List<string> ceny;
-
-        static InsERT.Moria.CennikiICeny.ICenniki managerCenniki = ApiInit.getManagerCen(Zasoby.baza, Zasoby.operatorSfera);
-
-        static InsERT.Moria.CennikiICeny.IPozycjeCennika managerPozCen = ApiInit.getManagerPozCen(Zasoby.baza, Zasoby.operatorSfera);
 
         /// <summary>
         /// Returns accumulated error text, empty when every price list was handled. Parse errors

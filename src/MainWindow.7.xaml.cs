@@ -1,13 +1,7 @@
 using InsERT.Moria.Asortymenty;
-using InsERT.Moria.CallHome.Documents;
 using InsERT.Moria.CennikiICeny;
-using InsERT.Moria.Klienci.ProceduryObsluguKlienta;
 using InsERT.Moria.ModelDanych;
-using InsERT.Moria.Rejestry;
-using InsERT.Moria.Rozrachunki;
-using InsERT.Moria.Serwis;
 using InsERT.Moria.Sfera;
-using InsERT.Moria.Zamowienia;
 using InsERT.Mox.ObiektyBiznesowe;
 using InsERT.Mox.Product;
 using Microsoft.Data.SqlClient;
@@ -363,7 +357,6 @@ namespace Nexo_Import_Towarow_XLS
                     throw e;
                 }
             }
-            WyslijLog();
         }
 
         private void kreatorWindow_ContentRendered(object sender, EventArgs e)

@@ -3,7 +3,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
 using Nexo_Import_Towarow_XLS.Helpers;
 using Nexo_Import_Towarow_XLS.Models;
-using Nexo_Import_Towarow_XLS.Windows;
 using OfficeOpenXml;
 using System;
 using System.Collections.Generic;

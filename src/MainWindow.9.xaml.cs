@@ -134,8 +134,8 @@ namespace Nexo_Import_Towarow_XLS
                     || schemat[i] == "JednostkaMiaryPodstawowa-KodKreskowy" || schemat[i] == "DodatkowaJednostkaMiary-KodKreskowy" || schemat[i] == "JednostkaMiaryPodstawowa-KodKreskowyDodatkowy"
                     || schemat[i] == "Producent-SymbolUKontrahenta"
                     || schemat[i] == "DostawcaPodstawowy-SymbolUKontrahenta"
-                    || schemat[i] == "Opis" || schemat[i] == "Uwagi" || schemat[i] == "PLU") ||
-                    schemat[i].StartsWith("PoleWlasne"))
+                    || schemat[i] == "Opis" || schemat[i] == "Uwagi" || schemat[i] == "JednostkaMiaryPodstawowa-KodPLU"
+                    || schemat[i].StartsWith("Pole Własne ")))
                 {
                     sprawdzenie = true;
                 }

@@ -24,12 +24,8 @@ using InsERT.Mox.ObiektyBiznesowe;
 using InsERT.Moria.ModelDanych;
 using System.Windows.Forms.VisualStyles;
 using InsERT.Moria.Sfera;
-using InsERT.Mox.Core;
 using System.Windows.Forms;
 using InsERT.Moria.Asortymenty;
-using InsERT.Moria.Listy;
-using InsERT.Moria.Zasoby;
-using InsERT.Administracja.SuiteLite.BazoweTypyDanych;
 using System.Windows.Documents;
 using System.Drawing.Drawing2D;
 using Microsoft.Web.WebView2.Core;
@@ -140,7 +136,7 @@ namespace Nexo_Import_Towarow_XLS
                             else
                             {
                                 this.demo = true;
-                                kupLabel.Visibility = Visibility.Hidden;
+                                kupLabel.Visibility = Visibility.Visible;
                                 string msg = "Nie udało się pobrać danych licencji. Być może w trakcie działania programu licencja właśnie wygasła lub nastąpił problem z połączeniem internetowym lub chwilowo nie działa serwer licencji.\n\nProgram przechodzi w tryb demo. Jeżeli posiadasz aktywną licencję, uruchom program ponownie i sprawdź status licencji.";
                                 if (isManualClick) { System.Windows.MessageBox.Show(msg, "Błąd licencji", MessageBoxButton.OK, MessageBoxImage.Error); }
                                 else { LogManager.Zaloguj("OSTRZEZENIE_LICENCJI: " + msg.Replace("\n\n", " "), true); }
@@ -279,8 +275,6 @@ namespace Nexo_Import_Towarow_XLS
                             wynik.Status = EStatusOperacji.Dodano;
                             List<PozycjaCennika> ceny = towar.Dane.PozycjeCennika.ToList();
                             wynik.Bledy += DodajCeny(towar.Dane, ceny, dTable.Rows[i]);
-                            wynik.Bledy += DodajDoKompletu(ref towar, dTable.Rows[i]);
-                            wynik.Bledy += DodajJakoMaterial(ref towar, dTable.Rows[i]);
 
                             if (towar != null)
                                 towar.Dispose();

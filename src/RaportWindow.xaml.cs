@@ -105,7 +105,7 @@ namespace Nexo_Import_Towarow_XLS
 
                     using (SaveFileDialog sfd = new SaveFileDialog())
                     {
-                        sfd.Filter = "Excel|*.xls";
+                        sfd.Filter = "Excel|*.xlsx";
                         sfd.Title = "Zapisz raport Importu";
                         sfd.FileName = "Raport Importu";
 

@@ -18,8 +18,26 @@ namespace InsERT.Moria.Asortymenty
         Bloz7 = 5
     }
 
+    public interface IAsortymentyDane
+    {
+        IQueryable<Asortyment> Wszystkie();
+        IQueryable<Asortyment> Nieaktywne();
+    }
+
     public interface IAsortymenty : IMenedzer<IAsortyment, Asortyment>
     {
+    }
+
+    public class DaneAsortymentow : ZrodloDanych<Asortyment>, IAsortymentyDane
+    {
+        public DaneAsortymentow(Baza baza) : base(baza)
+        {
+        }
+
+        public IQueryable<Asortyment> Nieaktywne()
+        {
+            return Wszystkie().Where(a => !a.Aktywny);
+        }
     }
 
     public interface IAsortyment : IObiektBiznesowy<Asortyment>
@@ -41,11 +59,13 @@ namespace InsERT.Moria.Asortymenty
         void WygenerujOpisWariantu();
     }
 
-    public class Asortymenty : Menedzer<IAsortyment, Asortyment>, IAsortymenty
+    public class Asortymenty : Menedzer<IAsortyment, Asortyment>, IAsortymenty, IObiektyBiznesowe<IAsortyment, Asortyment, IAsortymentyDane>
     {
         public Asortymenty(Baza baza) : base(baza, (b, d) => new AsortymentBO(b, d), a => a.Symbol)
         {
         }
+
+        IAsortymentyDane IObiektyBiznesowe<IAsortyment, Asortyment, IAsortymentyDane>.Dane => new DaneAsortymentow(baza);
     }
 
     public class AsortymentBO : ObiektBiznesowy<Asortyment>, IAsortyment
@@ -189,11 +209,12 @@ namespace InsERT.Moria.Asortymenty
             return jma;
         }
 
-        public void UsunJednostkeMiary(JednostkaMiaryAsortymentu jednostka)
+        public void UsunJednostkeMiary(JednostkaMiary jednostka)
         {
-            if (jednostka == asortyment.PodstawowaJednostkaMiaryAsortymentu)
+            JednostkaMiaryAsortymentu jma = ZnajdzJednostkeMiary(jednostka);
+            if (jma == asortyment.PodstawowaJednostkaMiaryAsortymentu)
                 throw new InvalidOperationException("Nie można usunąć podstawowej jednostki miary.");
-            asortyment.JednostkiMiar.Remove(jednostka);
+            asortyment.JednostkiMiar.Remove(jma);
         }
     }
 

@@ -2,6 +2,7 @@
 // and its categories (InsERT.Moria.BibliotekaDokumentow).
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using InsERT.Moria.ModelDanych;
 using InsERT.Mox.ObiektyBiznesowe;
 
@@ -20,6 +21,12 @@ namespace InsERT.Moria.ModelDanych
         public byte[] Zawartosc { get; set; }
         public ICollection<Asortyment> Asortymenty { get; } = new List<Asortyment>();
     }
+
+    /// <summary>A product's link to an element of the attachment library.</summary>
+    public class PowiazanieZalacznika : Encja
+    {
+        public ElementBibliotekiZalacznikow Zalacznik { get; set; }
+    }
 }
 
 namespace InsERT.Moria.BibliotekaZalacznikow
@@ -28,6 +35,7 @@ namespace InsERT.Moria.BibliotekaZalacznikow
     {
         void Wczytaj(string sciezka);
         void DodajPowiazanie(Asortyment asortyment);
+        void UsunPowiazanie(Asortyment asortyment);
     }
 
     public interface IBibliotekaZalacznikow : IMenedzer<IElementBibliotekiZalacznikow, ElementBibliotekiZalacznikow> { }
@@ -51,6 +59,27 @@ namespace InsERT.Moria.BibliotekaZalacznikow
             {
                 if (!Dane.Asortymenty.Contains(asortyment))
                     Dane.Asortymenty.Add(asortyment);
+            }
+
+            public void UsunPowiazanie(Asortyment asortyment)
+            {
+                Dane.Asortymenty.Remove(asortyment);
+            }
+
+            /// <summary>
+            /// Each product lists its links; the list is replaced rather than changed, so a caller
+            /// walking it while links are saved is not disturbed.
+            /// </summary>
+            protected override void PrzedZapisem()
+            {
+                foreach (Asortyment a in baza.Zbior<Asortyment>())
+                {
+                    bool powiazany = Dane.Asortymenty.Contains(a);
+                    if (powiazany != a.BibliotekaZalacznikow.Any(p => p.Zalacznik == Dane))
+                        a.BibliotekaZalacznikow = powiazany
+                            ? a.BibliotekaZalacznikow.Append(new PowiazanieZalacznika { Zalacznik = Dane }).ToList()
+                            : a.BibliotekaZalacznikow.Where(p => p.Zalacznik != Dane).ToList();
+                }
             }
 
             protected override void Sprawdz()
@@ -89,11 +118,6 @@ namespace InsERT.Moria.API
 
     public static class RozszerzeniaUchwytu
     {
-        public static InsERT.Moria.BibliotekaZalacznikow.IBibliotekaZalacznikow BibliotekaZalacznikow(this Uchwyt uchwyt)
-        {
-            return uchwyt.PodajObiektTypu<InsERT.Moria.BibliotekaZalacznikow.IBibliotekaZalacznikow>();
-        }
-
         public static PolaWlasneAdv2Accessor UtworzPolaWlasneAdv2Accessor(this Uchwyt uchwyt, Asortyment asortyment, bool doZapisu)
         {
             return new PolaWlasneAdv2Accessor(uchwyt.Baza, asortyment);

@@ -33,6 +33,11 @@ namespace InsERT.Moria.CennikiICeny
     public interface IPozycjaCennika : IObiektBiznesowy<PozycjaCennika>
     {
         void DodajDoCennika(Cennik cennik, Asortyment asortyment);
+        /// <summary>Net price over the calculation base, as a fraction; setting it sets the net price.</summary>
+        decimal? Narzut { get; set; }
+        /// <summary>Net price less the calculation base, as a fraction of the net price.</summary>
+        decimal? Marza { get; set; }
+        decimal Zysk { get; set; }
     }
 
     public interface ICenniki : IMenedzer<ICennik, Cennik> { }
@@ -57,6 +62,29 @@ namespace InsERT.Moria.CennikiICeny
     public class PozycjaCennikaBO : ObiektBiznesowy<PozycjaCennika>, IPozycjaCennika
     {
         public PozycjaCennikaBO(Baza baza, PozycjaCennika dane) : base(baza, dane) { }
+
+        public decimal? Narzut
+        {
+            get { return Dane.CenaKalkulacyjna == 0 ? (decimal?)null : (Dane.CenaNetto - Dane.CenaKalkulacyjna) / Dane.CenaKalkulacyjna; }
+            set { Dane.CenaNetto = Dane.CenaKalkulacyjna * (1 + (value ?? 0)); }
+        }
+
+        public decimal? Marza
+        {
+            get { return Dane.CenaNetto == 0 ? (decimal?)null : (Dane.CenaNetto - Dane.CenaKalkulacyjna) / Dane.CenaNetto; }
+            set
+            {
+                if (value >= 1)
+                    throw new System.ArgumentException("Marża musi być mniejsza niż 100%.");
+                Dane.CenaNetto = Dane.CenaKalkulacyjna / (1 - (value ?? 0));
+            }
+        }
+
+        public decimal Zysk
+        {
+            get { return Dane.CenaNetto - Dane.CenaKalkulacyjna; }
+            set { Dane.CenaNetto = Dane.CenaKalkulacyjna + value; }
+        }
 
         public void DodajDoCennika(Cennik cennik, Asortyment asortyment)
         {

@@ -75,6 +75,8 @@ namespace InsERT.Moria.ModelDanych
         public ICollection<Asortyment> Zamienniki { get; } = new List<Asortyment>();
         public ICollection<ZdjecieAsortymentu> Zdjecia { get; } = new List<ZdjecieAsortymentu>();
         public ICollection<PozycjaCennika> PozycjeCennika { get; } = new List<PozycjaCennika>();
+        public ICollection<Material> Materialy { get; } = new List<Material>();
+        public ICollection<PowiazanieZalacznika> BibliotekaZalacznikow { get; set; } = new List<PowiazanieZalacznika>();
         public Model Model { get; set; }
         public ICollection<WlasciwoscAsortymentu> WlasciwosciAsortymentu { get; } = new List<WlasciwoscAsortymentu>();
         public PolaWlasneAsortyment PolaWlasne { get; } = new PolaWlasneAsortyment();
@@ -169,6 +171,7 @@ namespace InsERT.Moria.ModelDanych
         public bool SynchronizujZUrzadzeniem { get; set; }
         public string NazwaAsortymentuDlaUrzadzeniaFiskalnego { get; set; }
         public int? KodPLU { get; set; }
+        public string KodPLUTekst => KodPLU?.ToString() ?? "";
         public decimal? Masa { get; set; }
         public decimal? MasaNetto { get; set; }
         public bool MasaNettoTakaSamaJakBrutto { get; set; } = true;
@@ -313,6 +316,17 @@ namespace InsERT.Moria.ModelDanych
         public JednostkaMiaryAsortymentu JednostkaMiaryAsortymentu { get; set; }
         public decimal Ilosc { get; set; }
         public decimal Cena { get; set; }
+        public bool BlokujIlosc { get; set; }
+    }
+
+    /// <summary>A product used up by a service.</summary>
+    public class Material : Encja
+    {
+        public Asortyment AsortymentMaterialu { get; set; }
+        public JednostkaMiaryAsortymentu JednostkaMiaryAsortymentu { get; set; }
+        public decimal Ilosc { get; set; }
+        public decimal Cena { get; set; }
+        public bool BlokujIlosc { get; set; }
     }
 
     public class Magazyn : Encja

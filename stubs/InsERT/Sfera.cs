@@ -137,6 +137,13 @@ namespace InsERT.Mox.ObiektyBiznesowe
         }
     }
 
+    /// <summary>A manager seen with its own kind of data source.</summary>
+    public interface IObiektyBiznesowe<TObiekt, T, TDane>
+    {
+        TDane Dane { get; }
+        TObiekt Znajdz(T dane);
+    }
+
     public interface IMenedzer<TObiekt, T> where T : Encja
     {
         ZrodloDanych<T> Dane { get; }
@@ -251,6 +258,11 @@ namespace InsERT.Moria.Sfera
 
         public Baza Baza { get; }
         public string ZalogowanyOperator { get; private set; }
+
+        public InsERT.Moria.BibliotekaZalacznikow.IBibliotekaZalacznikow BibliotekaZalacznikow()
+        {
+            return PodajObiektTypu<InsERT.Moria.BibliotekaZalacznikow.IBibliotekaZalacznikow>();
+        }
 
         public T PodajObiektTypu<T>()
         {

@@ -211,9 +211,11 @@ namespace InsERT.Moria.Klienci
     public interface IPodmiot : IObiektBiznesowy<Podmiot> { }
     public interface IPanstwo : IObiektBiznesowy<Panstwo> { }
 
+    public interface IMojaFirma : IObiektBiznesowy<Podmiot> { }
+
     public interface IPodmioty : IMenedzer<IPodmiot, Podmiot>
     {
-        IPodmiot ZnajdzMojaFirme();
+        IMojaFirma ZnajdzMojaFirme();
     }
 
     public interface IPanstwa : IMenedzer<IPanstwo, Panstwo> { }
@@ -222,12 +224,12 @@ namespace InsERT.Moria.Klienci
     {
         public Podmioty(Baza baza) : base(baza, (b, d) => new ObiektPodmiotu(b, d), p => p.Sygnatura.PelnaSygnatura) { }
 
-        public IPodmiot ZnajdzMojaFirme()
+        public IMojaFirma ZnajdzMojaFirme()
         {
-            return Znajdz(baza.Zbior<Podmiot>().FirstOrDefault(p => p.MojaFirma));
+            return (IMojaFirma)Znajdz(baza.Zbior<Podmiot>().FirstOrDefault(p => p.MojaFirma));
         }
 
-        private class ObiektPodmiotu : ObiektBiznesowy<Podmiot>, IPodmiot
+        private class ObiektPodmiotu : ObiektBiznesowy<Podmiot>, IPodmiot, IMojaFirma
         {
             public ObiektPodmiotu(Baza baza, Podmiot dane) : base(baza, dane) { }
 
