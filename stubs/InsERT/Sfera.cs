@@ -122,7 +122,7 @@ namespace InsERT.Mox.ObiektyBiznesowe
 
         public IQueryable<T> Wszystkie()
         {
-            return baza.Zbior<T>().AsQueryable();
+            return ZapytanieBazy<T>.Nad(baza.Zbior<T>());
         }
 
         public T Pierwszy(Expression<Func<T, bool>> warunek)
