@@ -1,5 +1,6 @@
 // Stand-in for the ERP's SDK (see Sfera.cs): price lists and their positions (InsERT.Moria.CennikiICeny).
 using System.Collections.Generic;
+using System.Linq;
 using InsERT.Moria.ModelDanych;
 using InsERT.Mox.ObiektyBiznesowe;
 
@@ -100,15 +101,19 @@ namespace InsERT.Moria.CennikiICeny
                 bledy.Add("Rabat domyślny jest wyższy niż dopuszczalny.");
         }
 
+        /// <summary>
+        /// The product's list of positions is replaced rather than changed, so a caller walking it
+        /// while positions are saved or deleted is not disturbed.
+        /// </summary>
         protected override void PrzedZapisem()
         {
             if (!Dane.Asortyment.PozycjeCennika.Contains(Dane))
-                Dane.Asortyment.PozycjeCennika.Add(Dane);
+                Dane.Asortyment.PozycjeCennika = Dane.Asortyment.PozycjeCennika.Append(Dane).ToList();
         }
 
         protected override void PrzedUsunieciem()
         {
-            Dane.Asortyment.PozycjeCennika.Remove(Dane);
+            Dane.Asortyment.PozycjeCennika = Dane.Asortyment.PozycjeCennika.Where(p => p != Dane).ToList();
         }
     }
 }

@@ -74,7 +74,7 @@ namespace InsERT.Moria.ModelDanych
         public ICollection<DaneAsortymentuDlaPodmiotu> DaneAsortymentuDlaPodmiotow { get; } = new List<DaneAsortymentuDlaPodmiotu>();
         public ICollection<Asortyment> Zamienniki { get; } = new List<Asortyment>();
         public ICollection<ZdjecieAsortymentu> Zdjecia { get; } = new List<ZdjecieAsortymentu>();
-        public ICollection<PozycjaCennika> PozycjeCennika { get; } = new List<PozycjaCennika>();
+        public ICollection<PozycjaCennika> PozycjeCennika { get; set; } = new List<PozycjaCennika>();
         public ICollection<Material> Materialy { get; } = new List<Material>();
         public ICollection<PowiazanieZalacznika> BibliotekaZalacznikow { get; set; } = new List<PowiazanieZalacznika>();
         public Model Model { get; set; }
