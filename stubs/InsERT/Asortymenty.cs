@@ -215,8 +215,6 @@ namespace InsERT.Moria.Asortymenty
 
     public class DostawcyAsortymentu : PodmiotyAsortymentu
     {
-        private DaneAsortymentuDlaPodmiotu podstawowy;
-
         public DostawcyAsortymentu(Asortyment asortyment) : base(asortyment)
         {
         }
@@ -227,11 +225,11 @@ namespace InsERT.Moria.Asortymenty
             get
             {
                 var dostawcy = asortyment.Dostawcy().ToList();
-                if (podstawowy != null && dostawcy.Contains(podstawowy))
-                    return podstawowy;
+                if (asortyment.PodstawowyDostawca != null && dostawcy.Contains(asortyment.PodstawowyDostawca))
+                    return asortyment.PodstawowyDostawca;
                 return dostawcy.Count == 1 ? dostawcy[0] : null;
             }
-            set { podstawowy = value; }
+            set { asortyment.PodstawowyDostawca = value; }
         }
 
         /// <summary>Adds the partner as a supplier; a producer entry of the same partner becomes both.</summary>
@@ -257,8 +255,8 @@ namespace InsERT.Moria.Asortymenty
                 wpis.Rola = DaneAsortymentuDlaPodmiotu.RolaProducent;
             else
                 asortyment.DaneAsortymentuDlaPodmiotow.Remove(wpis);
-            if (podstawowy == wpis)
-                podstawowy = null;
+            if (asortyment.PodstawowyDostawca == wpis)
+                asortyment.PodstawowyDostawca = null;
         }
     }
 

@@ -72,6 +72,8 @@ namespace InsERT.Moria.ModelDanych
         public ICollection<DzialSprzedazy> DzialySprzedazy { get; } = new List<DzialSprzedazy>();
         public ICollection<SkladnikKompletu> SkladnikiKompletu { get; } = new List<SkladnikKompletu>();
         public ICollection<DaneAsortymentuDlaPodmiotu> DaneAsortymentuDlaPodmiotow { get; } = new List<DaneAsortymentuDlaPodmiotu>();
+        /// <summary>The main supplier's entry, kept with the product (set through Dostawcy.Podstawowy).</summary>
+        internal DaneAsortymentuDlaPodmiotu PodstawowyDostawca { get; set; }
         public ICollection<Asortyment> Zamienniki { get; } = new List<Asortyment>();
         public ICollection<ZdjecieAsortymentu> Zdjecia { get; } = new List<ZdjecieAsortymentu>();
         public ICollection<PozycjaCennika> PozycjeCennika { get; } = new List<PozycjaCennika>();
