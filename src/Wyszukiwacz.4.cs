@@ -426,8 +426,8 @@ namespace Nexo_Import_Towarow_XLS
 
         #region Sekcja:  prod oraz dost i odb tylko do usuwania
         /// <summary>
-        /// Handles only removal columns. DostawcaPodstawowy-Usuń is handled identically here and in
-        /// PrzeszukajDostawcaPodstawowy, so a change to one should be copied to the other.
+        /// Handles only removal columns; DostawcaPodstawowy-Usuń is handled in
+        /// PrzeszukajDostawcaPodstawowy.
         /// </summary>
         public static void PrzeszukajProdDostOdbDoUsuwania(string parametr, string wartosc, ref InsERT.Moria.Asortymenty.IAsortyment asor, WynikOperacji wynikOperacji)
         {

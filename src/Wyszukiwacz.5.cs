@@ -24,7 +24,7 @@ namespace Nexo_Import_Towarow_XLS
             // found.
             var wy = new WynikOperacji();
             string Dostawca_SymbolPodmiotu = null;
-            string Dostawca_SymbolUKontrahenta = null;
+            string Dostawca_SymbolUKontrahenta = "";
             string Dostawca_NazwaUKontrahenta = null;
             string Dostawca_Ocena = null;
             string Dostawca_Uwagi = null;

@@ -240,7 +240,10 @@ namespace InsERT.Moria.Asortymenty
         {
         }
 
-        /// <summary>The main supplier; a product with one supplier has it as main.</summary>
+        /// <summary>
+        /// The main supplier; a product with one supplier has it as main. A producer's entry made
+        /// the main supplier becomes the entry of a producer and supplier.
+        /// </summary>
         public DaneAsortymentuDlaPodmiotu Podstawowy
         {
             get
@@ -250,7 +253,12 @@ namespace InsERT.Moria.Asortymenty
                     return asortyment.PodstawowyDostawca;
                 return dostawcy.Count == 1 ? dostawcy[0] : null;
             }
-            set { asortyment.PodstawowyDostawca = value; }
+            set
+            {
+                if (value?.Rola == DaneAsortymentuDlaPodmiotu.RolaProducent)
+                    value.Rola = DaneAsortymentuDlaPodmiotu.RolaProducentIDostawca;
+                asortyment.PodstawowyDostawca = value;
+            }
         }
 
         /// <summary>Adds the partner as a supplier; a producer entry of the same partner becomes both.</summary>

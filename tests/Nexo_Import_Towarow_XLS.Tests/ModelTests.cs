@@ -113,8 +113,9 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Assert.Single(U.Baza.Zbior<Model>());
             Assert.Null(Jest<Asortyment>(x => x.Symbol == "KOSZ-L").Model);
 
-            var (_, w) = Model(Aktualizacja, ("Model-Symbol", "M1"), ("Model-UstawWariant", "KOSZ-L"), ("Model-CechaWariantu", "Rozmiar"));
-            Assert.True(w.Bledy?.Contains("Rozmiar") == true, "Bez komunikatu o złym formacie \"Rozmiar\"; błędy: " + w.Bledy);
+            // "Właściwość:Cecha" without the property's name is refused with its message.
+            var (_, w) = Model(Aktualizacja, ("Model-Symbol", "M1"), ("Model-UstawWariant", "KOSZ-L"), ("Model-CechaWariantu", ":Czerwony"));
+            Assert.Contains("Błąd podczas przypisywania właściwości :Czerwony", w.Bledy);
         }
     }
 }
