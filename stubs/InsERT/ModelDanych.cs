@@ -134,8 +134,6 @@ namespace InsERT.Moria.ModelDanych
         public string Symbol { get; set; }
         public string Nazwa { get; set; }
 
-        public bool CzyTowar() => Symbol == "TW";
-        public bool CzyUsluga() => Symbol == "US";
         public bool CzyOpakowanie() => Symbol == "OP";
         public bool CzyKomplet() => Symbol == "KPL";
     }
@@ -227,7 +225,6 @@ namespace InsERT.Moria.ModelDanych
     {
         public string Symbol { get; set; }
         public string Nazwa { get; set; }
-        public decimal Stawka { get; set; }
     }
 
     public class Waluta : Encja

@@ -47,9 +47,9 @@ namespace InsERT.Mox.ObiektyBiznesowe
             Dodaj(new JednostkaMiary { Symbol = "kg", Nazwa = "kilogram", Precyzja = 3 });
 
             StawkaVat stawka23 = null;
-            foreach (var (symbol, stawka) in new[] { ("23", 23m), ("8", 8m), ("5", 5m), ("0", 0m), ("zw", 0m) })
+            foreach (string symbol in new[] { "23", "8", "5", "0", "zw" })
             {
-                var s = Dodaj(new StawkaVat { Symbol = symbol, Nazwa = symbol == "zw" ? "zw" : symbol + "%", Stawka = stawka });
+                var s = Dodaj(new StawkaVat { Symbol = symbol, Nazwa = symbol == "zw" ? "zw" : symbol + "%" });
                 stawka23 ??= s;
             }
 

@@ -149,7 +149,6 @@ namespace InsERT.Mox.ObiektyBiznesowe
         ZrodloDanych<T> Dane { get; }
         TObiekt Utworz();
         TObiekt Znajdz(T dane);
-        TObiekt Znajdz(int id);
         /// <summary>By the manager's key (a symbol or a name, without regard to case); null when there is none.</summary>
         TObiekt Znajdz(string klucz);
     }
@@ -178,11 +177,6 @@ namespace InsERT.Mox.ObiektyBiznesowe
         public TObiekt Znajdz(T dane)
         {
             return dane == null ? null : obiekt(baza, dane);
-        }
-
-        public TObiekt Znajdz(int id)
-        {
-            return Znajdz(baza.Zbior<T>().FirstOrDefault(e => e.Id == id));
         }
 
         public TObiekt Znajdz(string wartosc)
@@ -257,7 +251,6 @@ namespace InsERT.Moria.Sfera
         }
 
         public Baza Baza { get; }
-        public string ZalogowanyOperator { get; private set; }
 
         public InsERT.Moria.BibliotekaZalacznikow.IBibliotekaZalacznikow BibliotekaZalacznikow()
         {
@@ -281,12 +274,10 @@ namespace InsERT.Moria.Sfera
             return Baza.Operatorzy.Any(o => o.Key == login && o.Value == (haslo ?? ""));
         }
 
+        /// <summary>The operator logs in with the password that SprawdzHaslo accepts.</summary>
         public bool ZalogujOperatora(string login, string haslo)
         {
-            if (!SprawdzHaslo(login, haslo))
-                return false;
-            ZalogowanyOperator = login;
-            return true;
+            return SprawdzHaslo(login, haslo);
         }
 
         /// <summary>An unopened connection built from the connection data.</summary>
@@ -306,14 +297,8 @@ namespace InsERT.Moria.Sfera
             return new SqlConnection(budowniczy.ConnectionString);
         }
 
-        public void Zamknij()
-        {
-            ZalogowanyOperator = null;
-        }
-
         public void Dispose()
         {
-            Zamknij();
         }
     }
 }
