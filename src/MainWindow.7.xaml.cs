@@ -419,9 +419,11 @@ namespace Nexo_Import_Towarow_XLS
             }
 
             // UI_Zaladowano is set only after the settings are loaded into the controls. Handlers
-            // that check it are then not triggered by the loading itself.
+            // that check it are then not triggered by the loading itself, so the web-address mode
+            // read from the settings is applied to the path box and button here.
             UI_WczytajUstawienia();
             UI_Zaladowano = true;
+            if (radioAdresWww.IsChecked == true) radioAdresWww_Checked(null, null);
             InicjalizujMenadzerProfili();
         }
 

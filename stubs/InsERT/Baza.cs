@@ -45,6 +45,11 @@ namespace InsERT.Mox.ObiektyBiznesowe
             }
         }
 
+        public bool CzyZapisana(Encja encja)
+        {
+            return encja.Id != 0 && Zbior(encja.GetType()).Contains(encja);
+        }
+
         public void Usun(Encja encja)
         {
             Zbior(encja.GetType()).Remove(encja);

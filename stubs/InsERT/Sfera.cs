@@ -2,7 +2,8 @@
 // program that can't be had here. A connection is an in-memory database (Baza) that starts with
 // what every database holds (see Baza.Wypelnij); managers give IQueryable views of what was stored,
 // business objects store their entity on Zapisz() and refuse it, with the reasons in Bledy, when a
-// value that the program treats as required is missing.
+// value that the program treats as required is missing. A business object works on the stored
+// entity itself; a refused save or WycofajZmiany takes it back to what was read or last saved.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,10 +43,14 @@ namespace InsERT.Mox.ObiektyBiznesowe
         protected readonly Baza baza;
         protected readonly List<string> bledy = new List<string>();
 
+        private Migawka migawka;
+
         public ObiektBiznesowy(Baza baza, T dane)
         {
             this.baza = baza;
             Dane = dane;
+            if (dane.Id != 0)
+                migawka = new Migawka(baza, dane);
         }
 
         public T Dane { get; }
@@ -56,9 +61,13 @@ namespace InsERT.Mox.ObiektyBiznesowe
             bledy.Clear();
             Sprawdz();
             if (bledy.Count > 0)
+            {
+                migawka?.Przywroc();
                 return false;
+            }
             PrzedZapisem();
             baza.Zapisz(Dane);
+            migawka = new Migawka(baza, Dane);
             return true;
         }
 
@@ -77,12 +86,10 @@ namespace InsERT.Mox.ObiektyBiznesowe
             return true;
         }
 
-        /// <summary>
-        /// The stand-in keeps entities by reference, so there are no stored values to go back to:
-        /// changes that were not saved stay on the entity.
-        /// </summary>
+        /// <summary>Goes back to what was read or last saved; a new entity is left as it is.</summary>
         public void WycofajZmiany()
         {
+            migawka?.Przywroc();
         }
 
         /// <summary>Adds to bledy what keeps the entity from being stored.</summary>
