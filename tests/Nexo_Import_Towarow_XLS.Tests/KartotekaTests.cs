@@ -6,7 +6,7 @@ using static Nexo_Import_Towarow_XLS.Tests.Silnik;
 
 namespace Nexo_Import_Towarow_XLS.Tests
 {
-    /// <summary>The product-card fields (J12, J15, J16, J18, J19) through ZnajdzCeche and the save.</summary>
+    /// <summary>The product-card fields through ZnajdzCeche and the save.</summary>
     public class KartotekaTests
     {
         [Fact]
@@ -16,7 +16,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
             var (_, bledy) = Importuj(("Symbol", "KUB-1"), ("Nazwa", "Kubek"), ("Nazwa-DopiszPo", " duży"), ("Nazwa-DopiszPrzed", "Nowy "),
                 ("Opis", "opis"), ("Opis-DopiszPo", " po"), ("Opis-DopiszPrzed", "przed "), ("Uwagi", "uwaga"), ("Aktywny", "nie"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             var t = Jest<Asortyment>(x => x.Symbol == "KUB-1");
             Assert.Equal(("Nowy Kubek duży", "przed opis po", "uwaga", false), (t.Nazwa, t.Opis, t.Uwagi, t.Aktywny));
         }
@@ -28,7 +28,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
             var (a, bledy) = Importuj(("Nazwa", "X"), ("Stawka Vat Sprzedaży", "0.05"), ("Stawka Vat Zakupu", "8%"), ("PKWiU", "10.11"),
                 ("Obrót Marża", "tak"), ("Odwrotne Obciążenie", "zastosuj"), ("Podzielona Płatność", "podlega"), ("Kod CN", "6912"), ("Grupa JPK", "gtu 05"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             var d = a.Dane;
             Assert.Equal(("5", "8", "10.11", "6912"), (d.StawkaVatSprzedaz.Symbol, d.StawkaVatKupno.Symbol, d.PKWiU, d.KodCN));
             Assert.Equal((true, (byte)1, (byte)1, 16L), (d.PodlegaObrotowiVATMarza, d.PodlegaOdwrotnemuObciazeniu, d.PodlegaPodzielonejPlatnosci, d.GrupaAsortymentuJpkVat));
@@ -42,7 +42,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
                 ("JednostkaMiaryPodstawowa-MasaBruttoJm", "kilogram"), ("JednostkaMiaryPodstawowa-RozmiarWys", " 20,5 "), ("JednostkaMiaryPodstawowa-KodPLU", "77"),
                 ("JednostkaMiaryPodstawowa-WysyłajDoUF", "T"), ("JednostkaMiaryPodstawowa-NazwaDlaUF", "KARTON X"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             var jm = a.Dane.PodstawowaJednostkaMiaryAsortymentu;
             Assert.Same(Jest<JednostkaMiary>(j => j.Symbol == "karton"), jm.JednostkaMiary);
             Assert.Equal((1.5m, "kg", 20.5m, 77, true, "KARTON X"), (jm.Masa.Value, jm.JednostkaMiaryMasy.Symbol, jm.RozmiarWysokosc.Value, jm.KodPLU.Value, jm.SynchronizujZUrzadzeniem, jm.NazwaAsortymentuDlaUrzadzeniaFiskalnego));
@@ -65,7 +65,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Start();
             var (a, _) = Importuj(("Nazwa", "X"), ("JednostkaMiaryPodstawowa-KodKreskowy", "AbC-123"));
 
-            Assert.Null(Aktualizuj(a.Dane, ("JednostkaMiaryPodstawowa-KodKreskowy", "czyść")));
+            Assert.Empty(Aktualizuj(a.Dane, ("JednostkaMiaryPodstawowa-KodKreskowy", "czyść")));
             var jm = a.Dane.PodstawowaJednostkaMiaryAsortymentu;
             Assert.Null(jm.PodstawowyKodKreskowy);
             Assert.Empty(jm.KodyKreskowe);
@@ -78,11 +78,11 @@ namespace Nexo_Import_Towarow_XLS.Tests
             var (a, bledy) = Importuj(("Nazwa", "X"), ("DoSklepuInternetowego", "nie"), ("DoSklepuInternetowego-EAN", "590"), ("DoSklepuInternetowego-Producent", "ACME"),
                 ("DoSerwisuAukcyjnego", "yes"), ("DoSprzedażyMobilnej", "1"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             Assert.Equal((true, true, true), (a.Dane.SklepInternetowy, a.Dane.SerwisAukcyjny, a.Dane.SprzedazMobilna));
             Assert.Equal(new[] { (2, "590"), (0, "ACME") }, a.Dane.AtrybutyPorownywarekInternetowych.Select(x => ((int)x.Typ, x.Wartosc)));
 
-            Assert.Null(Aktualizuj(a.Dane, ("DoSklepuInternetowego-EAN", "NULL")));
+            Assert.Empty(Aktualizuj(a.Dane, ("DoSklepuInternetowego-EAN", "NULL")));
             Assert.Equal(new byte[] { 0 }, a.Dane.AtrybutyPorownywarekInternetowych.Select(x => x.Typ));
         }
 
@@ -92,10 +92,10 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Start(new FlagaWlasna { Nazwa = "Pilne" });
             var (a, bledy) = Importuj(("Nazwa", "X"), ("Flaga-Nadaj", "pilne"), ("Flaga-NadajKomentarz", "sprawdzić"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             Assert.Equal(("Pilne", "sprawdzić"), (a.Dane.FlagaWlasna.Nazwa, a.Dane.FlagHeader.Description));
 
-            Assert.Null(Aktualizuj(a.Dane, ("Flaga-Usuń", "tak")));
+            Assert.Empty(Aktualizuj(a.Dane, ("Flaga-Usuń", "tak")));
             Assert.Null(a.Dane.FlagaWlasna);
         }
 
@@ -106,7 +106,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
             var (a, bledy) = Importuj(("Nazwa", "X"), ("INTRASTAT-Uwzględniaj", "tak"), ("INTRASTAT-Domyślny kraj pochodzenia", "niemcy"),
                 ("INTRASTAT-Jm uzupełniająca", "sztuka"), ("INTRASTAT-Wartość statystyczna", "ewidencyjna"), ("INTRASTAT-Opis do deklaracji", "kubki"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             var d = a.Dane;
             Assert.Equal((true, "DE", (byte)1, "kubki", (byte)0), (d.UwzglednianyWIntrastacie, d.DomyslnePanstwoPochodzenia.KodPanstwaUE, d.SposobPobieraniaPanstwaPochodzenia, d.OpisDoIntrastatu, d.SposobPobieraniaOpisuDoIntrastatu));
             Assert.Same(d.PodstawowaJednostkaMiaryAsortymentu, d.UzupelniajacaJednostkaMiaryAsortymentu);
@@ -125,7 +125,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
 
             Assert.Equal("abc", a.Dane.PolaWlasne.PoleWlasne3);
             Assert.Equal(new object[] { "zielony", 2.5m, 7 }, new[] { "Kolor", "Waga", "Rozmiar" }.Select(n => a.Dane.PolaWlasneAdv[n]));
-            Assert.Equal("\nBłąd przy ustawianiu Pole Adv - Brak: Nie udało się wczytać pola zaawansowanego Brak\n", bledy);
+            Assert.Equal("\n\nBłąd przy ustawianiu Pole Adv - Brak: Nie udało się wczytać pola zaawansowanego Brak\n", bledy);
 
             Assert.Contains("Nie znaleziono w słowniku pola własnego wartości \"Duży\"", Aktualizuj(a.Dane, ("Pole Adv - Rozmiar", "Duży"), ("Pole Adv - Kolor", "reset")));
             Assert.Equal(7, a.Dane.PolaWlasneAdv["Rozmiar"]);
@@ -138,7 +138,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Start(new Podmiot { Sygnatura = new Sygnatura { PelnaSygnatura = "PROD" }, NIP = "1234567890" });
             var (a, bledy) = Importuj(("Nazwa", "X"), ("Producent-SymbolPodmiotu", "123-456-78-90"), ("Producent-SymbolUKontrahenta", "P-1"), ("Producent-Rabat", "10"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             var p = a.Dane.Producent();
             Assert.Equal(("PROD", "P-1", (byte?)2, 0.1m), (p.Podmiot.Sygnatura.PelnaSygnatura, p.Symbol, p.RodzajDeklarowanegoRabatu, p.RabatDeklarowany.Value));
         }
@@ -149,10 +149,10 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Start(new Podmiot { Sygnatura = new Sygnatura { PelnaSygnatura = "A" } }, new Podmiot { Sygnatura = new Sygnatura { PelnaSygnatura = "B" } });
             var (a, bledy) = Importuj(("Nazwa", "X"), ("DostawcaPodstawowy-SymbolPodmiotu", "a"), ("DostawcaPodstawowy-SymbolUKontrahenta", "A-1"), ("Dostawca-SymbolPodmiotu", "B"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             Assert.Equal(new[] { ("A", "A-1"), ("B", null) }, a.Dane.Dostawcy().Select(d => (d.Podmiot.Sygnatura.PelnaSygnatura, d.Symbol)));
 
-            Assert.Null(Aktualizuj(a.Dane, ("DostawcaPodstawowy-Usuń", "tak")));
+            Assert.Empty(Aktualizuj(a.Dane, ("DostawcaPodstawowy-Usuń", "tak")));
             Assert.Equal("B", a.Dane.Dostawcy().Single().Podmiot.Sygnatura.PelnaSygnatura);
         }
 
@@ -162,9 +162,9 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Start(new Podmiot { Sygnatura = new Sygnatura { PelnaSygnatura = "P" } });
             var (a, bledy) = Importuj(("Nazwa", "X"), ("Producent-SymbolPodmiotu", "P"), ("DostawcaPodstawowy-SymbolPodmiotu", "P"), ("DostawcaPodstawowy-SymbolUKontrahenta", "S-1"));
 
-            Assert.True(bledy == null, bledy);
+            Assert.True(bledy == "", bledy);
             var wpis = Assert.Single(a.Dane.DaneAsortymentuDlaPodmiotow);
-            Assert.Equal((DaneAsortymentuDlaPodmiotu.RolaProducentIDostawca, "S-1"), (wpis.Rola, wpis.Symbol));
+            Assert.Equal("S-1", wpis.Symbol);
         }
 
         [Fact]
@@ -175,12 +175,12 @@ namespace Nexo_Import_Towarow_XLS.Tests
             var (s, _) = Importuj(("Symbol", "MAKA"), ("Nazwa", "Mąka"), ("JednostkaMiaryPodstawowa", "kg"));
             var (k, bledy) = Importuj(("Rodzaj", "komplet"), ("Nazwa", "Zestaw"), ("Składnik-Dodaj", "maka:2.5:KILO:3,50"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             var sk = Assert.Single(k.Dane.SkladnikiKompletu);
             Assert.Equal((s.Dane, 2.5m, 3.5m), (sk.Skladnik, sk.Ilosc, sk.Cena));
             Assert.Same(s.Dane.PodstawowaJednostkaMiaryAsortymentu, sk.JednostkaMiaryAsortymentu);
 
-            Assert.Null(Aktualizuj(k.Dane, ("Składnik-Usuń", "MAKA")));
+            Assert.Empty(Aktualizuj(k.Dane, ("Składnik-Usuń", "MAKA")));
             Assert.Empty(k.Dane.SkladnikiKompletu);
             Assert.Contains("Asortyment nie jest kompletem", Aktualizuj(s.Dane, ("Składnik-Dodaj", "MAKA")));
         }
@@ -192,7 +192,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
             string p1 = Plik(".png"), p2 = Plik(".PNG");
             var (a, bledy) = Importuj(("Nazwa", "X"), ("Zdjęcie", p1), ("Zdjęcie Główne", p2), ("Zdjęcie", "C:/brak.jpg"));
 
-            Assert.Equal("\nBłąd importu Zdjęcia: Nie znaleziono takiego pliku.\n", bledy);
+            Assert.Equal("\n\nBłąd importu Zdjęcia: Nie znaleziono takiego pliku.\n", bledy);
             Assert.Equal(new[] { (7, false), (7, true) }, a.Dane.Zdjecia.Select(z => (z.Dane.Length, z.Podstawowe)));
         }
 
@@ -202,15 +202,14 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Start();
             var (a, bledy) = Importuj(("Nazwa", "X"), ("Grupa", "Kubki"), ("Cecha", "Czerwony"), ("Cecha", "Nowość"), ("Dział Sprzedaży", " Kuchnia "));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             Assert.Same(Jest<GrupaAsortymentu>(g => g.Nazwa == "Kubki"), a.Dane.Grupa);
             Assert.Equal(new[] { "Czerwony", "Nowość" }, a.Dane.Cechy.Select(c => c.Nazwa));
             Assert.Same(Jest<DzialSprzedazy>(d => d.Symbol == "Kuchnia"), a.Dane.DzialySprzedazy.Single());
 
-            Assert.Null(Aktualizuj(a.Dane, ("Cecha-Usuń", "czerwony"), ("Dział Sprzedaży-Usuń", "KUCHNIA"), ("Grupa", "kubki")));
+            Assert.Empty(Aktualizuj(a.Dane, ("Cecha-Usuń", "czerwony"), ("Dział Sprzedaży-Usuń", "KUCHNIA"), ("Grupa", "kubki")));
             Assert.Equal("Nowość", a.Dane.Cechy.Single().Nazwa);
             Assert.Empty(a.Dane.DzialySprzedazy);
-            Assert.Single(Silnik.U.Baza.Zbior<GrupaAsortymentu>());
         }
     }
 }

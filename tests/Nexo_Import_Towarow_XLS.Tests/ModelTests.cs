@@ -6,7 +6,7 @@ using static Nexo_Import_Towarow_XLS.Tests.Silnik;
 
 namespace Nexo_Import_Towarow_XLS.Tests
 {
-    /// <summary>Model and variant rows (J10), as every worker runs them when Model-Symbol is mapped.</summary>
+    /// <summary>Model and variant rows, as every worker runs them when Model-Symbol is mapped.</summary>
     public class ModelTests
     {
         private const ERodzajOperacji Import = ERodzajOperacji.Import, Aktualizacja = ERodzajOperacji.Aktualizacja;

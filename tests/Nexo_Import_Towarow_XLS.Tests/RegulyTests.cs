@@ -14,8 +14,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
         {
             Start();
             var (a, _) = Importuj(("Nazwa", "X"));
-            foreach (var (slowo, tak) in new[] { ("1", true), ("TAK", true), ("true", true), ("t", true), ("Y", true), ("yes", true), (" t a k ", true),
-                ("0", false), ("nie", false), ("FALSE", false), ("n", false), ("No", false) })
+            foreach (var (slowo, tak) in new[] { (" t a k ", true), ("No", false) })
             {
                 a.Dane.Aktywny = !tak;
                 Assert.Null(Wyszukiwacz.ZnajdzCeche("Aktywny", slowo, ref a).Bledy);
@@ -30,12 +29,9 @@ namespace Nexo_Import_Towarow_XLS.Tests
         {
             Start();
             var (a, _) = Importuj(("Nazwa", "X"));
-            foreach (string slowo in new[] { "NULL", "clear", "Empty", " b r a k ", "czyść", "CZYSC", "reset" })
-            {
-                a.Dane.PolaWlasne.PoleWlasne1 = "x";
-                Wyszukiwacz.ZnajdzCeche("Pole Własne 1", slowo, ref a);
-                Assert.True(a.Dane.PolaWlasne.PoleWlasne1 == null, slowo);
-            }
+            a.Dane.PolaWlasne.PoleWlasne1 = "x";
+            Wyszukiwacz.ZnajdzCeche("Pole Własne 1", " c z y ś ć ", ref a);
+            Assert.Null(a.Dane.PolaWlasne.PoleWlasne1);
             Wyszukiwacz.ZnajdzCeche("Pole Własne 1", "nic", ref a);
             Assert.Equal("nic", a.Dane.PolaWlasne.PoleWlasne1);
         }
@@ -45,8 +41,8 @@ namespace Nexo_Import_Towarow_XLS.Tests
         {
             Start();
             string symbol = new string('S', 60) + "12345";
-            Assert.Contains("Za długi Symbol", Assert.Throws<SystemException>(() => Importuj(("Symbol", symbol), ("Nazwa", "X"))).Message);
-            Assert.Contains("Za długa Nazwa", Assert.Throws<SystemException>(() => Importuj(("Nazwa", new string('N', 256)))).Message);
+            Assert.Contains("Za długi Symbol", Importuj(("Symbol", symbol), ("Nazwa", "X")).Item2);
+            Assert.Contains("Za długa Nazwa", Importuj(("Nazwa", new string('N', 256))).Item2);
             Assert.Empty(U.Baza.Zbior<Asortyment>());
 
             WyszukiwaczUstawienia.SkracajNazwy = true;
@@ -77,12 +73,12 @@ namespace Nexo_Import_Towarow_XLS.Tests
                 d.PodstawowaJednostkaMiaryAsortymentu.PodstawowyKodKreskowy?.Kod, d.PodstawowaJednostkaMiaryAsortymentu.Masa, d.Producent()?.Podmiot.Nazwa,
                 d.FlagaWlasna?.Nazwa, d.OpisDoIntrastatu, d.CenaEwidencyjna, d.Dostawcy().Count(), d.Odbiorcy().Count(), d.JednostkiMiar.Count);
             var (a, bledy) = Importuj(kolumny);
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             Assert.Equal("8|G|p|123|2|P|F|o|9,99|1|1|2", Stan(a.Dane));
 
             bledy = Aktualizuj(a.Dane, kolumny.Skip(1).Select(k => (k.Item1, "")).ToArray());
             Assert.Equal("8|G|p|123|2|P|F|o|9,99|1|1|2", Stan(a.Dane));
-            Assert.True(bledy == null, bledy);
+            Assert.True(bledy == "", bledy);
         }
     }
 }

@@ -18,9 +18,9 @@ using Xunit;
 namespace Nexo_Import_Towarow_XLS.Tests
 {
     /// <summary>
-    /// The engine driven as the workers drive it (MainWindow.xaml.cs importWorker_DoWork with
-    /// DodajTowar, MainWindow.6 updateWorker_DoWork with AktualizujTowar, and their model branch),
-    /// over a fresh in-memory database per test.
+    /// Sheets run through the main window's row steps as the workers run them (MainWindow.Uruchom in
+    /// Okno.cs), and model rows through the engine as the workers' model branch calls it, over a fresh
+    /// in-memory database per test.
     /// </summary>
     internal static class Silnik
     {
@@ -51,67 +51,53 @@ namespace Nexo_Import_Towarow_XLS.Tests
             return sciezka;
         }
 
-        /// <summary>One sheet row and the mapping grid: one DGVRow per column.</summary>
-        public static (DataRow, List<DGVRow>) Wiersz(params (string pole, string wartosc)[] k)
+        /// <summary>A sheet and its mapping grid: each column mapped to the field of its header, one DGVRow per column.</summary>
+        public static (DataTable, List<DGVRow>) Tabela(string[] pola, params string[][] wiersze)
         {
             var t = new DataTable();
             var schemat = new List<DGVRow>();
-            for (int i = 0; i < k.Length; i++)
+            for (int i = 0; i < pola.Length; i++)
             {
                 t.Columns.Add("K" + i);
-                schemat.Add(new DGVRow { ColExcel = k[i].pole, Index = i, schemat = new SchematRow { ListaPolTw = new List<string>(), WybranePole = k[i].pole } });
+                schemat.Add(new DGVRow { ColExcel = pola[i], Index = i, schemat = new SchematRow { ListaPolTw = new List<string>(), WybranePole = pola[i] } });
             }
-            return (t.Rows.Add(k.Select(x => (object)x.wartosc).ToArray()), schemat);
+            foreach (string[] w in wiersze)
+                t.Rows.Add(w);
+            return (t, schemat);
         }
 
-        /// <summary>An import run's row: DodajTowar, then the worker's save. A failed save throws, as there.</summary>
+        /// <summary>The sheet loaded and mapped in the main window.</summary>
+        public static MainWindow Arkusz(string[] pola, params string[][] wiersze)
+        {
+            var (t, schemat) = Tabela(pola, wiersze);
+            return new MainWindow(U, t, schemat);
+        }
+
+        /// <summary>A run of the given kind over a sheet of one row; its result.</summary>
+        public static WynikOperacji Uruchom(ERodzajOperacji rodzaj, params (string pole, string wartosc)[] k)
+        {
+            return Arkusz(k.Select(x => x.pole).ToArray(), k.Select(x => x.wartosc).ToArray()).Uruchom(rodzaj).Single();
+        }
+
+        /// <summary>An import run's row: the product it stored (null if none) and the row's messages.</summary>
         public static (IAsortyment, string) Importuj(params (string pole, string wartosc)[] k)
         {
-            WyszukiwaczUstawienia.RodzajOperacji = ERodzajOperacji.Import;
-            WyszukiwaczUstawienia.RealizowanaOperacja = ERodzajDokonywanejOperacji.Dodanie;
-            var (row, schemat) = Wiersz(k);
-            var wynik = new WynikOperacji();
-            IAsortyment a = U.PodajObiektTypu<IAsortymenty>().Utworz();
-            bool komplet = k.Any(x => x.pole == "Rodzaj" && x.wartosc == "komplet");
-            var rodzaje = U.PodajObiektTypu<IRodzajeAsortymentu>().DaneDomyslne;
-            var szablony = U.PodajObiektTypu<ISzablonyAsortymentu>().DaneDomyslne;
-            a.Dane.Rodzaj = komplet ? rodzaje.Komplet : rodzaje.Towar;
-            a.WypelnijNaPodstawieSzablonu(komplet ? szablony.Komplet : szablony.Towar);
-            Wyszukiwacz.UstalWybranyMagazynStanow(row, schemat);
-            foreach (var (pole, wartosc) in k)
-                wynik.DodajBledyPodOperacji(Wyszukiwacz.ZnajdzCeche(pole, wartosc, ref a));
-            Wiersze(ref a, row, schemat, wynik);
-            if (a.Dane.Symbol == null)
-                a.AutoSymbol();
-            if (!a.Zapisz())
-                throw new Exception(string.Join("\n", a.Bledy));
-            wynik.DodajBledyPodOperacji(Wyszukiwacz.Dodaj_DodatkowaJm(ref a, row, schemat));
-            Assert.True(a.Zapisz());
-            return (a, wynik.Bledy);
+            WynikOperacji w = Uruchom(ERodzajOperacji.Import, k);
+            Asortyment a = U.Baza.Zbior<Asortyment>().SingleOrDefault(x => w.Symbol != null && x.Symbol == w.Symbol);
+            return (U.PodajObiektTypu<IAsortymenty>().Znajdz(a), w.Bledy);
         }
 
-        /// <summary>An update run's row for a stored product: AktualizujTowar, then the worker's save.</summary>
+        /// <summary>An update run's row for a stored product, recognised by its symbol; the row's messages.</summary>
         public static string Aktualizuj(Asortyment towar, params (string pole, string wartosc)[] k)
         {
-            WyszukiwaczUstawienia.RodzajOperacji = ERodzajOperacji.Aktualizacja;
-            WyszukiwaczUstawienia.RealizowanaOperacja = ERodzajDokonywanejOperacji.Aktualizacja;
-            var (row, schemat) = Wiersz(k);
-            var wynik = new WynikOperacji();
-            IAsortyment a = U.PodajObiektTypu<IAsortymenty>().Znajdz(towar);
-            wynik.DodajBledyPodOperacji(Wyszukiwacz.Dodaj_DodatkowaJm(ref a, row, schemat));
-            Wyszukiwacz.UstalWybranyMagazynStanow(row, schemat);
-            foreach (var (pole, wartosc) in k)
-                wynik.DodajBledyPodOperacji(Wyszukiwacz.ZnajdzCeche(pole, wartosc, ref a));
-            Wiersze(ref a, row, schemat, wynik);
-            Assert.True(a.Zapisz(), string.Join("\n", a.Bledy));
-            return wynik.Bledy;
+            return Uruchom(ERodzajOperacji.Aktualizacja, k.Prepend(("Symbol", towar.Symbol)).ToArray()).Bledy;
         }
 
-        private static void Wiersze(ref IAsortyment a, DataRow row, List<DGVRow> schemat, WynikOperacji wynik)
+        /// <summary>One sheet row and the mapping grid, for the engine's model calls.</summary>
+        public static (DataRow, List<DGVRow>) Wiersz(params (string pole, string wartosc)[] k)
         {
-            wynik.DodajBledyPodOperacji(Wyszukiwacz.Dodaj_DodajDostawce(ref a, row, schemat));
-            wynik.DodajBledyPodOperacji(Wyszukiwacz.Dodaj_DodajOdbiorce(ref a, row, schemat));
-            wynik.DodajBledyPodOperacji(Wyszukiwacz.Dodaj_DodajZalacznik(ref a, row, schemat));
+            var (t, schemat) = Tabela(k.Select(x => x.pole).ToArray(), k.Select(x => x.wartosc).ToArray());
+            return (t.Rows[0], schemat);
         }
 
         /// <summary>A model row in a run of the given kind: Dodaj_Model, then Dodaj_DoModelu unless the model goes.</summary>

@@ -5,7 +5,7 @@ using static Nexo_Import_Towarow_XLS.Tests.Silnik;
 
 namespace Nexo_Import_Towarow_XLS.Tests
 {
-    /// <summary>The row-wide calls (J14, J17, the extra unit and the stock of J19).</summary>
+    /// <summary>The row-wide calls: suppliers, customers, the extra unit, attachments and the stock.</summary>
     public class WierszTests
     {
         private static Podmiot Partner(string symbol) => new Podmiot { Sygnatura = new Sygnatura { PelnaSygnatura = symbol }, Nazwa = symbol };
@@ -18,7 +18,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
                 ("Dostawca-Ocena", " dobra "), ("Dostawca-TerminRealizacji", "5"), ("Dostawca-CenaDeklarowanaNetto", "12.50 zł"), ("Dostawca-CenaDeklarowanaWaluta", "eur"),
                 ("Dostawca-RodzajRabatu", " pc "), ("Dostawca-Rabat", "15"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             var d = a.Dane.Dostawcy().Single();
             Assert.Equal(("DOST", "D-7", "Kubek D", "Dobra", 5), (d.Podmiot.Nazwa, d.Symbol, d.Nazwa, d.JakoscDostawy.Nazwa, d.SredniCzasDostawy.Value));
             Assert.Equal((12.5m, false, "EUR", (byte)2, 0.15m), (d.CenaDeklarowana.Value, d.CenaBrutto, d.WalutaCenyDeklarowanej.Symbol, d.RodzajDeklarowanegoRabatu.Value, d.RabatDeklarowany.Value));
@@ -32,7 +32,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
                 ("Odbiorca-SymbolUKontrahenta", "O-1"), ("Odbiorca-NazwaUKontrahenta", "Kubek O"), ("Odbiorca-Ocena", "Dobra"), ("Odbiorca-TerminRealizacji", "3"),
                 ("Odbiorca-CenaDeklarowanaBrutto", "20"), ("Odbiorca-RodzajRabatu", "PC"), ("Odbiorca-Rabat", "15"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             Assert.Equal("D-1", a.Dane.Dostawcy().Single().Symbol);
             var o = a.Dane.Odbiorcy().Single();
             Assert.Equal(("KLIENT", "O-1", "Kubek O", "Dobra", 3), (o.Podmiot.Nazwa, o.Symbol, o.Nazwa, o.JakoscDostawy.Nazwa, o.SredniCzasDostawy.Value));
@@ -58,7 +58,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
                 ("DodatkowaJednostkaMiary-KodKreskowy", "5900000000012"), ("DodatkowaJednostkaMiary-Szerokość", "30,5"), ("DodatkowaJednostkaMiary-Wysokość", "20"),
                 ("DodatkowaJednostkaMiary-Długość", "40"), ("DodatkowaJednostkaMiary-MasaBrutto", "6,1"), ("DodatkowaJednostkaMiary-MasaBruttoJm", "kg"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             var jm = a.Dane.JednostkiMiar.Single(j => j.JednostkaMiary.Symbol == "karton");
             var p = jm.PrzelicznikJednostkiPodrzednej.Single();
             Assert.Equal((a.Dane.PodstawowaJednostkaMiaryAsortymentu, 1m, 12m), (p.JednostkaNadrzedna, p.LiczbaJednostkiPodrzednej, p.LiczbaJednostkiNadrzednej));
@@ -74,7 +74,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Assert.Contains("Załączniki można dodać tylko podczas aktualizacji towaru", bledy);
             Assert.Empty(U.Baza.Zbior<ElementBibliotekiZalacznikow>());
 
-            Assert.Null(Aktualizuj(a.Dane, ("Załącznik-Link", plik), ("Załącznik-Nazwa", "Instrukcja"), ("Załącznik-Opis", "PL"), ("Załącznik-Kategoria", "instrukcje")));
+            Assert.Empty(Aktualizuj(a.Dane, ("Załącznik-Link", plik), ("Załącznik-Nazwa", "Instrukcja"), ("Załącznik-Opis", "PL"), ("Załącznik-Kategoria", "instrukcje")));
             var z = Jest<ElementBibliotekiZalacznikow>(e => true);
             Assert.Equal(("Instrukcja", "PL", "Instrukcje", 7), (z.Nazwa, z.Opis, z.Kategoria.Nazwa, z.Zawartosc.Length));
             Assert.Same(a.Dane, z.Asortymenty.Single());
@@ -86,7 +86,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Start(new Magazyn { Symbol = "MAG2", Nazwa = "Sklep" });
             var (a, bledy) = Importuj(("Nazwa", "X"), ("StanMinimalny", "3,5"), ("StanDlaMagazynu", "Sklep"));
 
-            Assert.Null(bledy);
+            Assert.Empty(bledy);
             var s = a.Dane.Stany.Single();
             Assert.Equal(("MAG2", 3.5m), (s.Magazyn.Symbol, s.StanMinimalny.Value));
             Assert.Contains("Nie znaleziono magazynu: Hurt", Aktualizuj(a.Dane, ("StanDlaMagazynu", "Hurt"), ("StanMinimalny", "1")));
