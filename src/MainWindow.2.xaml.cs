@@ -229,9 +229,10 @@ namespace Nexo_Import_Towarow_XLS
                 WynikOperacji wynikOp = Wyszukiwacz.ZnajdzCeche(nazwaPola, wartosc, ref asor);
                 wynikOperacji.DodajBledyPodOperacji(wynikOp);
 
-                // When a field asks for the item to be removed, the remaining columns are skipped.
-                // Supplier, customer and attachment data are still added.
-                if (wynikOp.CzyUsunac) { break; }
+                // When a field asks for the item to be removed, the row's result carries the flag
+                // and the remaining columns are skipped. Supplier, customer and attachment data are
+                // still added.
+                if (wynikOp.CzyUsunac) { wynikOperacji.CzyUsunac = true; break; }
             }
 
             wynikOperacji.DodajBledyPodOperacji(Wyszukiwacz.Dodaj_DodajDostawce(ref asor, dTableRow, SchematImportu));

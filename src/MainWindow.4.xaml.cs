@@ -185,10 +185,10 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         try
                         {
-                            // The current culture is used here. An empty or invalid cell makes
-                            // TryParse set the quantity to 0. Only a note is appended, and the
-                            // import goes on.
-                            if (!Decimal.TryParse(dTableRow[i].ToString().Trim().Replace(".", ","), out materialSkladnikIlosc))
+                            // The current culture is used here. An empty cell skips parsing, so the
+                            // default stays; an invalid cell makes TryParse set the quantity to 0.
+                            // Only a note is appended, and the import goes on.
+                            if (dTableRow[i].ToString().Trim() != "" && !Decimal.TryParse(dTableRow[i].ToString().Trim().Replace(".", ","), out materialSkladnikIlosc))
                             {
                                 message += "Błądna wartość pola MateriałDo-Ilość - wartość nie jest liczbą";
                             }
@@ -202,9 +202,9 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         try
                         {
-                            // A failed parse sets the cost to 0. Because 0 passes the check below,
-                            // that zero is written as the material's cost.
-                            if (!Decimal.TryParse(dTableRow[i].ToString().Trim().Replace(".", ","), out materialSkladnikCena))
+                            // An empty cell is skipped. A failed parse sets the cost to 0. Because 0
+                            // passes the check below, that zero is written as the material's cost.
+                            if (dTableRow[i].ToString().Trim() != "" && !Decimal.TryParse(dTableRow[i].ToString().Trim().Replace(".", ","), out materialSkladnikCena))
                             {
                                 // This note stays in the returned text even if the service later
                                 // saves without errors.

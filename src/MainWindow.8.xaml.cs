@@ -179,7 +179,8 @@ namespace Nexo_Import_Towarow_XLS
                     arkuszeCombo.SelectedIndex = 0;
                 }
 
-                sheet1 = arkuszeCombo.Text;
+                // SelectedItem, not Text: SelectionChanged (which reloads) comes before Text is updated.
+                sheet1 = arkuszeCombo.SelectedItem.ToString();
 
                 #endregion
 

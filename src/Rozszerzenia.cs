@@ -5,7 +5,7 @@ namespace Nexo_Import_Towarow_XLS
     public static class Rozszerzenia
     {
         /// <summary>
-        /// The reasons of the failed saves, appended by WypiszBledy until a caller sets it to null.
+        /// The reasons of the last failed save, written by WypiszBledy.
         /// </summary>
         public static string bledy;
 
@@ -15,10 +15,11 @@ namespace Nexo_Import_Towarow_XLS
         }
 
         /// <summary>
-        /// Appends the reasons why the object was not saved, one line each.
+        /// Leaves in bledy the reasons why this object was not saved, one line each.
         /// </summary>
         public static void WypiszBledy(this IObiektBiznesowy obiekt)
         {
+            bledy = null;
             foreach (string blad in obiekt.Bledy)
                 bledy += blad + "\n";
         }

@@ -100,9 +100,9 @@ namespace Nexo_Import_Towarow_XLS
 
 				case "DostawcaPodstawowy-SymbolUKontrahenta":
 
-                    // With KluczWyszukiwania set to SymbolDostawcy, this column is never written
-                    // to the item.
-                    if (WyszukiwaczUstawienia.KluczWyszukiwania == EKluczWyszukiwania.SymbolDostawcy)
+                    // With KluczWyszukiwania set to SymbolDostawcy, this column is written only to a
+                    // new item; a stored one keeps the symbol it was found by.
+                    if (WyszukiwaczUstawienia.KluczWyszukiwania == EKluczWyszukiwania.SymbolDostawcy && asor.Dane.Id > 0)
 						break;
 					if (string.IsNullOrEmpty(wartosc))
 						break;

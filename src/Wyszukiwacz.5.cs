@@ -156,9 +156,9 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             dostawca = asor.Dostawcy.Dodaj(podmiot);
                         }
-                        // When products are searched by supplier symbol, the stored symbol is left
-                        // unchanged even if the sheet supplies one.
-                        if (!string.IsNullOrWhiteSpace(Dostawca_SymbolUKontrahenta) && WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy)
+                        // When products are searched by supplier symbol, a stored product's symbol is
+                        // left unchanged even if the sheet supplies one; a new product gets it.
+                        if (!string.IsNullOrWhiteSpace(Dostawca_SymbolUKontrahenta) && (WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy || asor.Dane.Id <= 0))
                         {
                             dostawca.Symbol = Dostawca_SymbolUKontrahenta;
                         }
@@ -433,8 +433,9 @@ namespace Nexo_Import_Towarow_XLS
                             odbiorca = asor.Odbiorcy.Dodaj(podmiot);
                         }
                         // The same search-key rule as for suppliers applies here: with
-                        // EKluczWyszukiwania.SymbolDostawcy the customer symbol is left unchanged.
-                        if (!string.IsNullOrWhiteSpace(Odbiorca_SymbolUKontrahenta) && WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy)
+                        // EKluczWyszukiwania.SymbolDostawcy a stored product's customer symbol is left
+                        // unchanged.
+                        if (!string.IsNullOrWhiteSpace(Odbiorca_SymbolUKontrahenta) && (WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy || asor.Dane.Id <= 0))
                         {
                             odbiorca.Symbol = Odbiorca_SymbolUKontrahenta;
                         }

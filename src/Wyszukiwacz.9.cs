@@ -26,7 +26,7 @@ namespace Nexo_Import_Towarow_XLS
             string dodatkowaJednostkaMiaryNazwa = "";
             string dodJmKK = "";
             string doJm = "";
-            bool syncUF = false;
+            bool? syncUF = null;
             string nazwaUF = "";
             int PLU = -1;
             decimal? MasaBrutto = null;
@@ -280,9 +280,11 @@ namespace Nexo_Import_Towarow_XLS
                         else
                             jmAsortymentu.OpakowanieZwrotne = szukany_opakowZwrotne;
                     }
-                    // Always assigned. A missing or invalid column resets an existing flag to
-                    // false.
-                    jmAsortymentu.SynchronizujZUrzadzeniem = syncUF;
+                    // Assigned only when the column gave a value, like the unit's other values.
+                    if (syncUF.HasValue)
+                    {
+                        jmAsortymentu.SynchronizujZUrzadzeniem = syncUF.Value;
+                    }
                     if (nazwaUF != "")
                     {
                         jmAsortymentu.NazwaAsortymentuDlaUrzadzeniaFiskalnego = nazwaUF;

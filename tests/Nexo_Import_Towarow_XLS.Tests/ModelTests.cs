@@ -40,6 +40,17 @@ namespace Nexo_Import_Towarow_XLS.Tests
         }
 
         [Fact]
+        public void Model_TenSamSymbolWKolejnychWierszach_BladWierszaBezBledowPoprzednich()
+        {
+            Start();
+            var bledy = Enumerable.Range(0, 3).Select(_ => Model(Import, ("Model-Symbol", "MOD-KOS"), ("Model-Nazwa", "Koszulka")).Item1.Bledy).ToList();
+
+            Assert.Null(bledy[0]);
+            Assert.Equal(bledy[1], bledy[2]);
+            Assert.Single(bledy[2].Split('\n'), l => l.Contains("Model o symbolu MOD-KOS już istnieje."));
+        }
+
+        [Fact]
         public void Model_DodajWlasciwosc()
         {
             var model = ModelZWariantami();

@@ -61,5 +61,43 @@ namespace Nexo_Import_Towarow_XLS.Tests
             (_, bledy) = Importuj(("Symbol", "KLUCZ"), ("Nazwa", "Klucz"), ("zKompletu", "MONTAZ"), ("MateriałDo", "ZESTAW"));
             Assert.Equal("Błąd podczas próby dodawania do kompletu: Asortyment \"MONTAZ\" nie jest kompletemBłąd podczas próby dodawania materiału do usługi: Asortyment \"ZESTAW\" nie jest usługą", bledy);
         }
+
+        [Fact]
+        public void UsunTowar_WAktualizacji_UsuwaZapisany()
+        {
+            Start();
+            Importuj(("Symbol", "TAL-01"), ("Nazwa", "Talerz"));
+            var w = Arkusz(new[] { "Symbol", "Usuń Towar" }, new[] { "TAL-01", "tak" }).Uruchom(ERodzajOperacji.Aktualizacja).Single();
+
+            Assert.Equal(EStatusOperacji.Usunieto, w.Status);
+            Assert.Empty(U.Baza.Zbior<Asortyment>());
+        }
+
+        [Fact]
+        public void KluczSymbolDostawcy_NowyDostajeSymbole_DrugiPrzebiegGoZnajduje()
+        {
+            Start(Partner("HURT-01"), Partner("HURT-02"));
+            WyszukiwaczUstawienia.KluczWyszukiwania = EKluczWyszukiwania.SymbolDostawcy;
+            string[] pola = { "Symbol", "Nazwa", "DostawcaPodstawowy-SymbolPodmiotu", "DostawcaPodstawowy-SymbolUKontrahenta", "Dostawca-SymbolPodmiotu",
+                "Dostawca-SymbolUKontrahenta", "Odbiorca-SymbolPodmiotu", "Odbiorca-SymbolUKontrahenta" };
+            string[] wiersz = { "TAC-01", "Taca", "HURT-01", "H-TAC", "HURT-02", "H2-TAC", "HURT-01", "O-TAC" };
+
+            Assert.Equal(EStatusOperacji.Dodano, Arkusz(pola, wiersz).Uruchom(ERodzajOperacji.AktualizacjaIImport).Single().Status);
+            Assert.Equal(new[] { "H-TAC", "H2-TAC", "O-TAC" }, Jest<Asortyment>(a => a.Symbol == "TAC-01").DaneAsortymentuDlaPodmiotow.Select(d => d.Symbol));
+            var w = Arkusz(pola, wiersz).Uruchom(ERodzajOperacji.AktualizacjaIImport).Single();
+            Assert.Equal((EStatusOperacji.Zaktualizowano, ""), (w.Status, w.Bledy));
+        }
+
+        [Fact]
+        public void JakoMaterial_PusteKomorki_BezBledu_IloscJeden()
+        {
+            Start();
+            Importuj(("Symbol", "MONTAZ"), ("Nazwa", "Montaż"), ("Rodzaj", "usługa"));
+            var wyniki = Arkusz(new[] { "Nazwa", "MateriałDo", "MateriałDo-Ilość", "MateriałDo-Koszt" }, new[] { "Śruba", "MONTAZ", "", "" }, new[] { "Nakrętka", "", "", "" })
+                .Uruchom(ERodzajOperacji.Import);
+
+            Assert.Equal(new[] { "", "" }, wyniki.Select(w => w.Bledy));
+            Assert.Equal(1m, Jest<Asortyment>(x => x.Symbol == "MONTAZ").Materialy.Single().Ilosc);
+        }
     }
 }

@@ -42,6 +42,8 @@ namespace Nexo_Import_Towarow_XLS.Tests
             return U;
         }
 
+        public static Podmiot Partner(string symbol) => new Podmiot { Sygnatura = new Sygnatura { PelnaSygnatura = symbol }, Nazwa = symbol };
+
         public static T Jest<T>(Func<T, bool> warunek) where T : Encja => U.Baza.Zbior<T>().Single(warunek);
 
         public static string Plik(string rozszerzenie)

@@ -8,8 +8,6 @@ namespace Nexo_Import_Towarow_XLS.Tests
     /// <summary>The row-wide calls: suppliers, customers, the extra unit, attachments and the stock.</summary>
     public class WierszTests
     {
-        private static Podmiot Partner(string symbol) => new Podmiot { Sygnatura = new Sygnatura { PelnaSygnatura = symbol }, Nazwa = symbol };
-
         [Fact]
         public void Dostawca_ZeWszystkimiPolami()
         {
@@ -63,6 +61,17 @@ namespace Nexo_Import_Towarow_XLS.Tests
             var p = jm.PrzelicznikJednostkiPodrzednej.Single();
             Assert.Equal((a.Dane.PodstawowaJednostkaMiaryAsortymentu, 1m, 12m), (p.JednostkaNadrzedna, p.LiczbaJednostkiPodrzednej, p.LiczbaJednostkiNadrzednej));
             Assert.Equal(("5900000000012", 30.5m, 20m, 40m, 6.1m, "kg"), (jm.PodstawowyKodKreskowy.Kod, jm.RozmiarSzerokosc.Value, jm.RozmiarWysokosc.Value, jm.RozmiarDlugosc.Value, jm.Masa.Value, jm.JednostkaMiaryMasy.Symbol));
+        }
+
+        [Fact]
+        public void DodatkowaJednostka_AktualizacjaBezKolumnyUF_ZostawiaFlage()
+        {
+            Start();
+            var karton = new[] { ("DodatkowaJednostkaMiary", "karton"), ("DodatkowaJednostkaMiary-DoJednostki", "szt"), ("DodatkowaJednostkaMiary-Przelicznik", "24") };
+            var (a, _) = Importuj(karton.Prepend(("Nazwa", "Kubek")).Append(("DodatkowaJednostkaMiary-WysyłajDoUF", "tak")).ToArray());
+
+            Assert.Empty(Aktualizuj(a.Dane, karton));
+            Assert.True(a.Dane.JednostkiMiar.Single(j => j.JednostkaMiary.Symbol == "karton").SynchronizujZUrzadzeniem);
         }
 
         [Fact]
