@@ -122,6 +122,12 @@ namespace Nexo_Import_Towarow_XLS
             UpdateCommand();
         }
 
+        /// <summary>
+        /// "-enc" only encodes the passwords in Base64, which anyone can decode, so the user is
+        /// warned about them as about plain text.
+        /// </summary>
+        private const string OstrzezenieBase64 = "\n\nOSTRZEŻENIE: Hasła są tylko zakodowane w Base64, a nie zaszyfrowane – każdy, kto zobaczy polecenie, może je odczytać!";
+
         private string Encrypt(string plainText)
         {
             if (string.IsNullOrEmpty(plainText)) return "";
@@ -174,7 +180,7 @@ namespace Nexo_Import_Towarow_XLS
 
             // The command always points at the running executable, so a shortcut or batch file
             // made from another copy of the program will launch that copy.
-            var appExe = Process.GetCurrentProcess().MainModule.FileName;
+            var appExe = Environment.ProcessPath;
             var sb = new StringBuilder();
 
             // The executable path is followed by exactly one space. The shortcut builder strips
@@ -231,9 +237,9 @@ namespace Nexo_Import_Towarow_XLS
             string message = "Polecenie skopiowano do schowka.";
             // The SQL password counts toward the warning only when SQL authentication is on,
             // because otherwise it is not in the command.
-            if (checkSzyfrujHasla.IsChecked == false && (!string.IsNullOrEmpty(passNexo.Password) || (!string.IsNullOrEmpty(passSql.Password) && checkAutentykacja.IsChecked == false)))
+            if (!string.IsNullOrEmpty(passNexo.Password) || (!string.IsNullOrEmpty(passSql.Password) && checkAutentykacja.IsChecked == false))
             {
-                message += "\n\nOSTRZEŻENIE: Hasła zostały skopiowane jako czysty tekst!";
+                message += checkSzyfrujHasla.IsChecked == true ? OstrzezenieBase64 : "\n\nOSTRZEŻENIE: Hasła zostały skopiowane jako czysty tekst!";
             }
 
             MessageBox.Show(message, "Skopiowano", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -243,7 +249,7 @@ namespace Nexo_Import_Towarow_XLS
         {
             try
             {
-                var appExe = Process.GetCurrentProcess().MainModule.FileName;
+                var appExe = Environment.ProcessPath;
                 string shortcutName = string.IsNullOrWhiteSpace(txtNazwaPliku.Text) ? "Import" : txtNazwaPliku.Text;
                 string defaultFileName = string.Join("_", shortcutName.Split(Path.GetInvalidFileNameChars()));
 
@@ -270,17 +276,19 @@ namespace Nexo_Import_Towarow_XLS
                     string fullCmd = txtPolecenie.Text;
                     string quotedExe = "\"" + appExe + "\" ";
                     // Assumes the command text starts with the quoted exe path and a space, as
-                    // UpdateCommand builds it. If the text is the "choose a profile" hint,
-                    // Substring may throw, and the catch below shows the error.
+                    // UpdateCommand builds it. Without a profile and an action the text is the
+                    // "choose a profile" hint, and the catch below shows it instead.
+                    if (comboProfilImportu.SelectedItem == null || comboAkcja.SelectedItem == null)
+                        throw new InvalidOperationException(fullCmd);
                     string arguments = fullCmd.Substring(quotedExe.Length);
                     shortcut.Arguments = arguments;
 
                     shortcut.Save();
 
                     string msg = "Skrót został pomyślnie utworzony.\n\nZapisano w: " + shortcutPath;
-                    if (checkSzyfrujHasla.IsChecked == false && (!string.IsNullOrEmpty(passNexo.Password) || (!string.IsNullOrEmpty(passSql.Password) && checkAutentykacja.IsChecked == false)))
+                    if (!string.IsNullOrEmpty(passNexo.Password) || (!string.IsNullOrEmpty(passSql.Password) && checkAutentykacja.IsChecked == false))
                     {
-                        msg += "\n\nOSTRZEŻENIE: Hasła w skrócie są zapisane jako czysty tekst!";
+                        msg += checkSzyfrujHasla.IsChecked == true ? OstrzezenieBase64 : "\n\nOSTRZEŻENIE: Hasła w skrócie są zapisane jako czysty tekst!";
                     }
 
                     MessageBox.Show(msg, "Utworzono skrót", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -310,6 +318,8 @@ namespace Nexo_Import_Towarow_XLS
                 {
                     string batchFilePath = saveFileDialog.FileName;
                     string batchFileContent = txtPolecenie.Text;
+                    if (comboProfilImportu.SelectedItem == null || comboAkcja.SelectedItem == null)
+                        throw new InvalidOperationException(batchFileContent);
 
                     var sb = new StringBuilder();
                     sb.AppendLine("@echo off");
@@ -318,7 +328,8 @@ namespace Nexo_Import_Towarow_XLS
                     // a BOM, cmd would try to run the BOM bytes as part of "@echo off".
                     sb.AppendLine("chcp 65001 >nul");
                     sb.AppendLine("echo Uruchamiam proces importu...");
-                    sb.AppendLine(batchFileContent);
+                    // cmd expands %...% in a batch file, and "%%" stands for one "%".
+                    sb.AppendLine(batchFileContent.Replace("%", "%%"));
                     sb.AppendLine("echo.");
                     sb.AppendLine("echo Operacja zakonczona.");
 
@@ -326,9 +337,9 @@ namespace Nexo_Import_Towarow_XLS
 
                     string msg = "Plik wsadowy .bat został pomyślnie utworzony.\n\nZapisano w: " + batchFilePath +
                                  "\n\nTen plik jest zalecany do użycia w Harmonogramie Zadań Windows (Task Scheduler), ponieważ poprawnie przekazuje wszystkie argumenty.";
-                    if (checkSzyfrujHasla.IsChecked == false && (!string.IsNullOrEmpty(passNexo.Password) || (!string.IsNullOrEmpty(passSql.Password) && checkAutentykacja.IsChecked == false)))
+                    if (!string.IsNullOrEmpty(passNexo.Password) || (!string.IsNullOrEmpty(passSql.Password) && checkAutentykacja.IsChecked == false))
                     {
-                        msg += "\n\nOSTRZEŻENIE: Hasła w pliku .bat są zapisane jako czysty tekst!";
+                        msg += checkSzyfrujHasla.IsChecked == true ? OstrzezenieBase64 : "\n\nOSTRZEŻENIE: Hasła w pliku .bat są zapisane jako czysty tekst!";
                     }
 
                     MessageBox.Show(msg, "Utworzono plik wsadowy", MessageBoxButton.OK, MessageBoxImage.Information);
