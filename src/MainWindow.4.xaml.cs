@@ -185,11 +185,12 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         try
                         {
-                            // The current culture is used here. An empty cell skips parsing, so the
-                            // default stays; an invalid cell makes TryParse set the quantity to 0.
+                            // Parsed under pl-PL, as in the bundle routine. An empty cell skips
+                            // parsing, so the default stays; an invalid cell keeps the default too.
                             // Only a note is appended, and the import goes on.
-                            if (dTableRow[i].ToString().Trim() != "" && !Decimal.TryParse(dTableRow[i].ToString().Trim().Replace(".", ","), out materialSkladnikIlosc))
+                            if (dTableRow[i].ToString().Trim() != "" && !Decimal.TryParse(dTableRow[i].ToString().Trim().Replace(".", ","), NumberStyles.Number, CultureInfo.GetCultureInfo("pl-PL"), out materialSkladnikIlosc))
                             {
+                                materialSkladnikIlosc = decimal.One;
                                 message += "Błądna wartość pola MateriałDo-Ilość - wartość nie jest liczbą";
                             }
                         }
@@ -202,10 +203,11 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         try
                         {
-                            // An empty cell is skipped. A failed parse sets the cost to 0. Because 0
-                            // passes the check below, that zero is written as the material's cost.
-                            if (dTableRow[i].ToString().Trim() != "" && !Decimal.TryParse(dTableRow[i].ToString().Trim().Replace(".", ","), out materialSkladnikCena))
+                            // An empty cell is skipped. After a failed parse the cost goes back to
+                            // -1, so the material's existing cost is kept.
+                            if (dTableRow[i].ToString().Trim() != "" && !Decimal.TryParse(dTableRow[i].ToString().Trim().Replace(".", ","), NumberStyles.Number, CultureInfo.GetCultureInfo("pl-PL"), out materialSkladnikCena))
                             {
+                                materialSkladnikCena = -1M;
                                 // This note stays in the returned text even if the service later
                                 // saves without errors.
                                 message += "Błądna wartość pola MateriałDo-Koszt - wartość nie jest liczbą";

@@ -99,5 +99,20 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Assert.Equal(new[] { "", "" }, wyniki.Select(w => w.Bledy));
             Assert.Equal(1m, Jest<Asortyment>(x => x.Symbol == "MONTAZ").Materialy.Single().Ilosc);
         }
+
+        [Fact]
+        public void JakoMaterial_KropkaPoAngielsku_BlednyKosztZostawiaZapisany()
+        {
+            Start();
+            Importuj(("Symbol", "MONTAZ"), ("Nazwa", "Montaż"), ("Rodzaj", "usługa"));
+            Importuj(("Symbol", "SRUBA"), ("Nazwa", "Śruba"), ("MateriałDo", "MONTAZ"), ("MateriałDo-Koszt", "7"));
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            var w = Arkusz(new[] { "Symbol", "MateriałDo", "MateriałDo-Ilość", "MateriałDo-Koszt" }, new[] { "SRUBA", "MONTAZ", "2.5", "tanio" })
+                .Uruchom(ERodzajOperacji.Aktualizacja).Single();
+
+            Assert.Contains("MateriałDo-Koszt - wartość nie jest liczbą", w.Bledy);
+            var m = Jest<Asortyment>(x => x.Symbol == "MONTAZ").Materialy.Single();
+            Assert.Equal((2.5m, 7m), (m.Ilosc, m.Cena));
+        }
     }
 }

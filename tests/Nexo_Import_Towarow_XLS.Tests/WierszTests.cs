@@ -75,6 +75,21 @@ namespace Nexo_Import_Towarow_XLS.Tests
         }
 
         [Fact]
+        public void UsunDodatkoweJm_PodstawowaPoDwochDodatkowych_ZostajeSama()
+        {
+            Start();
+            var (a, _) = Importuj(("Nazwa", "Kubek"), ("DodatkowaJednostkaMiary", "karton"), ("DodatkowaJednostkaMiary-DoJednostki", "szt"));
+            Aktualizuj(a.Dane, ("DodatkowaJednostkaMiary", "paleta"), ("DodatkowaJednostkaMiary-DoJednostki", "szt"));
+            var jednostki = (System.Collections.Generic.List<JednostkaMiaryAsortymentu>)a.Dane.JednostkiMiar;
+            jednostki.Add(jednostki[0]);
+            jednostki.RemoveAt(0);
+            WyszukiwaczUstawienia.UsunDodatkoweJm = true;
+
+            Assert.Empty(Aktualizuj(a.Dane, ("Nazwa", "Kubek")));
+            Assert.Equal(new[] { "szt" }, a.Dane.JednostkiMiar.Select(j => j.JednostkaMiary.Symbol));
+        }
+
+        [Fact]
         public void Zalacznik_DlaZapisanegoTowaru_INieDlaNowego()
         {
             Start(new KategoriaElementuBibliotekiDokumentow { Nazwa = "Instrukcje" });
