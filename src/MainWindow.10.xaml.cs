@@ -40,8 +40,8 @@ namespace Nexo_Import_Towarow_XLS
                     if (row > -1 && row <= wiersze.Count)
                     {
                         // Resets the row to the first list entry that is not an add-row,
-                        // add-column or custom-field action and not "Stan magazynowy".
-                        string pole = ComboboxLista.FirstOrDefault(x => x != "Dodaj pusty wiersz" && x != "Dodaj wiersz" && x != "Dodaj kolumnę" && x != "Dodaj własne pole" && x != "Stan magazynowy");
+                        // add-column or custom-field action and not "StanMagazynowy".
+                        string pole = ComboboxLista.FirstOrDefault(x => x != "Dodaj pusty wiersz" && x != "Dodaj wiersz" && x != "Dodaj kolumnę" && x != "Dodaj własne pole" && x != "StanMagazynowy");
                         if (pole != null)
                         {
                             wiersze[row].schemat.WybranePole = pole;
@@ -150,10 +150,9 @@ namespace Nexo_Import_Towarow_XLS
                             UI_Zaladowano = false;
                             if (!string.IsNullOrWhiteSpace(comboBox?.ToolTip?.ToString()) && int.TryParse(comboBox.ToolTip.ToString(), out nrWiersza))
                             {
-                                // The search runs after the grid value has already changed, so it
-                                // can find the row being edited. The tooltip row number nrWiersza
-                                // is parsed but not used to exclude that row.
-                                var indexWiersza = wiersze.FindIndex(x => !JestPolemMulti(x.schemat.WybranePole) && x.schemat.WybranePole == nazwaPola);
+                                // The search runs after the grid value has already changed, so the
+                                // row being edited (tooltip row number nrWiersza) is left out.
+                                var indexWiersza = wiersze.FindIndex(x => x.Index != nrWiersza && !JestPolemMulti(x.schemat.WybranePole) && x.schemat.WybranePole == nazwaPola);
                                 if (indexWiersza > -1)
                                 {
                                     MessageBox.Show("To pole jest już zaznaczone na pozycji " + (indexWiersza + 1), "Pole już wybrane", MessageBoxButton.OK, MessageBoxImage.Warning);

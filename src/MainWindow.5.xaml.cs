@@ -309,7 +309,8 @@ namespace Nexo_Import_Towarow_XLS
             {
                 MessageBox.Show($"Błąd odczytu profili: {ex.Message}", "Błąd profili", MessageBoxButton.OK, MessageBoxImage.Error);
                 // If the profile file cannot be read, it is replaced by an empty list. The next
-                // save then overwrites the unreadable file with only the profiles made after that.
+                // save overwrites the unreadable file, so a copy of it is kept beside it first.
+                try { File.Copy(sciezkaDoProfili, sciezkaDoProfili + ".bak", true); } catch (Exception) { }
                 ListaProfili = new ObservableCollection<ProfilUstawien>();
             }
         }

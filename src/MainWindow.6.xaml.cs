@@ -181,6 +181,7 @@ namespace Nexo_Import_Towarow_XLS
                         // W trybie interaktywnym pokazujemy komunikat i czyścimy wczytane dane
                         System.Windows.MessageBox.Show(msg, "Błąd ładowania", MessageBoxButton.OK, MessageBoxImage.Error);
                         if (this.dTable != null) this.dTable.Rows.Clear();
+                        if (this.dTable != null) this.dTable.Columns.Clear();
                         if (this.wiersze != null) this.wiersze.Clear();
                         dataGridView1.ItemsSource = null;
                         arkuszeCombo.Items.Clear();
@@ -373,6 +374,10 @@ namespace Nexo_Import_Towarow_XLS
                             }
 
                         }
+                        else
+                        {
+                            resetujTimer();
+                        }
                     }
                     else
                     {
@@ -502,6 +507,7 @@ namespace Nexo_Import_Towarow_XLS
                                 // deletion, so the delete does not carry half-applied changes.
                                 towar.WycofajZmiany();
                                 towar.Usun();
+                                towar.Dispose();
                                 wynik.Status = EStatusOperacji.Usunieto;
                             }
                             else
@@ -532,7 +538,7 @@ namespace Nexo_Import_Towarow_XLS
                                 else
                                 {
                                     Rozszerzenia.WypiszBledy(towar);
-                                    wynik.Bledy = Rozszerzenia.getBledy();
+                                    wynik.Bledy += Rozszerzenia.getBledy();
                                     if (towar != null)
                                     {
                                         towar.Dispose();
@@ -706,6 +712,10 @@ namespace Nexo_Import_Towarow_XLS
                                     if (!isManualClick) LogManager.Zaloguj("OPERACJA: Rozpoczęto AKTUALIZACJĘ I IMPORT.");
                                     updImpWorker.RunWorkerAsync();
                                 }
+                            }
+                            else
+                            {
+                                resetujTimer();
                             }
                         }
                         else

@@ -106,6 +106,7 @@ namespace Nexo_Import_Towarow_XLS
                             {
                                 towar.WycofajZmiany();
                                 towar.Usun();
+                                towar.Dispose();
                                 wynik.Status = EStatusOperacji.Usunieto;
                             }
                             else
@@ -132,7 +133,7 @@ namespace Nexo_Import_Towarow_XLS
                                     // before throwing. This way the catch block does not read its
                                     // errors a second time or dispose it again.
                                     Rozszerzenia.WypiszBledy(towar);
-                                    wynik.Bledy = Rozszerzenia.getBledy();
+                                    wynik.Bledy += Rozszerzenia.getBledy();
                                     towar.Dispose();
                                     towar = null;
                                     // This sends the failed save into the shared catch block,
@@ -162,7 +163,7 @@ namespace Nexo_Import_Towarow_XLS
                             {
                                 Rozszerzenia.WypiszBledy(towar);
                                 // Here the errors are appended to text from DodajTowar and the kit
-                                // and material steps. The update path instead overwrites them.
+                                // and material steps, as in the update path.
                                 wynik.Bledy += Rozszerzenia.getBledy();
                                 towar.Dispose();
                                 towar = null;
@@ -281,11 +282,9 @@ namespace Nexo_Import_Towarow_XLS
             {
                 try
                 {
-                    // Versions are compared as integers after removing dots. For example, "1.2.10"
-                    // becomes 1210 and "1.3.0" becomes 130, so the comparison holds only while the
-                    // parts keep the same width.
-                    int tenVer = int.Parse(UstawieniaGlobalne.Wersja.Replace(".", ""));
-                    int newVer = int.Parse(UstawieniaGlobalne.InfoOWersji[0].Replace(".", ""));
+                    // Versions are compared part by part, so "1.3.0" is newer than "1.2.10".
+                    Version tenVer = Version.Parse(UstawieniaGlobalne.Wersja);
+                    Version newVer = Version.Parse(UstawieniaGlobalne.InfoOWersji[0]);
                     // Any parse failure leaves the label unchanged, because the empty catch below
                     // swallows it.
                     if (newVer == tenVer)
@@ -652,10 +651,11 @@ namespace Nexo_Import_Towarow_XLS
                             nazwaWczytanegoPliku = openFileDialog.SafeFileName;
                             wczytajButton.IsEnabled = true;
 
-                            // The stream only confirms that the file can be opened. Loading
-                            // rereads the file by path from sciezkaTextBox.
+                            // The stream only confirms that the file can be opened, and is closed
+                            // at once. Loading rereads the file by path from sciezkaTextBox.
                             if ((myStream = openFileDialog.OpenFile()) != null)
                             {
+                                myStream.Close();
                                 arkuszeCombo.Items.Clear();
                                 wczytajButton_Click(sender, e);
                             }

@@ -195,8 +195,7 @@ namespace Nexo_Import_Towarow_XLS
                 DataSet ds = new DataSet();
                 oada.Fill(ds, "[" + sheet1 + "]");
 
-                // The connection is closed only on the success path. If Fill throws, excelConn
-                // stays open until it is replaced.
+                // If Fill throws, the catch below closes excelConn.
                 excelConn.Close();
                 #endregion
 
@@ -206,6 +205,7 @@ namespace Nexo_Import_Towarow_XLS
             }
             catch (System.Exception ex)
             {
+                excelConn?.Close();
                 if (wyswietlajMessageBox)
                 {
                     System.Windows.MessageBox.Show(ex.Message);

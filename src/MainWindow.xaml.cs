@@ -153,6 +153,10 @@ namespace Nexo_Import_Towarow_XLS
                                 importWorker.RunWorkerAsync();
                             }
                         }
+                        else
+                        {
+                            rozpocznijTimerPonownie();
+                        }
                     }
                     else
                     {
@@ -284,7 +288,7 @@ namespace Nexo_Import_Towarow_XLS
                             // Save errors are collected into the result, and the item is disposed
                             // and nulled before the throw so the catch does not dispose it again.
                             towar.WypiszBledy();
-                            wynik.Bledy = Rozszerzenia.getBledy();
+                            wynik.Bledy += Rozszerzenia.getBledy();
 
                             if (towar != null)
                             {

@@ -107,7 +107,7 @@ namespace Nexo_Import_Towarow_XLS
                     if (!towar.Zapisz()) // xaml.cs:273, 6:517, 7:119, 7:154
                     {
                         Rozszerzenia.WypiszBledy(towar);
-                        wynik.Bledy = Rozszerzenia.getBledy();
+                        wynik.Bledy += Rozszerzenia.getBledy();
                         towar = null;
                         throw new Exception(wynik.Bledy);
                     }
