@@ -75,6 +75,7 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (!int.TryParse(term, out Dostawca_TerminRealizacji))
                             {
+                                Dostawca_TerminRealizacji = -1;
                                 wy.Bledy += "Błąd przy odczycie Dostawca-TerminRealizacji, wymagana wartość liczbowa całkowita.\n";
                             }
                         }
@@ -87,6 +88,7 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (!decimal.TryParse(cenaDekNet, out Dostawca_CenaDeklarowanaNetto))
                             {
+                                Dostawca_CenaDeklarowanaNetto = -1;
                                 wy.Bledy += "Błąd przy odczycie Dostawca-CenaDeklarowanaNetto, wymagana wartość liczbowa.\n";
                             }
                         }
@@ -99,6 +101,7 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (!decimal.TryParse(cenaDekBru, out Dostawca_CenaDeklarowanaBrutto))
                             {
+                                Dostawca_CenaDeklarowanaBrutto = -1;
                                 wy.Bledy += "Błąd przy odczycie Dostawca-CenaDeklarowanaBrutto, wymagana wartość liczbowa.\n";
                             }
                         }
@@ -113,7 +116,7 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         // Case and spaces are normalised first, so " pc " is accepted as "PC".
                         Dostawca_RodzajRabatu = dTableRow.ItemArray[i].ToString().ToUpper().Replace(" ", "");
-                        if (Dostawca_RodzajRabatu != "KC" && Dostawca_RodzajRabatu != "PC" && Dostawca_RodzajRabatu != "KW" && Dostawca_RodzajRabatu != "PW")
+                        if (Dostawca_RodzajRabatu != "" && Dostawca_RodzajRabatu != "KC" && Dostawca_RodzajRabatu != "PC" && Dostawca_RodzajRabatu != "KW" && Dostawca_RodzajRabatu != "PW")
                         {
                             wy.Bledy += "Błąd przy polu Dostawca-RodzajRabatu, należ podać jedną z wartości: KC/PC/KW/PW.\n";
                         }
@@ -126,6 +129,7 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (!decimal.TryParse(rabat, out Dostawca_Rabat))
                             {
+                                Dostawca_Rabat = -1;
                                 wy.Bledy += "Błąd przy odczycie Dostawca-Rabat, wymagana wartość liczbowa.\n";
                             }
                         }
@@ -283,7 +287,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 // Any exception above stops the remaining steps. Fields already assigned to the
                 // entry keep their values.
-                wy.Bledy = "Błąd przy ustawianiu Dostawcy: " + ex.Message + "\n";
+                wy.Bledy += "Błąd przy ustawianiu Dostawcy: " + ex.Message + "\n";
             }
 
             return wy;
@@ -353,6 +357,7 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (!int.TryParse(term, out Odbiorca_TerminRealizacji))
                             {
+                                Odbiorca_TerminRealizacji = -1;
                                 wy.Bledy += "Błąd przy odczycie Odbiorca-TerminRealizacji, wymagana wartość liczbowa całkowita.\n";
                             }
                         }
@@ -365,6 +370,7 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (!decimal.TryParse(cenaDekNet, out Odbiorca_CenaDeklarowanaNetto))
                             {
+                                Odbiorca_CenaDeklarowanaNetto = -1;
                                 wy.Bledy += "Błąd przy odczycie Odbiorca-CenaDeklarowanaNetto, wymagana wartość liczbowa.\n";
                             }
                         }
@@ -377,6 +383,7 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (!decimal.TryParse(cenaDekBru, out Odbiorca_CenaDeklarowanaBrutto))
                             {
+                                Odbiorca_CenaDeklarowanaBrutto = -1;
                                 wy.Bledy += "Błąd przy odczycie Odbiorca-CenaDeklarowanaBrutto, wymagana wartość liczbowa.\n";
                             }
                         }
@@ -390,7 +397,7 @@ namespace Nexo_Import_Towarow_XLS
                     else if (field.Equals("Odbiorca-RodzajRabatu"))
                     {
                         Odbiorca_RodzajRabatu = dTableRow.ItemArray[i].ToString().ToUpper().Replace(" ", "");
-                        if (Odbiorca_RodzajRabatu != "KC" && Odbiorca_RodzajRabatu != "PC" && Odbiorca_RodzajRabatu != "KW" && Odbiorca_RodzajRabatu != "PW")
+                        if (Odbiorca_RodzajRabatu != "" && Odbiorca_RodzajRabatu != "KC" && Odbiorca_RodzajRabatu != "PC" && Odbiorca_RodzajRabatu != "KW" && Odbiorca_RodzajRabatu != "PW")
                         {
                             wy.Bledy += "Błąd przy polu Odbiorca-RodzajRabatu, należ podać jedną z wartości: KC/PC/KW/PW.\n";
                         }
@@ -403,6 +410,7 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (!decimal.TryParse(rabat, out Odbiorca_Rabat))
                             {
+                                Odbiorca_Rabat = -1;
                                 wy.Bledy += "Błąd przy odczycie Odbiorca-Rabat, wymagana wartość liczbowa.\n";
                             }
                         }
@@ -553,7 +561,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 // Any exception above stops the remaining steps. Fields already assigned to the
                 // entry keep their values.
-                wy.Bledy = "Błąd przy ustawianiu Odbiorcy: " + ex.Message + "\n";
+                wy.Bledy += "Błąd przy ustawianiu Odbiorcy: " + ex.Message + "\n";
             }
 
             return wy;

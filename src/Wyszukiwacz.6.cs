@@ -111,7 +111,7 @@ namespace Nexo_Import_Towarow_XLS
                                     // If the kit already lists this component, only quantity and
                                     // cost are overwritten. The unit from the sheet is used only
                                     // when the component is first added.
-                                    var skladnikKompletu = asor.Dane.SkladnikiKompletu.Where(x => x.Skladnik.Symbol == symbol).FirstOrDefault();
+                                    var skladnikKompletu = asor.Dane.SkladnikiKompletu.Where(x => x.Skladnik.Symbol == skladnik.Symbol).FirstOrDefault();
                                     if (skladnikKompletu == null)
                                     {
                                         skladnikKompletu = new SkladnikKompletu();

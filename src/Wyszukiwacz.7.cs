@@ -710,6 +710,7 @@ namespace Nexo_Import_Towarow_XLS
                             grupa.WypiszBledy();
                             wynik.Bledy += $"Błąd przy tworzeniu Grupy ({wartosc}) - {Rozszerzenia.getBledy()}";
                             Rozszerzenia.bledy = null;
+                            grupa.Dispose();
                         }
                         else
                         {
@@ -742,6 +743,9 @@ namespace Nexo_Import_Towarow_XLS
                                 cecha.WypiszBledy();
                                 wynik.Bledy += $"Błąd przy tworzeniu Cechy ({wartosc}) - {Rozszerzenia.getBledy()}";
                                 Rozszerzenia.bledy = null;
+                                // An unsaved feature is not added to the product.
+                                cecha.Dispose();
+                                cecha = null;
                             }
                         }
                         if (cecha != null)

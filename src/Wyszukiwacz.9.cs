@@ -55,6 +55,8 @@ namespace Nexo_Import_Towarow_XLS
                     }
                     else if (!decimal.TryParse(dTableRow.ItemArray[i].ToString(), out przelicznikJm))
                     {
+                        // An invalid converter is not used; the default 1 stays.
+                        przelicznikJm = 1;
                         wynikOperacji.Bledy += "Błąd przy odczycie DodatkowaJmPrzelicznik.\n ";
                     }
                     else
@@ -230,9 +232,11 @@ namespace Nexo_Import_Towarow_XLS
                         else
                         {
                             // For a unit the product already has, only the first converter's count
-                            // is changed, and its parent unit is left as it was. First() throws if
-                            // the unit has no converter, and the outer catch reports that.
-                            jmAsortymentu.PrzelicznikJednostkiPodrzednej.First().LiczbaJednostkiNadrzednej = przelicznikJm;
+                            // is changed, and only when the row gives a converter; its parent unit
+                            // is left as it was. First() throws if the unit has no converter, and
+                            // the outer catch reports that.
+                            if (czyPrzelicznikJm)
+                                jmAsortymentu.PrzelicznikJednostkiPodrzednej.First().LiczbaJednostkiNadrzednej = przelicznikJm;
                         }
                     }
                     else throw new Exception("Nie znaleziono jednostki \"" + doJm + "\", dlatego nie można było przypisać jednostki dodatkowej");

@@ -179,6 +179,8 @@ namespace Nexo_Import_Towarow_XLS.Tests
             var sk = Assert.Single(k.Dane.SkladnikiKompletu);
             Assert.Equal((s.Dane, 2.5m, 3.5m), (sk.Skladnik, sk.Ilosc, sk.Cena));
             Assert.Same(s.Dane.PodstawowaJednostkaMiaryAsortymentu, sk.JednostkaMiaryAsortymentu);
+            Assert.Empty(Aktualizuj(k.Dane, ("Składnik-Dodaj", "maka:4")));
+            Assert.Equal(4m, Assert.Single(k.Dane.SkladnikiKompletu).Ilosc);
 
             Assert.Empty(Aktualizuj(k.Dane, ("Składnik-Usuń", "MAKA")));
             Assert.Empty(k.Dane.SkladnikiKompletu);

@@ -38,13 +38,28 @@ namespace Nexo_Import_Towarow_XLS.Tests
         }
 
         [Fact]
+        public void DostawcaIOdbiorca_BledneLiczby_ZostawiajaZapisane()
+        {
+            Start(Partner("HURT-01"));
+            var (a, _) = Importuj(("Nazwa", "X"), ("Dostawca-SymbolPodmiotu", "HURT-01"), ("Dostawca-TerminRealizacji", "5"), ("Dostawca-Rabat", "10"),
+                ("Odbiorca-SymbolPodmiotu", "HURT-01"), ("Odbiorca-CenaDeklarowanaNetto", "20"), ("Odbiorca-Rabat", "10"));
+            string bledy = Aktualizuj(a.Dane, ("Dostawca-SymbolPodmiotu", "HURT-01"), ("Dostawca-TerminRealizacji", "pięć"), ("Dostawca-Rabat", "dużo"),
+                ("Odbiorca-SymbolPodmiotu", "HURT-01"), ("Odbiorca-CenaDeklarowanaNetto", "tanio"), ("Odbiorca-Rabat", "dużo"));
+
+            Assert.Equal(4, bledy.Split('\n').Count(l => l.Contains("wymagana wartość liczbowa")));
+            var (d, o) = (a.Dane.Dostawcy().Single(), a.Dane.Odbiorcy().Single());
+            Assert.Equal((5, 0.1m, 20m, 0.1m), (d.SredniCzasDostawy.Value, d.RabatDeklarowany.Value, o.CenaDeklarowana.Value, o.RabatDeklarowany.Value));
+        }
+
+        [Fact]
         public void NieznanyPartner_KomunikatyIBezWpisow()
         {
             Start();
             var (a, bledy) = Importuj(("Nazwa", "X"), ("DostawcaPodstawowy-SymbolPodmiotu", "NIEMA"), ("Producent-SymbolPodmiotu", "NIEMA"),
-                ("Dostawca-SymbolPodmiotu", "NIEMA"), ("Odbiorca-SymbolPodmiotu", "NIEMA"));
+                ("Dostawca-SymbolPodmiotu", "NIEMA"), ("Odbiorca-SymbolPodmiotu", "NIEMA"), ("Dostawca-TerminRealizacji", "pięć"), ("Odbiorca-TerminRealizacji", "trzy"));
 
             Assert.Equal(4, bledy.Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Count(l => l.Contains("NIEMA")));
+            Assert.Equal(2, bledy.Split('\n').Count(l => l.Contains("TerminRealizacji, wymagana wartość liczbowa całkowita")));
             Assert.Empty(a.Dane.DaneAsortymentuDlaPodmiotow);
         }
 
@@ -64,14 +79,19 @@ namespace Nexo_Import_Towarow_XLS.Tests
         }
 
         [Fact]
-        public void DodatkowaJednostka_AktualizacjaBezKolumnyUF_ZostawiaFlage()
+        public void DodatkowaJednostka_BezKolumnUFIPrzelicznikaZostawiaZapisane_BlednyPrzelicznikToJeden()
         {
             Start();
-            var karton = new[] { ("DodatkowaJednostkaMiary", "karton"), ("DodatkowaJednostkaMiary-DoJednostki", "szt"), ("DodatkowaJednostkaMiary-Przelicznik", "24") };
-            var (a, _) = Importuj(karton.Prepend(("Nazwa", "Kubek")).Append(("DodatkowaJednostkaMiary-WysyłajDoUF", "tak")).ToArray());
+            var karton = new[] { ("DodatkowaJednostkaMiary", "karton"), ("DodatkowaJednostkaMiary-DoJednostki", "szt") };
+            var (a, _) = Importuj(karton.Prepend(("Nazwa", "Kubek")).Append(("DodatkowaJednostkaMiary-Przelicznik", "24")).Append(("DodatkowaJednostkaMiary-WysyłajDoUF", "tak")).ToArray());
+            var jm = a.Dane.JednostkiMiar.Single(j => j.JednostkaMiary.Symbol == "karton");
 
             Assert.Empty(Aktualizuj(a.Dane, karton));
-            Assert.True(a.Dane.JednostkiMiar.Single(j => j.JednostkaMiary.Symbol == "karton").SynchronizujZUrzadzeniem);
+            Assert.Equal((true, 24m), (jm.SynchronizujZUrzadzeniem, jm.PrzelicznikJednostkiPodrzednej.Single().LiczbaJednostkiNadrzednej));
+
+            var (b, bledy) = Importuj(karton.Prepend(("Nazwa", "Talerz")).Append(("DodatkowaJednostkaMiary-Przelicznik", "dużo")).ToArray());
+            Assert.Contains("Błąd przy odczycie DodatkowaJmPrzelicznik", bledy);
+            Assert.Equal(1m, b.Dane.JednostkiMiar.Single(j => j.JednostkaMiary.Symbol == "karton").PrzelicznikJednostkiPodrzednej.Single().LiczbaJednostkiNadrzednej);
         }
 
         [Fact]
