@@ -99,6 +99,7 @@ namespace Nexo_Import_Towarow_XLS
                     if (!wlasciwosc.Zapisz())
                     {
                         wlasciwosc.WypiszBledy();
+                        wlasciwosc.Dispose();
                         throw new Exception("Błąd podczas dodawania właściwości modelu " + wlasciwoscS + ": " + Rozszerzenia.getBledy());
                     }
                 }
@@ -112,7 +113,13 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         ICechaAsortymentu nowaCecha = managerCechy.Utworz();
                         nowaCecha.Dane.Nazwa = cechaS;
-                        nowaCecha.Zapisz();
+                        if (!nowaCecha.Zapisz())
+                        {
+                            nowaCecha.WypiszBledy();
+                            nowaCecha.Dispose();
+                            wlasciwosc.Dispose();
+                            throw new Exception(Rozszerzenia.getBledy());
+                        }
                         cecha = nowaCecha.Dane;
                         nowaCecha.Dispose();
                     }
@@ -132,6 +139,7 @@ namespace Nexo_Import_Towarow_XLS
                     if (!wlasciwosc.Zapisz())
                     {
                         wlasciwosc.WypiszBledy();
+                        wlasciwosc.Dispose();
                         throw new Exception("Błąd podczas dodawania cechy " + cechaS + " do właściwości " + wlasciwoscS + ": " + Rozszerzenia.getBledy());
                     }
                 }
@@ -322,11 +330,13 @@ namespace Nexo_Import_Towarow_XLS
                 }
                 catch (Exception e)
                 {
+                    cecha.Dispose();
                     throw new Exception("Błąd podczas dodawania cechy do właściwości " + cechaS + ": " + e.Message);
                 }
                 if (!cecha.Zapisz())
                 {
                     cecha.WypiszBledy();
+                    cecha.Dispose();
                     throw new Exception("Błąd podczas zapisywania właściwości modelu " + wlasciwosc.Nazwa + ": " + Rozszerzenia.getBledy());
                 }
             }

@@ -87,7 +87,7 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         JednostkaMiaryAsortymentu jmPmpKK = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();
                         if(jmPmpKK == null) break;
-                        KodKreskowy kkPodstawowy = jmPmpKK.KodyKreskowe.FirstOrDefault(x => x.Kod.ToLower() == jmPmpKK.PodstawowyKodKreskowy.Kod.ToLower());
+                        KodKreskowy kkPodstawowy = jmPmpKK.KodyKreskowe.FirstOrDefault(x => x.Kod.ToLower() == jmPmpKK.PodstawowyKodKreskowy?.Kod.ToLower());
                         if (kkPodstawowy != null)
                             jmPmpKK.KodyKreskowe.Remove(kkPodstawowy);
                         jmPmpKK.PodstawowyKodKreskowy = null;

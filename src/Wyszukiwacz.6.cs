@@ -220,11 +220,12 @@ namespace Nexo_Import_Towarow_XLS
                                         fileToSave += ".bmp";
                                     }
 
-                                    webClient.DownloadFile(wartosc, fileToSave);
-                                    asor.PobierzGalerieZdjec().DodajZdjecie(fileToSave);
-                                    // Only downloaded temp files are recorded here. A local source
+                                    // Only downloaded temp files are recorded here, before the
+                                    // download, so a failed one is deleted too. A local source
                                     // path is never added to this list.
                                     ZdjeciaLocalPath.Add(fileToSave);
+                                    webClient.DownloadFile(wartosc, fileToSave);
+                                    asor.PobierzGalerieZdjec().DodajZdjecie(fileToSave);
                                 }
                             }
                             catch (Exception exc)
@@ -263,7 +264,7 @@ namespace Nexo_Import_Towarow_XLS
                 case "Zdjęcie Główne":
                     if (!string.IsNullOrEmpty(wartosc))
                     {
-                        if (wartosc.Contains("http://") || wartosc.Contains("https://"))
+                        if (wartosc.ToLower().Contains("http://") || wartosc.ToLower().Contains("https://"))
                         {
                             try
                             {
@@ -295,6 +296,7 @@ namespace Nexo_Import_Towarow_XLS
                                         fileToSave += ".jpg";
                                     }
 
+                                    ZdjeciaLocalPath.Add(fileToSave);
                                     webClient.DownloadFile(wartosc, fileToSave);
                                     var tmpG = asor.PobierzGalerieZdjec();
                                     tmpG.DodajZdjecie(fileToSave);
@@ -307,7 +309,6 @@ namespace Nexo_Import_Towarow_XLS
                                     {
                                         tmpG.UstawJakoPodstawowe(tmpZal);
                                     }
-                                    ZdjeciaLocalPath.Add(fileToSave);
                                 }
                             }
                             catch (Exception exc)

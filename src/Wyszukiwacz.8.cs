@@ -266,7 +266,8 @@ namespace Nexo_Import_Towarow_XLS {
                         try {
                             // A failed save is appended to Bledy rather than thrown, so the status
                             // stays Zaktualizowano and the operation is still returned. The
-                            // assortment is disposed on both paths.
+                            // assortment is disposed on both paths, and in the catch if the save
+                            // throws.
                             if (!ass.Zapisz()) {
                                 Rozszerzenia.WypiszBledy(ass);
                                 ass.Dispose();
@@ -275,6 +276,7 @@ namespace Nexo_Import_Towarow_XLS {
                                 ass.Dispose();
                             }
                         } catch (Exception ex) {
+                            ass.Dispose();
                             operation.Bledy += "Nie udało się dodać Wariantu do modelu:" + ex.Message;
                         }
                     }

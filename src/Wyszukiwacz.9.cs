@@ -428,8 +428,9 @@ namespace Nexo_Import_Towarow_XLS
                             {
                                 wc.DownloadFile(Link, tempPath);
                                 // From here on Link is the temp path. With Załącznik-Nazwa empty,
-                                // the name searched and stored is the GUID, so a downloaded file
-                                // never matches an existing library entry.
+                                // the name searched and stored is the file name from the address,
+                                // so a second import finds the entry made by the first.
+                                if (string.IsNullOrEmpty(Nazwa)) Nazwa = Path.GetFileNameWithoutExtension(new Uri(Link).AbsolutePath);
                                 Link = tempPath;
                                 czyPobranyPoHttps = true;
                             }
@@ -523,6 +524,8 @@ namespace Nexo_Import_Towarow_XLS
             }
             catch (Exception ex)
             {
+                // The downloaded temp copy is deleted here too.
+                if (czyPobranyPoHttps) try { File.Delete(Link); } catch (Exception) { }
                 string s = ex.Message;
                 // The inner message is appended because the wrapping exceptions above carry only a
                 // generic text.

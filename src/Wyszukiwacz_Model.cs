@@ -127,7 +127,8 @@ namespace Nexo_Import_Towarow_XLS
                         catch (Exception e8)
                         {
                             // The original exception is wrapped with only its message, so its
-                            // stack trace is lost to the caller.
+                            // stack trace is lost to the caller. The model is released first.
+                            zmienianyModel.Dispose();
                             throw new Exception("Błąd podczas odłączania zdjęcia - " + e8.Message);
                         }
                     }
@@ -302,11 +303,12 @@ namespace Nexo_Import_Towarow_XLS
                                     if (wartoscPola.ToLower().EndsWith(".bmp"))
                                         tempPath += ".bmp";
 
+                                    // Downloaded temp files are collected in ZdjeciaLocalPath, before
+                                    // the download, for later handling elsewhere instead of being
+                                    // deleted here.
+                                    ZdjeciaLocalPath.Add(tempPath);
                                     client.DownloadFile(wartoscPola, tempPath);
                                     zmienianyModel.PobierzGalerieZdjec().DodajZdjecie(tempPath);
-                                    // Downloaded temp files are collected in ZdjeciaLocalPath for
-                                    // later handling elsewhere instead of being deleted here.
-                                    ZdjeciaLocalPath.Add(tempPath);
                                 }
                             }
                             catch (Exception e5)
@@ -341,7 +343,7 @@ namespace Nexo_Import_Towarow_XLS
                 {
                     if (!string.IsNullOrEmpty(wartoscPola))
                     {
-                        if (wartoscPola.Contains("http://") || wartoscPola.Contains("https://")) // calosc na pobieranie zdjęc z neta
+                        if (wartoscPola.ToLower().Contains("http://") || wartoscPola.ToLower().Contains("https://")) // calosc na pobieranie zdjęc z neta
                         {
                             try
                             {
@@ -361,6 +363,7 @@ namespace Nexo_Import_Towarow_XLS
                                     else
                                         tempPath += ".jpg";
 
+                                    ZdjeciaLocalPath.Add(tempPath);
                                     client.DownloadFile(wartoscPola, tempPath);
                                     var galeria = zmienianyModel.PobierzGalerieZdjec();
                                     galeria.DodajZdjecie(tempPath);
@@ -369,8 +372,6 @@ namespace Nexo_Import_Towarow_XLS
                                     var zdjGlowne = galeria.PobierzZdjecia().LastOrDefault();
                                     if (zdjGlowne != null)
                                         galeria.UstawJakoPodstawowe(zdjGlowne);
-
-                                    ZdjeciaLocalPath.Add(tempPath);
                                 }
                             }
                             catch (Exception e4)

@@ -212,6 +212,8 @@ namespace Nexo_Import_Towarow_XLS.Tests
             Assert.Empty(Aktualizuj(a.Dane, ("Cecha-Usuń", "czerwony"), ("Dział Sprzedaży-Usuń", "KUCHNIA"), ("Grupa", "kubki")));
             Assert.Equal("Nowość", a.Dane.Cechy.Single().Nazwa);
             Assert.Empty(a.Dane.DzialySprzedazy);
+            Assert.Contains("Błąd przy tworzeniu Cechy ( )", Aktualizuj(a.Dane, ("Cecha", " ")));
+            Assert.Equal("Nowość", a.Dane.Cechy.Single().Nazwa);
         }
     }
 }
