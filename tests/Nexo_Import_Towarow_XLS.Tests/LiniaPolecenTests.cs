@@ -1,3 +1,6 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Nexo_Import_Towarow_XLS;
@@ -7,7 +10,8 @@ namespace Nexo_Import_Towarow_XLS.Tests
 {
     /// <summary>
     /// The command lines as KreatorSkrotuWindow.UpdateCommand writes them, split as Windows hands
-    /// them to the program (quotes group and are dropped; the program's path left out).
+    /// them to the program (quotes group and are dropped; the program's path left out); and the
+    /// wizard's own batch file.
     /// </summary>
     public class LiniaPolecenTests
     {
@@ -28,6 +32,21 @@ namespace Nexo_Import_Towarow_XLS.Tests
                 (DanePolaczeniaZeStartu.Serwer, DanePolaczeniaZeStartu.Baza, DanePolaczeniaZeStartu.LoginNexo, DanePolaczeniaZeStartu.HasloNexo,
                  DanePolaczeniaZeStartu.Autentykacja, DanePolaczeniaZeStartu.BazaUser, DanePolaczeniaZeStartu.BazaPassword));
             Assert.Equal(("5250001009", "ABCD-1234", "Cennik hurtowy", "update"), (nip, klucz, profil, akcja));
+        }
+
+        [Fact]
+        public void Kreator_PlikBat_ProcentDlaCmd_HaslaBase64Ostrzegaja()
+        {
+            var okno = new KreatorSkrotuWindow(new ObservableCollection<ProfilUstawien> { new ProfilUstawien { NazwaProfilu = "Cennik" } });
+            okno.Zmien(o => { o.passNexo.Password = "50%rabat%"; o.checkAutentykacja.IsChecked = true; });
+            string bat = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bat");
+
+            okno.UtworzBat(bat);
+            // cmd reads "%%" in a batch file as one "%".
+            Assert.Contains(" -haslo \"50%%rabat%%\" ", File.ReadAllLines(bat)[3]);
+            okno.Zmien(o => o.checkSzyfrujHasla.IsChecked = true);
+            Assert.Contains("tylko zakodowane w Base64", okno.UtworzBat(bat));
+            File.Delete(bat);
         }
 
         [Fact]

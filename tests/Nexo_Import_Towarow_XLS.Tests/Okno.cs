@@ -7,7 +7,8 @@ using InsERT.Moria.CennikiICeny;
 using InsERT.Moria.Sfera;
 
 // Empty placeholders for the WPF and Windows Forms names that the using lines and fields of the
-// program's MainWindow.cs and MainWindow.2-4.xaml.cs name: the desktop runtime doesn't run here.
+// program's MainWindow.cs and MainWindow.2-4.xaml.cs name (ComboBox is in Kreator.cs): the desktop
+// runtime doesn't run here.
 namespace System.Windows { public class Window { } }
 namespace System.Windows.Forms { }
 namespace System.Windows.Threading { }
@@ -15,7 +16,6 @@ namespace System.Windows.Controls
 {
     /// <summary>The mapping grid: only its rows, one DGVRow per sheet column.</summary>
     public class DataGrid { public List<object> Items { get; } = new List<object>(); }
-    public class ComboBox { }
     public class DataGridCell { }
 }
 
