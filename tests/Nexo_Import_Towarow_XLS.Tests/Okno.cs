@@ -7,7 +7,7 @@ using InsERT.Moria.CennikiICeny;
 using InsERT.Moria.Sfera;
 
 // Empty placeholders for the WPF and Windows Forms names that the using lines and fields of the
-// program's MainWindow.cs and MainWindow.2-4.xaml.cs name (ComboBox is in Kreator.cs): the desktop
+// program's MainWindow pieces name (ComboBox is in Kreator.cs): the desktop
 // runtime doesn't run here.
 namespace System.Windows { public class Window { } }
 namespace System.Windows.Forms { }
@@ -44,7 +44,7 @@ namespace Nexo_Import_Towarow_XLS
             dTable = arkusz;
             SchematImportu = mapowanie;
             dataGridView1.Items.AddRange(mapowanie);
-            // As UruchomSfere (MainWindow.7.xaml.cs) does after logging in.
+            // As UruchomSfere (MainWindow.Uruchomienie.cs) does after logging in.
             managerAsor = uchwytSfery.PodajObiektTypu<IAsortymenty>();
             managerRodzajuAsortymentu = uchwytSfery.PodajObiektTypu<IRodzajeAsortymentu>();
             managerCenniki = uchwytSfery.PodajObiektTypu<ICenniki>();
@@ -55,7 +55,8 @@ namespace Nexo_Import_Towarow_XLS
         /// <summary>
         /// Every row of the sheet through the steps of the worker of the given kind, in their order and
         /// with their handling of a failed step: importWorker_DoWork (MainWindow.xaml.cs),
-        /// updateWorker_DoWork (MainWindow.6.xaml.cs), updImpWorker_DoWork (MainWindow.7.xaml.cs). The
+        /// updateWorker_DoWork (MainWindow.Aktualizacja.cs),
+        /// updImpWorker_DoWork (MainWindow.Uruchomienie.cs). The
         /// workers themselves can't be loaded here; their model branch, demo limit, progress report and
         /// Dispose calls are left out. Gives each row's result.
         /// </summary>
@@ -70,7 +71,7 @@ namespace Nexo_Import_Towarow_XLS
                 IAsortyment towar = null;
                 try
                 {
-                    // The lookup (xaml.cs:247, 6:486, 7:92): only the update worker stops when it fails.
+                    // The lookup: only the update worker stops when it fails.
                     if (rodzaj != ERodzajOperacji.Import || WyszukiwaczUstawienia.NieImportujJesliIstnieje)
                     {
                         try { towar = WyszukajTowar(wiersz, WyszukiwaczUstawienia.KluczWyszukiwania); }
@@ -80,17 +81,17 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         string symbol = towar.Dane.Symbol;
                         towar = null;
-                        throw new Exception("Pominięto - asortyment (" + symbol + ") już istnieje"); // xaml.cs:258
+                        throw new Exception("Pominięto - asortyment (" + symbol + ") już istnieje");
                     }
                     if (towar == null && rodzaj == ERodzajOperacji.Aktualizacja)
-                        throw new Exception("Nie znaleziono towaru do aktualizacji"); // 6:549
+                        throw new Exception("Nie znaleziono towaru do aktualizacji");
                     bool nowy = towar == null;
                     if (nowy)
-                        wynik.DodajBledyPodOperacji(DodajTowar(ref towar, wiersz)); // xaml.cs:268, 7:149
+                        wynik.DodajBledyPodOperacji(DodajTowar(ref towar, wiersz));
                     else
                     {
-                        WynikOperacji wynikTwr = AktualizujTowar(ref towar, wiersz); // 6:495, 7:100
-                        if (wynikTwr.CzyUsunac) // 6:499, 7:105
+                        WynikOperacji wynikTwr = AktualizujTowar(ref towar, wiersz);
+                        if (wynikTwr.CzyUsunac)
                         {
                             towar.WycofajZmiany();
                             towar.Usun();
@@ -102,9 +103,9 @@ namespace Nexo_Import_Towarow_XLS
                     }
                     wynik.Symbol = towar.Dane.Symbol;
                     wynik.Nazwa = towar.Dane.Nazwa;
-                    wynik.Bledy += DodajDoKompletu(ref towar, wiersz); // xaml.cs:271, 6:514, 7:117, 7:152
+                    wynik.Bledy += DodajDoKompletu(ref towar, wiersz);
                     wynik.Bledy += DodajJakoMaterial(ref towar, wiersz);
-                    if (!towar.Zapisz()) // xaml.cs:273, 6:517, 7:119, 7:154
+                    if (!towar.Zapisz())
                     {
                         Rozszerzenia.WypiszBledy(towar);
                         wynik.Bledy += Rozszerzenia.getBledy();
@@ -112,9 +113,9 @@ namespace Nexo_Import_Towarow_XLS
                         throw new Exception(wynik.Bledy);
                     }
                     wynik.Status = nowy ? EStatusOperacji.Dodano : EStatusOperacji.Zaktualizowano;
-                    wynik.Bledy += DodajCeny(towar.Dane, towar.Dane.PozycjeCennika.ToList(), wiersz); // xaml.cs:277, 6:525, 7:126, 7:158
+                    wynik.Bledy += DodajCeny(towar.Dane, towar.Dane.PozycjeCennika.ToList(), wiersz);
                 }
-                catch (Exception ex) // xaml.cs:299, 6:553, 7:174
+                catch (Exception ex)
                 {
                     if (towar != null)
                     {

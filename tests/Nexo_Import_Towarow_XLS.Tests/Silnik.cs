@@ -35,7 +35,7 @@ namespace Nexo_Import_Towarow_XLS.Tests
                 U.Baza.Dodaj(e);
             foreach (PropertyInfo p in typeof(WyszukiwaczUstawienia).GetProperties(BindingFlags.Public | BindingFlags.Static))
                 p.SetValue(null, p.PropertyType.IsValueType ? Activator.CreateInstance(p.PropertyType) : null);
-            // As GenerujListy (MainWindow.5) does when the sheet is loaded.
+            // As GenerujListy (MainWindow.ListyIProfile.cs) does when the sheet is loaded.
             U.PodajObiektTypu<IZaawansowanePolaWlasne>().SprobujPobracZaawansowanePolaWlasne<Asortyment>(out WyszukiwaczUstawienia.PolaAdv);
             Rozszerzenia.bledy = null;
             Wyszukiwacz.Ustaw(U);
