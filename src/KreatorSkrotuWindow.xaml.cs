@@ -128,7 +128,7 @@ namespace Nexo_Import_Towarow_XLS
         /// </summary>
         private const string OstrzezenieBase64 = "\n\nOSTRZEŻENIE: Hasła są tylko zakodowane w Base64, a nie zaszyfrowane – każdy, kto zobaczy polecenie, może je odczytać!";
 
-        private string Encrypt(string plainText)
+        private string ZakodujBase64(string plainText)
         {
             if (string.IsNullOrEmpty(plainText)) return "";
             try { return Convert.ToBase64String(Encoding.UTF8.GetBytes(plainText)); }
@@ -195,7 +195,7 @@ namespace Nexo_Import_Towarow_XLS
             if (szyfruj)
             {
                 sb.Append("-enc ");
-                sb.Append($"-haslo \"{Encrypt(hasloNexo)}\" ");
+                sb.Append($"-haslo \"{ZakodujBase64(hasloNexo)}\" ");
             }
             else
             {
@@ -213,7 +213,7 @@ namespace Nexo_Import_Towarow_XLS
                 sb.Append($"-sqluser \"{EscapeArg(sqlUser)}\" ");
                 if (szyfruj)
                 {
-                    sb.Append($"-sqlpass \"{Encrypt(sqlPass)}\" ");
+                    sb.Append($"-sqlpass \"{ZakodujBase64(sqlPass)}\" ");
                 }
                 else
                 {

@@ -128,10 +128,10 @@ namespace Nexo_Import_Towarow_XLS
             }
         }
 
-        public void Dzialaj(string s, string d)
+        public void Dzialaj(string zrodlo, string cel)
         {
-            source = s;
-            destination = d;
+            source = zrodlo;
+            destination = cel;
 
             // Throws if the worker is already busy, so this must not be called again before
             // completion.

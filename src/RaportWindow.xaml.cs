@@ -39,27 +39,27 @@ namespace Nexo_Import_Towarow_XLS
 
         public void DodajInfo(WynikOperacji wynikOperacji)
         {
-            var x = new DGVRow();
-            x.wiersz = wynikOperacji.WierszExcela.ToString();
-            x.symbol = wynikOperacji.Symbol;
-            x.nazwa = wynikOperacji.Nazwa;
-            x.wiadomosc = wynikOperacji.Bledy;
+            var pozycja = new DGVRow();
+            pozycja.wiersz = wynikOperacji.WierszExcela.ToString();
+            pozycja.symbol = wynikOperacji.Symbol;
+            pozycja.nazwa = wynikOperacji.Nazwa;
+            pozycja.wiadomosc = wynikOperacji.Bledy;
             // Warnings are checked before errors but exclude Blad, so an error row is never
             // yellow. The values 1, 2 and 3 must match the DataTriggers in the XAML: white, yellow
             // and red.
             if (wynikOperacji.Status != EStatusOperacji.Blad && wynikOperacji.Bledy != null && wynikOperacji.Bledy != "")
             {
-                x.kolor = 2;
+                pozycja.kolor = 2;
             } else if (wynikOperacji.Status == EStatusOperacji.Blad) {
-                x.kolor = 3;
+                pozycja.kolor = 3;
             }
             else
             {
-                x.kolor = 1;
+                pozycja.kolor = 1;
             }
 
-			x.status = wynikOperacji.Status.ToString();
-            dataGridView1.Items.Add(x);
+			pozycja.status = wynikOperacji.Status.ToString();
+            dataGridView1.Items.Add(pozycja);
         }
         public void Dispose()
         {
