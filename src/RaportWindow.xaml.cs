@@ -24,7 +24,6 @@ namespace Nexo_Import_Towarow_XLS
 
         #region Zmienne, deklaracje
 
-        private static int rowIndex = 2;
         public class DGVRow
         {
             public string wiersz { get; set; }
@@ -76,7 +75,7 @@ namespace Nexo_Import_Towarow_XLS
             this.Hide();
         }
 
-        private void labelEksportuj_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void labelEksportuj_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -113,14 +112,14 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             p.SaveAs(new FileInfo(sfd.FileName));
 
-                            System.Windows.Forms.MessageBox.Show("Zapisano", "", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+                            System.Windows.Forms.MessageBox.Show("Zapisano", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         }
                     }
                 }
             }
             catch(Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message, "Błąd", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                System.Windows.Forms.MessageBox.Show(ex.Message, "Błąd", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
         }

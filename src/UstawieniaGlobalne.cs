@@ -121,8 +121,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 // The current process id is passed with "dostosuj" so the new instance knows which
                 // process started it.
-                int tempPID = Environment.ProcessId;
-                RunAsElevated(processPath, "dostosuj " + tempPID);
+                RunAsElevated(processPath, "dostosuj " + Environment.ProcessId);
                 Application.Current.Shutdown();
             }
             catch (Exception ex)
