@@ -16,7 +16,7 @@ namespace Nexo_Import_Towarow_XLS
         private string source;
         private string destination;
         public BackgroundWorker worker = new BackgroundWorker();
-        public StartWindow mainWindow = null;
+        public StartWindow oknoStartowe = null;
         public LoadingWindow()
         {
             InitializeComponent();

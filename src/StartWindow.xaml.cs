@@ -125,7 +125,7 @@ namespace Nexo_Import_Towarow_XLS
         {
             // A missing file gives an empty source, and LoadingWindow reports the failed copy.
             string zrodlo = File.Exists(PlikFolderuSdk) ? File.ReadAllText(PlikFolderuSdk) : "";
-            LoadingWindow okno = new LoadingWindow { mainWindow = this, Owner = this };
+            LoadingWindow okno = new LoadingWindow { oknoStartowe = this, Owner = this };
             // Started before ShowDialog, which returns when the window closes itself after the copy.
             okno.Dzialaj(zrodlo, AppContext.BaseDirectory);
             okno.ShowDialog();
