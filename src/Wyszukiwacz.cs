@@ -2,9 +2,6 @@ using InsERT.Moria.ModelDanych;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
-using System.Runtime.ConstrainedExecution;
-using System.Security.Cryptography;
 using InsERT.Moria.Asortymenty;
 
 namespace Nexo_Import_Towarow_XLS
@@ -23,7 +20,7 @@ namespace Nexo_Import_Towarow_XLS
         /// <param name="wartosc">Odczytana wartość z pliku.</param>
         /// <param name="asor">Asortyment, który jest aktualnie przetwarzany.</param>
         /// <param name="wynikOperacji">Obiekt, po którym można sprawdzić wynik operacji przetwarzania.</param>
-        public static void PrzeszukajDoSklepu(string parametr, string wartosc, ref InsERT.Moria.Asortymenty.IAsortyment asor, WynikOperacji wynikOperacji)
+        public static void PrzeszukajDoSklepu(string parametr, string wartosc, ref IAsortyment asor, WynikOperacji wynikOperacji)
         {
             switch (parametr)
             {
@@ -49,7 +46,7 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (GetUstawNull(wartosc))
                             {
-                                UsunAtrybutPorownywarek(asor, InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Producent);
+                                UsunAtrybutPorownywarek(asor, TypAtrybutuPorownywarekInternetowych.Producent);
                                 // This break is inside the try and leaves the whole case, so a
                                 // cleared code never reaches the line that turns the shop switch
                                 // on.
@@ -61,16 +58,15 @@ namespace Nexo_Import_Towarow_XLS
                             // row. A clearing value removes the code and leaves the switch as it
                             // was.
                             asor.Dane.SklepInternetowy = true;
-                            // The numeric Typ compared here must match the enum member given to a
-                            // new entry below. Otherwise a later import of this column will not
-                            // find the entry created earlier. The other comparison-code columns
-                            // pair 1/KodProducenta, 2/Ean, 3/Isbn, 5/Bloz7 and 4/Bloz12 the same
-                            // way.
-                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 0).FirstOrDefault();
+                            // The Typ looked up here must be the enum member given to a new entry
+                            // below. Otherwise a later import of this column will not find the
+                            // entry created earlier. The other comparison-code columns pair their
+                            // lookup and their new entry the same way.
+                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == (byte)TypAtrybutuPorownywarekInternetowych.Producent).FirstOrDefault();
                             if (at == null)
                             {
                                 at = new AtrybutPorownywarekInternetowych();
-                                at.Typ = (byte)InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Producent;
+                                at.Typ = (byte)TypAtrybutuPorownywarekInternetowych.Producent;
                             }
                             at.Wartosc = wartosc;
                             asor.Dane.AtrybutyPorownywarekInternetowych.Add(at);
@@ -87,16 +83,16 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (GetUstawNull(wartosc))
                             {
-                                UsunAtrybutPorownywarek(asor, InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.KodProducenta);
+                                UsunAtrybutPorownywarek(asor, TypAtrybutuPorownywarekInternetowych.KodProducenta);
                                 break;
                             }
 
                             asor.Dane.SklepInternetowy = true;
-                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 1).FirstOrDefault();
+                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == (byte)TypAtrybutuPorownywarekInternetowych.KodProducenta).FirstOrDefault();
                             if (at == null)
                             {
                                 at = new AtrybutPorownywarekInternetowych();
-                                at.Typ = (byte)InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.KodProducenta;
+                                at.Typ = (byte)TypAtrybutuPorownywarekInternetowych.KodProducenta;
                             }
                             at.Wartosc = wartosc;
                             asor.Dane.AtrybutyPorownywarekInternetowych.Add(at);
@@ -113,16 +109,16 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (GetUstawNull(wartosc))
                             {
-                                UsunAtrybutPorownywarek(asor, InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Ean);
+                                UsunAtrybutPorownywarek(asor, TypAtrybutuPorownywarekInternetowych.Ean);
                                 break;
                             }
 
                             asor.Dane.SklepInternetowy = true;
-                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 2).FirstOrDefault();
+                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == (byte)TypAtrybutuPorownywarekInternetowych.Ean).FirstOrDefault();
                             if (at == null)
                             {
                                 at = new AtrybutPorownywarekInternetowych();
-                                at.Typ = (byte)InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Ean;
+                                at.Typ = (byte)TypAtrybutuPorownywarekInternetowych.Ean;
                             }
                             at.Wartosc = wartosc;
                             asor.Dane.AtrybutyPorownywarekInternetowych.Add(at);
@@ -139,16 +135,16 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (GetUstawNull(wartosc))
                             {
-                                UsunAtrybutPorownywarek(asor, InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Isbn);
+                                UsunAtrybutPorownywarek(asor, TypAtrybutuPorownywarekInternetowych.Isbn);
                                 break;
                             }
 
                             asor.Dane.SklepInternetowy = true;
-                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 3).FirstOrDefault();
+                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == (byte)TypAtrybutuPorownywarekInternetowych.Isbn).FirstOrDefault();
                             if (at == null)
                             {
                                 at = new AtrybutPorownywarekInternetowych();
-                                at.Typ = (byte)InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Isbn;
+                                at.Typ = (byte)TypAtrybutuPorownywarekInternetowych.Isbn;
                             }
                             at.Wartosc = wartosc;
                             asor.Dane.AtrybutyPorownywarekInternetowych.Add(at);
@@ -165,16 +161,16 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (GetUstawNull(wartosc))
                             {
-                                UsunAtrybutPorownywarek(asor, InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Bloz7);
+                                UsunAtrybutPorownywarek(asor, TypAtrybutuPorownywarekInternetowych.Bloz7);
                                 break;
                             }
 
                             asor.Dane.SklepInternetowy = true;
-                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 5).FirstOrDefault();
+                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == (byte)TypAtrybutuPorownywarekInternetowych.Bloz7).FirstOrDefault();
                             if (at == null)
                             {
                                 at = new AtrybutPorownywarekInternetowych();
-                                at.Typ = (byte)InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Bloz7;
+                                at.Typ = (byte)TypAtrybutuPorownywarekInternetowych.Bloz7;
                             }
                             at.Wartosc = wartosc;
                             asor.Dane.AtrybutyPorownywarekInternetowych.Add(at);
@@ -191,16 +187,16 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             if (GetUstawNull(wartosc))
                             {
-                                UsunAtrybutPorownywarek(asor, InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Bloz12);
+                                UsunAtrybutPorownywarek(asor, TypAtrybutuPorownywarekInternetowych.Bloz12);
                                 break;
                             }
 
                             asor.Dane.SklepInternetowy = true;
-                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 4).FirstOrDefault();
+                            var at = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == (byte)TypAtrybutuPorownywarekInternetowych.Bloz12).FirstOrDefault();
                             if (at == null)
                             {
                                 at = new AtrybutPorownywarekInternetowych();
-                                at.Typ = (byte)InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych.Bloz12;
+                                at.Typ = (byte)TypAtrybutuPorownywarekInternetowych.Bloz12;
                             }
                             at.Wartosc = wartosc;
                             asor.Dane.AtrybutyPorownywarekInternetowych.Add(at);
@@ -240,7 +236,7 @@ namespace Nexo_Import_Towarow_XLS
             }
         }
 
-        private static void UsunAtrybutPorownywarek(InsERT.Moria.Asortymenty.IAsortyment asor, InsERT.Moria.Asortymenty.TypAtrybutuPorownywarekInternetowych typ)
+        private static void UsunAtrybutPorownywarek(IAsortyment asor, TypAtrybutuPorownywarekInternetowych typ)
         {
             // Only the first entry of the given type is removed. If the list holds several entries
             // with the same Typ, the rest stay.
@@ -258,7 +254,7 @@ namespace Nexo_Import_Towarow_XLS
         /// <param name="wartosc">Odczytana wartość z pliku.</param>
         /// <param name="asor">Asortyment, który jest aktualnie przetwarzany.</param>
         /// <param name="wynikOperacji">Obiekt, po którym można sprawdzić wynik operacji przetwarzania.</param>
-        public static void PrzeszukajFlagi(string parametr, string wartosc, ref InsERT.Moria.Asortymenty.IAsortyment asor, WynikOperacji wynikOperacji)
+        public static void PrzeszukajFlagi(string parametr, string wartosc, ref IAsortyment asor, WynikOperacji wynikOperacji)
         {
             switch (parametr)
             {
@@ -340,7 +336,7 @@ namespace Nexo_Import_Towarow_XLS
         /// <param name="wartosc">Odczytana wartość z pliku.</param>
         /// <param name="asor">Asortyment, który jest aktualnie przetwarzany.</param>
         /// <param name="wynikOperacji">Obiekt, po którym można sprawdzić wynik operacji przetwarzania.</param>
-        public static void PrzeszukajIntrastat(string parametr, string wartosc, ref InsERT.Moria.Asortymenty.IAsortyment asor, WynikOperacji wynikOperacji)
+        public static void PrzeszukajIntrastat(string parametr, string wartosc, ref IAsortyment asor, WynikOperacji wynikOperacji)
         {
             switch (parametr)
             {
@@ -383,12 +379,12 @@ namespace Nexo_Import_Towarow_XLS
                                 {
                                     // The value may be either the EU country code or the country
                                     // name, compared case-insensitively. The first match wins.
-                                    Panstwo? panstwa = panstwaManager.Dane.Wszystkie().FirstOrDefault(x => x.KodPanstwaUE.ToLower() == wartosc.ToLower() || x.Nazwa.ToLower() == wartosc.ToLower());
-                                    if (panstwa == null)
+                                    Panstwo? panstwo = panstwaManager.Dane.Wszystkie().FirstOrDefault(x => x.KodPanstwaUE.ToLower() == wartosc.ToLower() || x.Nazwa.ToLower() == wartosc.ToLower());
+                                    if (panstwo == null)
                                         throw new Exception("Nie znaleziono kraju o kodzie lub nazwie: " + wartosc);
 
                                     asor.Dane.SposobPobieraniaPanstwaPochodzenia = 1;
-                                    asor.Dane.DomyslnePanstwoPochodzenia = panstwa;
+                                    asor.Dane.DomyslnePanstwoPochodzenia = panstwo;
                                 }
                             }
                             catch (Exception ex)
