@@ -121,36 +121,36 @@ namespace Nexo_Import_Towarow_XLS
                         wartosc = null;
 
 
-                    // If no definition has this name, z is null and the error below is recorded.
-                    var z = WyszukiwaczUstawienia.PolaAdv.FirstOrDefault(x => x.Nazwa == nazwaPola);
-                    if (z != null)
+                    // If no definition has this name, definicjaPola is null and the error below is recorded.
+                    var definicjaPola = WyszukiwaczUstawienia.PolaAdv.FirstOrDefault(x => x.Nazwa == nazwaPola);
+                    if (definicjaPola != null)
                     {
 
                         // The accessor is created for this product's data. All Ustaw calls below
                         // go through it.
-                        var zz = sfera.UtworzPolaWlasneAdv2Accessor(asor.Dane, true);
+                        var polaWlasneAdv = sfera.UtworzPolaWlasneAdv2Accessor(asor.Dane, true);
                         // zapisywanie danych
-                        if (z.JestReferencjaDoSlownika)
+                        if (definicjaPola.JestReferencjaDoSlownika)
                         {
                             try
                             {
-                                ISlownikoweZrodloDanych slownik = z.PobierzDefinicjeSlownika();
+                                ISlownikoweZrodloDanych slownik = definicjaPola.PobierzDefinicjeSlownika();
                                 // SLOWNIK WLASNY
-                                if (z.RodzajSlownika == RodzajSlownikowegoZrodlaDanych.Wlasny)
+                                if (definicjaPola.RodzajSlownika == RodzajSlownikowegoZrodlaDanych.Wlasny)
                                 {
                                     if (wartosc == null)
                                     {
-                                        zz.UstawWartoscTypuSlownikWlasny(nazwaPola, null);
+                                        polaWlasneAdv.UstawWartoscTypuSlownikWlasny(nazwaPola, null);
                                     }
                                     else
                                     {
                                         // The match ignores case by comparing lowercased text. If
                                         // the dictionary holds duplicate entries, the first one
                                         // wins. The stored value is the entry key, not its text.
-                                        var r = zz.PobierzWartosciTypuSlownikWlasny(nazwaPola, true).FirstOrDefault(x => x.Wartosc.ToLower() == wartosc.ToLower());
+                                        var r = polaWlasneAdv.PobierzWartosciTypuSlownikWlasny(nazwaPola, true).FirstOrDefault(x => x.Wartosc.ToLower() == wartosc.ToLower());
                                         if (r != null)
                                         {
-                                            zz.UstawWartoscTypuSlownikWlasny(nazwaPola, r.Klucz);
+                                            polaWlasneAdv.UstawWartoscTypuSlownikWlasny(nazwaPola, r.Klucz);
                                         }
                                         else
                                         {
@@ -159,21 +159,21 @@ namespace Nexo_Import_Towarow_XLS
                                     }
                                 }
                                 // SLOWNIK SQL INT
-                                else if (z.RodzajSlownika == RodzajSlownikowegoZrodlaDanych.Sql)
+                                else if (definicjaPola.RodzajSlownika == RodzajSlownikowegoZrodlaDanych.Sql)
                                 {
 
                                     // Clearing always goes through the int-keyed setter, whatever
                                     // the key type of the dictionary.
                                     if (wartosc == null)
                                     {
-                                        zz.UstawWartoscTypuSlownikWlasnySqlByInt(nazwaPola, null);
+                                        polaWlasneAdv.UstawWartoscTypuSlownikWlasnySqlByInt(nazwaPola, null);
                                     }
                                     else if (slownik.TypKlucza == typeof(int))
                                     {
-                                        var r = zz.PobierzWartosciTypuSlownikWlasnySqlByInt(nazwaPola, true).FirstOrDefault(x => x.Wartosc.ToLower() == wartosc.ToLower());
+                                        var r = polaWlasneAdv.PobierzWartosciTypuSlownikWlasnySqlByInt(nazwaPola, true).FirstOrDefault(x => x.Wartosc.ToLower() == wartosc.ToLower());
                                         if (r != null)
                                         {
-                                            zz.UstawWartoscTypuSlownikWlasnySqlByInt(nazwaPola, r.Klucz);
+                                            polaWlasneAdv.UstawWartoscTypuSlownikWlasnySqlByInt(nazwaPola, r.Klucz);
                                         }
                                         else
                                         {
@@ -184,10 +184,10 @@ namespace Nexo_Import_Towarow_XLS
                                     {
                                         // This is the same lookup as the int branch, for
                                         // dictionaries keyed by Guid.
-                                        var r = zz.PobierzWartosciTypuSlownikWlasnySqlByGuid(nazwaPola, true).FirstOrDefault(x => x.Wartosc.ToLower() == wartosc.ToLower());
+                                        var r = polaWlasneAdv.PobierzWartosciTypuSlownikWlasnySqlByGuid(nazwaPola, true).FirstOrDefault(x => x.Wartosc.ToLower() == wartosc.ToLower());
                                         if (r != null)
                                         {
-                                            zz.UstawWartoscTypuSlownikWlasnySqlByGuid(nazwaPola, r.Klucz);
+                                            polaWlasneAdv.UstawWartoscTypuSlownikWlasnySqlByGuid(nazwaPola, r.Klucz);
                                         }
                                         else
                                         {
@@ -195,24 +195,24 @@ namespace Nexo_Import_Towarow_XLS
                                         }
                                     }
                                 }
-                                // SLOWNIK SYSTOWY SFERY
-                                else if (z.RodzajSlownika == RodzajSlownikowegoZrodlaDanych.SystemSfery)
+                                // SLOWNIK SYSTEMOWY SFERY
+                                else if (definicjaPola.RodzajSlownika == RodzajSlownikowegoZrodlaDanych.SystemSfery)
                                 {
                                     // waluty
                                     if (slownik.TypEncji == typeof(Waluta))
                                     {
                                         if (wartosc == null)
                                         {
-                                            zz.UstawWartoscTypuSlownikSystemowyWalut(nazwaPola, null);
+                                            polaWlasneAdv.UstawWartoscTypuSlownikSystemowyWalut(nazwaPola, null);
                                         }
                                         else
                                         {
                                             // A currency is accepted by either its symbol or its
                                             // name, compared without case.
-                                            var r = zz.PobierzWartosciTypuSlownikSystemowyWalut(nazwaPola).FirstOrDefault(x => x.Symbol.ToLower() == wartosc.ToLower() || x.Nazwa.ToLower() == wartosc.ToLower());
+                                            var r = polaWlasneAdv.PobierzWartosciTypuSlownikSystemowyWalut(nazwaPola).FirstOrDefault(x => x.Symbol.ToLower() == wartosc.ToLower() || x.Nazwa.ToLower() == wartosc.ToLower());
                                             if (r != null)
                                             {
-                                                zz.UstawWartoscTypuSlownikSystemowyWalut(nazwaPola, r.Id);
+                                                polaWlasneAdv.UstawWartoscTypuSlownikSystemowyWalut(nazwaPola, r.Id);
                                             }
                                             else
                                             {
@@ -226,16 +226,16 @@ namespace Nexo_Import_Towarow_XLS
 
                                         if (wartosc == null)
                                         {
-                                            zz.UstawWartoscTypuSlownikSystemowyMagazynow(nazwaPola, null);
+                                            polaWlasneAdv.UstawWartoscTypuSlownikSystemowyMagazynow(nazwaPola, null);
                                         }
                                         else
                                         {
                                             // A warehouse is accepted by either its symbol or its
                                             // name, compared without case.
-                                            var r = zz.PobierzWartosciTypuSlownikSystemowyMagazynow(nazwaPola).FirstOrDefault(x => x.Symbol.ToLower() == wartosc.ToLower() || x.Nazwa.ToLower() == wartosc.ToLower());
+                                            var r = polaWlasneAdv.PobierzWartosciTypuSlownikSystemowyMagazynow(nazwaPola).FirstOrDefault(x => x.Symbol.ToLower() == wartosc.ToLower() || x.Nazwa.ToLower() == wartosc.ToLower());
                                             if (r != null)
                                             {
-                                                zz.UstawWartoscTypuSlownikSystemowyMagazynow(nazwaPola, r.Id);
+                                                polaWlasneAdv.UstawWartoscTypuSlownikSystemowyMagazynow(nazwaPola, r.Id);
                                             }
                                             else
                                             {
@@ -250,7 +250,7 @@ namespace Nexo_Import_Towarow_XLS
 
                                         if (wartosc == null)
                                         {
-                                            zz.UstawWartoscTypuSlownikSystemowyRachunkowBankowych(nazwaPola, null);
+                                            polaWlasneAdv.UstawWartoscTypuSlownikSystemowyRachunkowBankowych(nazwaPola, null);
                                         }
                                         else
                                         {
@@ -258,10 +258,10 @@ namespace Nexo_Import_Towarow_XLS
                                             // and spaces, so "12-34 56" matches a stored "123456".
                                             // The account name is also accepted, compared without
                                             // case.
-                                            var r = zz.PobierzWartosciTypuSlownikSystemowyRachunkowBankowych(nazwaPola).FirstOrDefault(x => x.Numer.ToLower().Replace("-", "").Replace(" ", "") == wartosc.ToLower().Replace("-", "").Replace(" ", "") || x.Nazwa.ToLower() == wartosc.ToLower());
+                                            var r = polaWlasneAdv.PobierzWartosciTypuSlownikSystemowyRachunkowBankowych(nazwaPola).FirstOrDefault(x => x.Numer.ToLower().Replace("-", "").Replace(" ", "") == wartosc.ToLower().Replace("-", "").Replace(" ", "") || x.Nazwa.ToLower() == wartosc.ToLower());
                                             if (r != null)
                                             {
-                                                zz.UstawWartoscTypuSlownikSystemowyRachunkowBankowych(nazwaPola, r.Id);
+                                                polaWlasneAdv.UstawWartoscTypuSlownikSystemowyRachunkowBankowych(nazwaPola, r.Id);
                                             }
                                             else
                                             {
@@ -279,7 +279,7 @@ namespace Nexo_Import_Towarow_XLS
                                 }
                                 else
                                 {
-                                    throw new Exception("Nieobsługiwany rodzaj pola własnego słownikowego: " + z.RodzajSlownika);
+                                    throw new Exception("Nieobsługiwany rodzaj pola własnego słownikowego: " + definicjaPola.RodzajSlownika);
                                 }
                             }
                             catch (Exception ex)
@@ -291,22 +291,22 @@ namespace Nexo_Import_Towarow_XLS
                                 throw new Exception("Błąd podczas ustawiania pola zaawansowanego: " + ex.Message);
                             }
                         }
-                        else if(z.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.Tekstowy)
+                        else if(definicjaPola.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.Tekstowy)
                         {
                             // Plain text is stored as is. A null from GetUstawNull clears the
                             // field.
-                            zz.UstawWartoscTypuTekst(nazwaPola, wartosc);
+                            polaWlasneAdv.UstawWartoscTypuTekst(nazwaPola, wartosc);
                         }
-                        else if (z.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.Opis)
+                        else if (definicjaPola.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.Opis)
                         {
                             // Description fields are written through the same text setter.
-                            zz.UstawWartoscTypuTekst(nazwaPola, wartosc);
+                            polaWlasneAdv.UstawWartoscTypuTekst(nazwaPola, wartosc);
                         }
-                        else if (z.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.Data)
+                        else if (definicjaPola.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.Data)
                         {
                             if (wartosc == null)
                             {
-                                zz.UstawWartoscTypuData(nazwaPola, null);
+                                polaWlasneAdv.UstawWartoscTypuData(nazwaPola, null);
                             }
                             else
                             {
@@ -326,14 +326,14 @@ namespace Nexo_Import_Towarow_XLS
                                     throw new Exception("To pole własne przyjmuje datę, nie udało się skonwertować wartości \"" + wartosc + "\" na datę (" + ex.Message + ")");
                                 }
 
-                                zz.UstawWartoscTypuData(nazwaPola, data);
+                                polaWlasneAdv.UstawWartoscTypuData(nazwaPola, data);
                             }
                         }
-                        else if (z.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.LiczbaCalkowita)
+                        else if (definicjaPola.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.LiczbaCalkowita)
                         {
                             if (wartosc == null)
                             {
-                                zz.UstawWartoscTypuLiczbaCalkowita(nazwaPola, null);
+                                polaWlasneAdv.UstawWartoscTypuLiczbaCalkowita(nazwaPola, null);
                             }
                             else
                             {
@@ -342,7 +342,7 @@ namespace Nexo_Import_Towarow_XLS
                                 // "1.5" and values outside the int range.
                                 if (int.TryParse(wartosc, out liczba))
                                 {
-                                    zz.UstawWartoscTypuLiczbaCalkowita(nazwaPola, liczba);
+                                    polaWlasneAdv.UstawWartoscTypuLiczbaCalkowita(nazwaPola, liczba);
                                 }
                                 else
                                 {
@@ -350,11 +350,11 @@ namespace Nexo_Import_Towarow_XLS
                                 }
                             }
                         }
-                        else if (z.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.LiczbaRzeczywista)
+                        else if (definicjaPola.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.LiczbaRzeczywista)
                         {
                             if (wartosc == null)
                             {
-                                zz.UstawWartoscTypuLiczbaRzeczywista(nazwaPola, null);
+                                polaWlasneAdv.UstawWartoscTypuLiczbaRzeczywista(nazwaPola, null);
                             }
                             else
                             {
@@ -364,7 +364,7 @@ namespace Nexo_Import_Towarow_XLS
                                 // regional settings.
                                 if (decimal.TryParse(wartosc, out liczba))
                                 {
-                                    zz.UstawWartoscTypuLiczbaRzeczywista(nazwaPola, liczba);
+                                    polaWlasneAdv.UstawWartoscTypuLiczbaRzeczywista(nazwaPola, liczba);
                                 }
                                 else
                                 {
@@ -372,20 +372,20 @@ namespace Nexo_Import_Towarow_XLS
                                 }
                             }
                         }
-                        else if (z.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.WartoscLogiczna)
+                        else if (definicjaPola.Typ == TypSkalarnyZaawansowanegoPolaWlasnego.WartoscLogiczna)
                         {
                             if (wartosc == null)
                             {
-                                zz.UstawWartoscTypuLogicznego(nazwaPola, null);
+                                polaWlasneAdv.UstawWartoscTypuLogicznego(nazwaPola, null);
                             }
                             else
                             {
                                 // GetBoolValue returns null for text it does not recognise. The
                                 // message below lists the accepted words.
-                                var liczba = GetBoolValue(wartosc, false);
-                                if (liczba != null)
+                                var wartoscLogiczna = GetBoolValue(wartosc, false);
+                                if (wartoscLogiczna != null)
                                 {
-                                    zz.UstawWartoscTypuLogicznego(nazwaPola, liczba.Value);
+                                    polaWlasneAdv.UstawWartoscTypuLogicznego(nazwaPola, wartoscLogiczna.Value);
                                 }
                                 else
                                 {
