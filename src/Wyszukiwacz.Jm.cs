@@ -85,16 +85,16 @@ namespace Nexo_Import_Towarow_XLS
                     if(string.IsNullOrEmpty(wartosc)) break;
                     if (GetUstawNull(wartosc))
                     {
-                        JednostkaMiaryAsortymentu jmPmpKK = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();
-                        if(jmPmpKK == null) break;
-                        KodKreskowy kkPodstawowy = jmPmpKK.KodyKreskowe.FirstOrDefault(x => x.Kod.ToLower() == jmPmpKK.PodstawowyKodKreskowy?.Kod.ToLower());
+                        JednostkaMiaryAsortymentu jmPodstawowa = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();
+                        if(jmPodstawowa == null) break;
+                        KodKreskowy kkPodstawowy = jmPodstawowa.KodyKreskowe.FirstOrDefault(x => x.Kod.ToLower() == jmPodstawowa.PodstawowyKodKreskowy?.Kod.ToLower());
                         if (kkPodstawowy != null)
-                            jmPmpKK.KodyKreskowe.Remove(kkPodstawowy);
-                        jmPmpKK.PodstawowyKodKreskowy = null;
+                            jmPodstawowa.KodyKreskowe.Remove(kkPodstawowy);
+                        jmPodstawowa.PodstawowyKodKreskowy = null;
                     }
                     else
                     {
-                        JednostkaMiaryAsortymentu jmPMPKK = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();
+                        JednostkaMiaryAsortymentu jmPodstawowa = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();
                         // Long numeric barcodes can arrive from a spreadsheet in exponent form,
                         // for example "5E+12", which is turned back into "5000000000000". If
                         // parsing fails, or the result is negative, wart stays -1 and the text is
@@ -117,29 +117,29 @@ namespace Nexo_Import_Towarow_XLS
                         // With no primary barcode yet, an existing code on the unit that matches
                         // case-insensitively is promoted to primary. Otherwise a new code is added
                         // and made primary.
-                        if (jmPMPKK.PodstawowyKodKreskowy == null)
+                        if (jmPodstawowa.PodstawowyKodKreskowy == null)
                         {
-                            KodKreskowy kkPodstawowy1 = jmPMPKK.KodyKreskowe.Where(x => x.Kod.ToLower() == wartosc.ToLower()).FirstOrDefault();
-                            if (kkPodstawowy1 != null)
+                            KodKreskowy kkPodstawowy = jmPodstawowa.KodyKreskowe.Where(x => x.Kod.ToLower() == wartosc.ToLower()).FirstOrDefault();
+                            if (kkPodstawowy != null)
                             {
-                                jmPMPKK.PodstawowyKodKreskowy = kkPodstawowy1;
+                                jmPodstawowa.PodstawowyKodKreskowy = kkPodstawowy;
                             }
                             else
                             {
-                                kkPodstawowy1 = new KodKreskowy();
-                                kkPodstawowy1.Kod = wartosc;
-                                jmPMPKK.KodyKreskowe.Add(kkPodstawowy1);
-                                jmPMPKK.PodstawowyKodKreskowy = kkPodstawowy1;
+                                kkPodstawowy = new KodKreskowy();
+                                kkPodstawowy.Kod = wartosc;
+                                jmPodstawowa.KodyKreskowe.Add(kkPodstawowy);
+                                jmPodstawowa.PodstawowyKodKreskowy = kkPodstawowy;
                             }
                         }
                         // An existing primary barcode is renamed in place rather than a second
                         // code being added. After the branch above has just set it, the codes
                         // already match and nothing changes.
-                        if (jmPMPKK.PodstawowyKodKreskowy != null)
+                        if (jmPodstawowa.PodstawowyKodKreskowy != null)
                         {
-                            if(jmPMPKK.PodstawowyKodKreskowy.Kod.ToLower() != wartosc?.ToLower())
+                            if(jmPodstawowa.PodstawowyKodKreskowy.Kod.ToLower() != wartosc?.ToLower())
                             {
-                                jmPMPKK.PodstawowyKodKreskowy.Kod = wartosc;
+                                jmPodstawowa.PodstawowyKodKreskowy.Kod = wartosc;
                             }
                         }
                     }
