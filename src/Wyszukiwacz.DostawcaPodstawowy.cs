@@ -25,7 +25,7 @@ namespace Nexo_Import_Towarow_XLS
                     
 			*/
 
-				case "DostawcaPodstawowy-SymbolPodmiotu": //OK
+				case "DostawcaPodstawowy-SymbolPodmiotu":
 			
 					if (string.IsNullOrEmpty(wartosc))
 						break;
@@ -52,8 +52,8 @@ namespace Nexo_Import_Towarow_XLS
 								// First() expects a row for the entity to exist after the add
 								// above. If none is there, the exception goes into the error
 								// report and the main supplier stays as it was.
-								DaneAsortymentuDlaPodmiotu pz = asor.Dane.DaneAsortymentuDlaPodmiotow.Where(d => d.Podmiot.Id == podmiot.Id).First();
-								asor.Dostawcy.Podstawowy = pz;
+								DaneAsortymentuDlaPodmiotu daneDostawcy = asor.Dane.DaneAsortymentuDlaPodmiotow.Where(d => d.Podmiot.Id == podmiot.Id).First();
+								asor.Dostawcy.Podstawowy = daneDostawcy;
 								
 						    }
 						    catch (Exception ex)
@@ -371,8 +371,8 @@ namespace Nexo_Import_Towarow_XLS
 					{
 						wartosc = CzyscCene(wartosc);
 
-						decimal rabattmp = 1;
-						ok = decimal.TryParse(wartosc, out rabattmp);
+						decimal rabat = 1;
+						ok = decimal.TryParse(wartosc, out rabat);
 						if (ok)
 						{
 							try
@@ -396,14 +396,14 @@ namespace Nexo_Import_Towarow_XLS
 									// whole percent, so 15 becomes 0.15. A value of 1 or less is
 									// taken as already a fraction, so 0.5 stays 0.5 (50%) and 1
 									// stays 1 (100%).
-									if (rabattmp > 1)
+									if (rabat > 1)
 									{
-										rabattmp = rabattmp / 100;
+										rabat = rabat / 100;
 									}
 								}
 
                                 // Kinds 1 and 3 store the parsed number as it is.
-                                asor.Dostawcy.Podstawowy.RabatDeklarowany = (decimal)rabattmp;
+                                asor.Dostawcy.Podstawowy.RabatDeklarowany = rabat;
                             }
                             catch (Exception ex)
                             {
@@ -433,7 +433,7 @@ namespace Nexo_Import_Towarow_XLS
         {
 			switch (parametr)
 			{
-				case "Producent-Usuń": //OK
+				case "Producent-Usuń":
 			  		if (string.IsNullOrEmpty(wartosc))
                         break;
 

@@ -259,10 +259,10 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             // Quality is matched by name, case-insensitively. The cell was trimmed
                             // while reading.
-                            var joc = jakosciDostaw.Dane.Wszystkie().Where(x => x.Nazwa.ToLower() == Dostawca_Ocena.ToLower()).FirstOrDefault();
-                            if (joc != null)
+                            var jakosc = jakosciDostaw.Dane.Wszystkie().Where(x => x.Nazwa.ToLower() == Dostawca_Ocena.ToLower()).FirstOrDefault();
+                            if (jakosc != null)
                             {
-                                dostawca.JakoscDostawy = joc;
+                                dostawca.JakoscDostawy = jakosc;
                             }
                             else
                             {
@@ -535,10 +535,10 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             // Quality is matched by name, case-insensitively. The cell was trimmed
                             // while reading.
-                            var joc = jakosciDostaw.Dane.Wszystkie().Where(x => x.Nazwa.ToLower() == Odbiorca_Ocena.ToLower()).FirstOrDefault();
-                            if (joc != null)
+                            var jakosc = jakosciDostaw.Dane.Wszystkie().Where(x => x.Nazwa.ToLower() == Odbiorca_Ocena.ToLower()).FirstOrDefault();
+                            if (jakosc != null)
                             {
-                                odbiorca.JakoscDostawy = joc;
+                                odbiorca.JakoscDostawy = jakosc;
                             }
                             else
                             {
