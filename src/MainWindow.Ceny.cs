@@ -36,7 +36,7 @@ namespace Nexo_Import_Towarow_XLS
             // Threshold for percentage fields: a value above 1 is taken as written in percent and
             // divided by 100, a value of 1 or less is kept as a fraction. Example: 15 becomes
             // 0.15, 0.15 stays 0.15, but 1 stays 1 (100%) rather than 0.01.
-            int Niepromiegj = 1;
+            int granicaUlamka = 1;
 
             string errors = "";
             try
@@ -189,7 +189,7 @@ namespace Nexo_Import_Towarow_XLS
                                     // 100 a percent value keeps up to six decimal places, e.g.
                                     // 12.34567 becomes 12.3457 and then 0.123457.
                                     dRabatDomyslny = decimal.Round(rab, 4, MidpointRounding.AwayFromZero);
-                                    if (dRabatDomyslny > Niepromiegj) dRabatDomyslny /= 100;
+                                    if (dRabatDomyslny > granicaUlamka) dRabatDomyslny /= 100;
                                 }
                                 else
                                 {
@@ -204,7 +204,7 @@ namespace Nexo_Import_Towarow_XLS
                                 if (decimal.TryParse(text, out decimal rab))
                                 {
                                     dRabatDopuszczalny = decimal.Round(rab, 4, MidpointRounding.AwayFromZero);
-                                    if (dRabatDopuszczalny > Niepromiegj) dRabatDopuszczalny /= 100;
+                                    if (dRabatDopuszczalny > granicaUlamka) dRabatDopuszczalny /= 100;
                                 }
                                 else
                                 {
@@ -233,7 +233,7 @@ namespace Nexo_Import_Towarow_XLS
                                 if (decimal.TryParse(text, out decimal nar))
                                 {
                                     dNarzut = decimal.Round(nar, 4, MidpointRounding.AwayFromZero);
-                                    if (dNarzut > Niepromiegj) dNarzut /= 100;
+                                    if (dNarzut > granicaUlamka) dNarzut /= 100;
                                 }
                                 else
                                 {
@@ -248,7 +248,7 @@ namespace Nexo_Import_Towarow_XLS
                                 if (decimal.TryParse(text, out decimal mar))
                                 {
                                     dMarza = decimal.Round(mar, 4, MidpointRounding.AwayFromZero);
-                                    if (dMarza > Niepromiegj) dMarza /= 100;
+                                    if (dMarza > granicaUlamka) dMarza /= 100;
 
                                 }
                                 else
@@ -292,76 +292,76 @@ namespace Nexo_Import_Towarow_XLS
                             InsERT.Moria.ModelDanych.PozycjaCennika pozycjaCennika = managerPozCen.Dane.Wszystkie().Where(x => x.Cennik.Id == cennik.Id && x.Asortyment.Id == asor.Id && x.IloscMinAsortymentu == dProg).FirstOrDefault();
                             if (pozycjaCennika != null)
                             {
-                                using (InsERT.Moria.CennikiICeny.IPozycjaCennika kup = managerPozCen.Znajdz(pozycjaCennika))
+                                using (InsERT.Moria.CennikiICeny.IPozycjaCennika pozycja = managerPozCen.Znajdz(pozycjaCennika))
                                 {
-                                    if (dCenaKalkulacyjna.HasValue) kup.Dane.CenaKalkulacyjna = dCenaKalkulacyjna.Value;
+                                    if (dCenaKalkulacyjna.HasValue) pozycja.Dane.CenaKalkulacyjna = dCenaKalkulacyjna.Value;
                                     // Both the cost column and the estimated cost column write
                                     // SzacowanyKoszt; when both are filled, the estimated cost
                                     // assigned next wins.
-                                    if (dKoszt.HasValue) kup.Dane.SzacowanyKoszt = dKoszt.Value;
-                                    if (dCenaNetto.HasValue) kup.Dane.CenaNetto = dCenaNetto.Value;
-                                    if (dCenaBrutto.HasValue) kup.Dane.CenaBrutto = dCenaBrutto.Value;
-                                    if (dCenaSzacKoszt.HasValue) kup.Dane.SzacowanyKoszt = dCenaSzacKoszt.Value;
-                                    if (dRabatDopuszczalny.HasValue) kup.Dane.RabatDopuszczalny = dRabatDopuszczalny.Value;
+                                    if (dKoszt.HasValue) pozycja.Dane.SzacowanyKoszt = dKoszt.Value;
+                                    if (dCenaNetto.HasValue) pozycja.Dane.CenaNetto = dCenaNetto.Value;
+                                    if (dCenaBrutto.HasValue) pozycja.Dane.CenaBrutto = dCenaBrutto.Value;
+                                    if (dCenaSzacKoszt.HasValue) pozycja.Dane.SzacowanyKoszt = dCenaSzacKoszt.Value;
+                                    if (dRabatDopuszczalny.HasValue) pozycja.Dane.RabatDopuszczalny = dRabatDopuszczalny.Value;
                                     // The default discount is checked against the allowed discount
                                     // already on the entry, including any allowed discount from
                                     // this row set just above. Setting the allowed discount first
                                     // lets one row raise both values.
                                     if (dRabatDomyslny.HasValue)
                                     {
-                                        kup.Dane.RabatDomyslny = dRabatDomyslny.Value;
+                                        pozycja.Dane.RabatDomyslny = dRabatDomyslny.Value;
                                         // Throwing here skips Zapisz for this entry; the outer
                                         // handlers turn it into error text and stop the remaining
                                         // price lists.
-                                        if (kup.Dane.RabatDomyslny > kup.Dane.RabatDopuszczalny) throw new Exception("Podawany rabat domyślny (" + kup.Dane.RabatDomyslny + ") jest wyższy niż dopuszczalny (" + kup.Dane.RabatDopuszczalny + "). Zwiększ najpierw rabat dopuszczalny.");
+                                        if (pozycja.Dane.RabatDomyslny > pozycja.Dane.RabatDopuszczalny) throw new Exception("Podawany rabat domyślny (" + pozycja.Dane.RabatDomyslny + ") jest wyższy niż dopuszczalny (" + pozycja.Dane.RabatDopuszczalny + "). Zwiększ najpierw rabat dopuszczalny.");
                                     }
-                                    if (dCenaSztywna.HasValue) kup.Dane.CenaSztywnaNaDokumencie = dCenaSztywna.Value;
+                                    if (dCenaSztywna.HasValue) pozycja.Dane.CenaSztywnaNaDokumencie = dCenaSztywna.Value;
                                     // Markup, margin and profit are set on the entry object rather
                                     // than on Dane and come after the prices, so any recalculation
                                     // they trigger works on the new prices.
-                                    if (dNarzut.HasValue) kup.Narzut = (decimal?)dNarzut.Value;
-                                    if (dMarza.HasValue) kup.Marza = (decimal?)dMarza.Value;
-                                    if (dZysk.HasValue) kup.Zysk = dZysk.Value;
+                                    if (dNarzut.HasValue) pozycja.Narzut = dNarzut.Value;
+                                    if (dMarza.HasValue) pozycja.Marza = dMarza.Value;
+                                    if (dZysk.HasValue) pozycja.Zysk = dZysk.Value;
 
                                     // A failed save does not throw; its messages are added to the
                                     // error text and the next price list is processed.
-                                    if (!kup.Zapisz())
+                                    if (!pozycja.Zapisz())
                                     {
-                                        kup.WypiszBledy();
+                                        pozycja.WypiszBledy();
                                         errors += "Błąd zapisu ceny " + cennik.Tytul + ": " + Rozszerzenia.getBledy();
                                     }
                                 }
                             }
                             else
                             {
-                                using (InsERT.Moria.CennikiICeny.IPozycjaCennika kup = managerPozCen.Utworz())
+                                using (InsERT.Moria.CennikiICeny.IPozycjaCennika pozycja = managerPozCen.Utworz())
                                 {
                                     // The entry must be attached to the price list and product
                                     // before any values are assigned.
-                                    kup.DodajDoCennika(cennik, asor);
-                                    if (dCenaKalkulacyjna.HasValue) kup.Dane.CenaKalkulacyjna = dCenaKalkulacyjna.Value;
-                                    if (dKoszt.HasValue) kup.Dane.SzacowanyKoszt = dKoszt.Value;
-                                    if (dCenaNetto.HasValue) kup.Dane.CenaNetto = dCenaNetto.Value;
-                                    if (dCenaBrutto.HasValue) kup.Dane.CenaBrutto = dCenaBrutto.Value;
-                                    if (dCenaSzacKoszt.HasValue) kup.Dane.SzacowanyKoszt = dCenaSzacKoszt.Value;
-                                    if (dRabatDopuszczalny.HasValue) kup.Dane.RabatDopuszczalny = dRabatDopuszczalny.Value;
+                                    pozycja.DodajDoCennika(cennik, asor);
+                                    if (dCenaKalkulacyjna.HasValue) pozycja.Dane.CenaKalkulacyjna = dCenaKalkulacyjna.Value;
+                                    if (dKoszt.HasValue) pozycja.Dane.SzacowanyKoszt = dKoszt.Value;
+                                    if (dCenaNetto.HasValue) pozycja.Dane.CenaNetto = dCenaNetto.Value;
+                                    if (dCenaBrutto.HasValue) pozycja.Dane.CenaBrutto = dCenaBrutto.Value;
+                                    if (dCenaSzacKoszt.HasValue) pozycja.Dane.SzacowanyKoszt = dCenaSzacKoszt.Value;
+                                    if (dRabatDopuszczalny.HasValue) pozycja.Dane.RabatDopuszczalny = dRabatDopuszczalny.Value;
                                     if (dRabatDomyslny.HasValue)
                                     {
-                                        kup.Dane.RabatDomyslny = dRabatDomyslny.Value;
-                                        if (kup.Dane.RabatDomyslny > kup.Dane.RabatDopuszczalny) throw new Exception("Podawany rabat domyślny (" + kup.Dane.RabatDomyslny + ") jest wyższy niż dopuszczalny (" + kup.Dane.RabatDopuszczalny + "). Zwiększ najpierw rabat dopuszczalny.");
+                                        pozycja.Dane.RabatDomyslny = dRabatDomyslny.Value;
+                                        if (pozycja.Dane.RabatDomyslny > pozycja.Dane.RabatDopuszczalny) throw new Exception("Podawany rabat domyślny (" + pozycja.Dane.RabatDomyslny + ") jest wyższy niż dopuszczalny (" + pozycja.Dane.RabatDopuszczalny + "). Zwiększ najpierw rabat dopuszczalny.");
                                     }
-                                    if (dCenaSztywna.HasValue) kup.Dane.CenaSztywnaNaDokumencie = dCenaSztywna.Value;
-                                    if (dNarzut.HasValue) kup.Narzut = (decimal?)dNarzut.Value;
-                                    if (dMarza.HasValue) kup.Marza = (decimal?)dMarza.Value;
-                                    if (dZysk.HasValue) kup.Zysk = dZysk.Value;
+                                    if (dCenaSztywna.HasValue) pozycja.Dane.CenaSztywnaNaDokumencie = dCenaSztywna.Value;
+                                    if (dNarzut.HasValue) pozycja.Narzut = dNarzut.Value;
+                                    if (dMarza.HasValue) pozycja.Marza = dMarza.Value;
+                                    if (dZysk.HasValue) pozycja.Zysk = dZysk.Value;
 
                                     // The threshold is set only on new entries; existing ones were
                                     // already found by this value.
-                                    kup.Dane.IloscMinAsortymentu = dProg.Value;
+                                    pozycja.Dane.IloscMinAsortymentu = dProg.Value;
 
-                                    if (!kup.Zapisz())
+                                    if (!pozycja.Zapisz())
                                     {
-                                        kup.WypiszBledy();
+                                        pozycja.WypiszBledy();
                                         errors += "Błąd zapisu cen dla cennika " + cennik.Tytul + ": " + Rozszerzenia.getBledy();
                                     }
                                 }
