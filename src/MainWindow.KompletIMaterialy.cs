@@ -45,10 +45,10 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             // Dots are turned into commas so both separators parse under pl-PL,
                             // e.g. "2.5" becomes "2,5" and parses as 2.5.
-                            var _valueAsString = dTableRow[i].ToString().Trim().Replace(".", ",");
+                            var wartoscTekst = dTableRow[i].ToString().Trim().Replace(".", ",");
                             // An empty cell skips parsing, so the default stays in place.
-                            if (!String.IsNullOrEmpty(_valueAsString) && !Decimal.TryParse(_valueAsString, System.Globalization.NumberStyles.Number, cultureFormatyLiczb, out kompletSkladnikIlosc))
-                                throw new Exception("- wartość \"" + _valueAsString + "\" nie jest liczbą");
+                            if (!String.IsNullOrEmpty(wartoscTekst) && !Decimal.TryParse(wartoscTekst, NumberStyles.Number, cultureFormatyLiczb, out kompletSkladnikIlosc))
+                                throw new Exception("- wartość \"" + wartoscTekst + "\" nie jest liczbą");
                         }
                         catch (Exception ex)
                         {
@@ -61,9 +61,9 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         try
                         {
-                            var _valueAsString = dTableRow[i].ToString().Trim().Replace(".", ",");
-                            if (!String.IsNullOrEmpty(_valueAsString) && !Decimal.TryParse(_valueAsString, NumberStyles.Number, cultureFormatyLiczb, out kompletSkladnikCena))
-                                throw new Exception("- wartość \"" + _valueAsString + "\" nie jest liczbą");
+                            var wartoscTekst = dTableRow[i].ToString().Trim().Replace(".", ",");
+                            if (!String.IsNullOrEmpty(wartoscTekst) && !Decimal.TryParse(wartoscTekst, NumberStyles.Number, cultureFormatyLiczb, out kompletSkladnikCena))
+                                throw new Exception("- wartość \"" + wartoscTekst + "\" nie jest liczbą");
                         }
                         catch (Exception ex)
                         {
@@ -110,23 +110,23 @@ namespace Nexo_Import_Towarow_XLS
                         string symbolSkladnika = asor.Dane.Symbol;
                         // A component is matched by exact symbol, so re-importing the same item
                         // updates it instead of adding it twice.
-                        var JMSkladnik = komplet.Dane.SkladnikiKompletu.Where(x => x.Skladnik.Symbol == symbolSkladnika).FirstOrDefault();
-                        if (JMSkladnik == null)
+                        var skladnikKompletu = komplet.Dane.SkladnikiKompletu.Where(x => x.Skladnik.Symbol == symbolSkladnika).FirstOrDefault();
+                        if (skladnikKompletu == null)
                         {
-                            JMSkladnik = new SkladnikKompletu();
-                            komplet.Dane.SkladnikiKompletu.Add(JMSkladnik);
-                            JMSkladnik.Skladnik = asor.Dane;
+                            skladnikKompletu = new SkladnikKompletu();
+                            komplet.Dane.SkladnikiKompletu.Add(skladnikKompletu);
+                            skladnikKompletu.Skladnik = asor.Dane;
                         }
 
                         // The quantity is always written, so a re-import with no quantity column
                         // resets it to 1.
-                        JMSkladnik.Ilosc = kompletSkladnikIlosc;
+                        skladnikKompletu.Ilosc = kompletSkladnikIlosc;
 
                         if (kompletSkladnikCena >= 0)
-                            JMSkladnik.Cena = kompletSkladnikCena;
+                            skladnikKompletu.Cena = kompletSkladnikCena;
 
                         if (kompletSkladnikBlokowanieIlosci != null)
-                            JMSkladnik.BlokujIlosc = (bool)kompletSkladnikBlokowanieIlosci;
+                            skladnikKompletu.BlokujIlosc = (bool)kompletSkladnikBlokowanieIlosci;
 
                         if (!String.IsNullOrEmpty(zKompletuJm))
                         {
@@ -138,7 +138,7 @@ namespace Nexo_Import_Towarow_XLS
                             {
                                 throw new Exception("Asortyment \"" + asor.Dane.Symbol + "\" nie posiada jednostki miary: \"" + zKompletuJm + "\"");
                             }
-                            JMSkladnik.JednostkaMiaryAsortymentu = jm;
+                            skladnikKompletu.JednostkaMiaryAsortymentu = jm;
                         }
 
                         // If saving fails, the collected errors become the returned message. The
@@ -253,21 +253,21 @@ namespace Nexo_Import_Towarow_XLS
                         string symbolMaterialu = asor.Dane.Symbol;
                         // A material is matched by exact symbol, so an existing entry is updated
                         // rather than duplicated.
-                        Material usluga_material = usluga.Dane.Materialy.Where(x => x.AsortymentMaterialu.Symbol == symbolMaterialu).FirstOrDefault();
-                        if (usluga_material == null)
+                        Material material = usluga.Dane.Materialy.Where(x => x.AsortymentMaterialu.Symbol == symbolMaterialu).FirstOrDefault();
+                        if (material == null)
                         {
-                            usluga_material = new Material();
-                            usluga.Dane.Materialy.Add(usluga_material);
-                            usluga_material.AsortymentMaterialu = asor.Dane;
+                            material = new Material();
+                            usluga.Dane.Materialy.Add(material);
+                            material.AsortymentMaterialu = asor.Dane;
                         }
 
-                        usluga_material.Ilosc = materialSkladnikIlosc;
+                        material.Ilosc = materialSkladnikIlosc;
 
                         if (materialSkladnikCena >= 0)
-                            usluga_material.Cena = materialSkladnikCena;
+                            material.Cena = materialSkladnikCena;
 
                         if (materialSkladnikBlokowanieIlosci != null)
-                            usluga_material.BlokujIlosc = (bool)materialSkladnikBlokowanieIlosci;
+                            material.BlokujIlosc = (bool)materialSkladnikBlokowanieIlosci;
 
                         if (!String.IsNullOrEmpty(materialDoJm))
                         {
@@ -277,7 +277,7 @@ namespace Nexo_Import_Towarow_XLS
                             {
                                 throw new Exception("Asortyment \"" + asor.Dane.Symbol + "\" nie posiada jednostki miary: \"" + materialDoJm + "\"");
                             }
-                            usluga_material.JednostkaMiaryAsortymentu = jm;
+                            material.JednostkaMiaryAsortymentu = jm;
                         }
 
                         // Errors from saving are gathered and thrown, then appended to any parse
