@@ -146,10 +146,10 @@ namespace Nexo_Import_Towarow_XLS
                         // is ignored.
                         if (pc.IloscMinAsortymentu > 0)
                         {
-                            IPozycjaCennika itemPC = managerPozCen.Znajdz(pc);
-                            if (itemPC != null)
+                            IPozycjaCennika pozycja = managerPozCen.Znajdz(pc);
+                            if (pozycja != null)
                             {
-                                itemPC.Usun();
+                                pozycja.Usun();
                             }
                         }
                     }
@@ -294,21 +294,21 @@ namespace Nexo_Import_Towarow_XLS
                 {
                     // The text is lower-cased so aliases match in any case. For example "KPL."
                     // gives 8.
-                    string xx = dTableRow.ItemArray[x].ToString().ToLower();
-                    if (!string.IsNullOrEmpty(xx) && (dataGridView1.Items[x] as DGVRow).schemat.WybranePole.Equals("Rodzaj"))
+                    string rodzajTekst = dTableRow.ItemArray[x].ToString().ToLower();
+                    if (!string.IsNullOrEmpty(rodzajTekst) && (dataGridView1.Items[x] as DGVRow).schemat.WybranePole.Equals("Rodzaj"))
                     {
-                        int xi = 1;
-                        if (Int32.TryParse(xx, out xi))
+                        int rodzajNumer = 1;
+                        if (Int32.TryParse(rodzajTekst, out rodzajNumer))
                         {
-                            if (xi == 1 || xi == 2 || xi == 4 || xi == 8) { wybranyRodzajTowaru = xi; break; }
+                            if (rodzajNumer == 1 || rodzajNumer == 2 || rodzajNumer == 4 || rodzajNumer == 8) { wybranyRodzajTowaru = rodzajNumer; break; }
                             else throw new Exception("Nieprawidłowa wartość. Dopuszczalne wartości, to: 1, 2, 4 lub 8);");
                         }
                         else
                         {
-                            if (xx == "towar" || xx == "tw") { wybranyRodzajTowaru = 1; break; }
-                            else if (xx == "usługa" || xx == "usluga" || xx == "us") { wybranyRodzajTowaru = 2; break; }
-                            else if (xx == "op" || xx == "op." || xx == "opakowanie") { wybranyRodzajTowaru = 4; break; }
-                            else if (xx == "kpl" || xx == "kpl." || xx == "kt" || xx == "komplet") { wybranyRodzajTowaru = 8; break; }
+                            if (rodzajTekst == "towar" || rodzajTekst == "tw") { wybranyRodzajTowaru = 1; break; }
+                            else if (rodzajTekst == "usługa" || rodzajTekst == "usluga" || rodzajTekst == "us") { wybranyRodzajTowaru = 2; break; }
+                            else if (rodzajTekst == "op" || rodzajTekst == "op." || rodzajTekst == "opakowanie") { wybranyRodzajTowaru = 4; break; }
+                            else if (rodzajTekst == "kpl" || rodzajTekst == "kpl." || rodzajTekst == "kt" || rodzajTekst == "komplet") { wybranyRodzajTowaru = 8; break; }
                             else throw new Exception("Błąd przy odczycie Rodzaj pozycji (Dopuszczalne wartości: towar/usługa/opakowanie/komplet/1/2/4/8);");
                         }
                     }
