@@ -25,9 +25,9 @@ namespace Nexo_Import_Towarow_XLS
             ComboboxLista.Clear();
 
             //Wykrycie cennika asortymentu
-            foreach (InsERT.Moria.ModelDanych.Cennik cennik in managerCenniki.Dane.Wszystkie())
+            foreach (Cennik cennik in managerCenniki.Dane.Wszystkie())
             {
-                // Each price list adds thirteen entries to the combobox, but only three go into
+                // Each price list adds twelve entries to the combobox, but only three go into
                 // ceny. The "Podstawa kalkulacji" entry is stored in ceny as "Cena Nabycia", so
                 // the two lists do not hold the same strings, and ceny is not cleared here.
                 // Lookups in ceny must use the ceny wording.
@@ -142,17 +142,17 @@ namespace Nexo_Import_Towarow_XLS
                 // set is kept in WyszukiwaczUstawienia.PolaAdv. If the call returns false, no
                 // "Pole Adv" entries are added. If it throws, the user is warned and the rest of
                 // the list is still built.
-                if (this.sfera.PodajObiektTypu<InsERT.Moria.PolaWlasne2.IZaawansowanePolaWlasne>().SprobujPobracZaawansowanePolaWlasne<InsERT.Moria.ModelDanych.Asortyment>(out WyszukiwaczUstawienia.PolaAdv))
+                if (this.sfera.PodajObiektTypu<IZaawansowanePolaWlasne>().SprobujPobracZaawansowanePolaWlasne<Asortyment>(out WyszukiwaczUstawienia.PolaAdv))
                 {
-                    foreach (IZaawansowanePoleWlasne polaAdv in WyszukiwaczUstawienia.PolaAdv)
+                    foreach (IZaawansowanePoleWlasne poleAdv in WyszukiwaczUstawienia.PolaAdv)
                     {
-                        ComboboxLista.Add("Pole Adv - " + polaAdv.Nazwa);
+                        ComboboxLista.Add("Pole Adv - " + poleAdv.Nazwa);
                     }
                 }
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show("Błąd przy pobieraniu nazw pól własnych zaawansowanych:\n\n" + ex.Message, "Błąd pól własnych adv", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show("Błąd przy pobieraniu nazw pól własnych zaawansowanych:\n\n" + ex.Message, "Błąd pól własnych adv", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             ComboboxLista.Add("Zdjęcie");
             ComboboxLista.Add("Zdjęcie Główne");
@@ -276,7 +276,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 // The data folder has to exist before profiles are read or saved. CreateDirectory
                 // does nothing if it already exists.
-                System.IO.Directory.CreateDirectory(UstawieniaGlobalne.SciezkaDoDanych);
+                Directory.CreateDirectory(UstawieniaGlobalne.SciezkaDoDanych);
                 sciezkaDoProfili = Path.Combine(UstawieniaGlobalne.SciezkaDoDanych, "profile.xml");
 
                 WczytajProfileZDysku();
