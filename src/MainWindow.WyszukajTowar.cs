@@ -9,7 +9,6 @@ using System.Data.OleDb;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using InsERT.Moria.Asortymenty;
 using static System.Net.WebRequestMethods;
 using System.Windows.Forms;
 using DataGrid = System.Windows.Controls.DataGrid;
@@ -121,8 +120,8 @@ namespace Nexo_Import_Towarow_XLS
                                     throw new SystemException($"Istnieje {towary.Count().ToString()} pozycji o takim kodzie kreskowym ({kodKreskowy}).\n");
                                 }
 
-                                // Also reached after two or more hits? No: that branch has already
-                                // thrown, so only zero hits or a null from Znajdz get here.
+                                // Two or more hits have already thrown above, so only zero hits
+                                // or a null from Znajdz get here.
                                 if (iasortyment == null)
                                     throw new SystemException($"Nie znaleziono pozycji o takim kodzie kreskowym ({kodKreskowy}); ");
 
