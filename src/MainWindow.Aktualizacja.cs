@@ -599,8 +599,8 @@ namespace Nexo_Import_Towarow_XLS
             }
 
             // A full collection is forced once after the loop, after all rows have been handled.
-            System.GC.Collect();
-            System.GC.WaitForPendingFinalizers();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
 
         private void updImpButton_Click(object sender, RoutedEventArgs e)

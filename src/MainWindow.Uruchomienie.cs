@@ -223,19 +223,19 @@ namespace Nexo_Import_Towarow_XLS
         /// <summary>
         /// Lista zawierająca nazwy dostępnych arkuszy w X.
         /// </summary>
-        private System.Collections.Generic.List<string> ComboboxLista = new System.Collections.Generic.List<string>();
+        private List<string> ComboboxLista = new List<string>();
         /// <summary>
         /// Fixed size of 350. Index use of this array is bounded by that length.
         /// </summary>
         private string[] schemat = new string[350];
-        private System.Collections.Generic.List<string> ceny = new System.Collections.Generic.List<string>();
+        private List<string> ceny = new List<string>();
         private string nazwaWczytanegoPliku = "";
         private string nip = "demo";
         private BackgroundWorker importWorker = new BackgroundWorker();
         private BackgroundWorker updateWorker = new BackgroundWorker();
         private BackgroundWorker updImpWorker = new BackgroundWorker();
         private SmtpSettingsManager smtpSettingsManager = new SmtpSettingsManager();
-        public System.Collections.Generic.List<DGVRow> wiersze { get; set; }
+        public List<DGVRow> wiersze { get; set; }
         private bool IsInteractiveMode
         {
             // Interactive means neither a command-line batch run nor a timer-triggered run. In
@@ -461,7 +461,7 @@ namespace Nexo_Import_Towarow_XLS
                     // The error is also written to a fixed file in the data folder, which is
                     // overwritten on each failed batch run, so it can be read after the process
                     // exits.
-                    System.IO.File.WriteAllText(System.IO.Path.Combine(UstawieniaGlobalne.SciezkaDoDanych, "batch_worker_error.log"), msg);
+                    File.WriteAllText(Path.Combine(UstawieniaGlobalne.SciezkaDoDanych, "batch_worker_error.log"), msg);
                     LogManager.Zaloguj("Błąd w wątku roboczym: " + e.Error.Message, true, e.Error);
                 }
                 else if (e.Cancelled)
@@ -518,7 +518,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 IPHostEntry host;
                 host = Dns.GetHostEntry(Dns.GetHostName());
-                foreach (System.Net.IPAddress ip in host.AddressList)
+                foreach (IPAddress ip in host.AddressList)
                 {
                     if (ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                     {
@@ -554,7 +554,7 @@ namespace Nexo_Import_Towarow_XLS
             catch { }
         }
 
-        private void kreatorWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void kreatorWindow_Closing(object sender, CancelEventArgs e)
         {
             try
             {
@@ -587,7 +587,7 @@ namespace Nexo_Import_Towarow_XLS
             return false;
         }
 
-        public static InsERT.Moria.Sfera.Uchwyt UruchomSfere(string serwer, string baza, string login, string loginPass, bool autentykacja = true, string user = "sa", string pass = "")
+        public static Uchwyt UruchomSfere(string serwer, string baza, string login, string loginPass, bool autentykacja = true, string user = "sa", string pass = "")
         {
             DanePolaczenia dp;
             Uchwyt uchwytSfery;
@@ -628,7 +628,7 @@ namespace Nexo_Import_Towarow_XLS
             managerCenniki = uchwytSfery.PodajObiektTypu<ICenniki>();
             managerPozCen = uchwytSfery.PodajObiektTypu<IPozycjeCennika>();
             prostePolaWlasne = uchwytSfery.PodajObiektTypu<InsERT.Moria.PolaWlasne2.IProstePolaWlasne>();
-            szablony = uchwytSfery.PodajObiektTypu<InsERT.Moria.Asortymenty.ISzablonyAsortymentu>();
+            szablony = uchwytSfery.PodajObiektTypu<ISzablonyAsortymentu>();
             return uchwytSfery;
         }
     
@@ -776,7 +776,7 @@ namespace Nexo_Import_Towarow_XLS
             string tempPath = Path.Combine(Path.GetTempPath(), "imp_temp_file" + (string.IsNullOrEmpty(rozszerzenie) ? ".tmp" : rozszerzenie));
 
             string contentType = "";
-            using (System.Net.WebClient wc = new System.Net.WebClient())
+            using (WebClient wc = new WebClient())
             {
                 wc.DownloadFile(uri, tempPath);
 
@@ -829,7 +829,7 @@ namespace Nexo_Import_Towarow_XLS
         /// <summary>
         /// Konwersja widoku XLSX na tabelę danych DataTable
         /// </summary>
-        private System.Data.DataTable WorksheetToDataTable(OfficeOpenXml.ExcelWorksheet oSheet)
+        private DataTable WorksheetToDataTable(ExcelWorksheet oSheet)
         {
             int rowCount = oSheet.Dimension.End.Row;
             int colCount = oSheet.Dimension.End.Column;
