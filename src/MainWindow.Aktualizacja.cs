@@ -77,7 +77,6 @@ namespace Nexo_Import_Towarow_XLS
                     usunKodyCheckBox.IsChecked = wybranyProfil.UsunDodatkoweJm;
                     usunDodakoweKodyPodstJmCheckBox.IsChecked = wybranyProfil.UsunKodyKreskoweJm;
 
-                    // Nowe pola
                     usunSkladnikiKompletuCheckBox.IsChecked = wybranyProfil.UsunSkladnikiKompletu;
                     usunMaterialyCheckBox.IsChecked = wybranyProfil.UsunMaterialy;
                     usunDostawcowCheckBox.IsChecked = wybranyProfil.UsunDostawcow;
@@ -447,29 +446,29 @@ namespace Nexo_Import_Towarow_XLS
 
                     if (SchematImportu.Any(s => s.schemat.WybranePole.Contains("Model-Symbol")))
                     {
-                        WynikOperacji wynikDodaj = Wyszukiwacz.Dodaj_Model(dTable.Rows[i], SchematImportu);
+                        WynikOperacji wynikModelu = Wyszukiwacz.Dodaj_Model(dTable.Rows[i], SchematImportu);
 
-                        if (wynikDodaj != null)
+                        if (wynikModelu != null)
                         {
-                            wynikDodaj.WierszExcela = i + 2;
+                            wynikModelu.WierszExcela = i + 2;
                             // Progress is an integer percentage computed before the row is
                             // finished, so with 200 rows, row index 50 reports 25; the last row
                             // reports slightly under 100.
-                            updateWorker.ReportProgress(i * 100 / dTable.Rows.Count, wynikDodaj);
+                            updateWorker.ReportProgress(i * 100 / dTable.Rows.Count, wynikModelu);
                         }
-                        WynikOperacji wynikDodajPoj = null;
+                        WynikOperacji wynikPozycji = null;
 
                         // Adding the row to the model is skipped only when Dodaj_Model returned a
                         // result flagged for deletion.
-                        if (wynikDodaj == null || wynikDodaj.CzyUsunac == false)
+                        if (wynikModelu == null || wynikModelu.CzyUsunac == false)
                         {
-                            wynikDodajPoj = Wyszukiwacz.Dodaj_DoModelu(dTable.Rows[i], SchematImportu);
+                            wynikPozycji = Wyszukiwacz.Dodaj_DoModelu(dTable.Rows[i], SchematImportu);
                         }
 
-                        if (wynikDodajPoj != null)
+                        if (wynikPozycji != null)
                         {
-                            wynikDodajPoj.WierszExcela = i + 2;
-                            updateWorker.ReportProgress(i * 100 / dTable.Rows.Count, wynikDodajPoj);
+                            wynikPozycji.WierszExcela = i + 2;
+                            updateWorker.ReportProgress(i * 100 / dTable.Rows.Count, wynikPozycji);
                         }
                         // Model rows report their own results above, so setting wynik to null
                         // stops the shared report at the bottom of the loop from adding a second
@@ -625,10 +624,10 @@ namespace Nexo_Import_Towarow_XLS
 
                 if (AktywneUstawienieDlaWszystkich(isManualClick))
                 {
-                    // czyNazwa starts true, so the "Symbol" branch does not change anything;
+                    // czySymbol starts true, so the "Symbol" branch does not change anything;
                     // import is allowed once "Nazwa" or "Model-Nazwa" is mapped.
-                    bool czyNazwa = true;
-                    bool czyModel = false;
+                    bool czySymbol = true;
+                    bool czyNazwa = false;
 
                     if (rozpoznajCombo.SelectedItem == null)
                     {
@@ -650,16 +649,16 @@ namespace Nexo_Import_Towarow_XLS
 
                         if (schemat[i] == "Symbol")
                         {
-                            czyNazwa = true;
+                            czySymbol = true;
                         }
                         else if (schemat[i] == "Nazwa")
                         {
-                            czyModel = true;
+                            czyNazwa = true;
                         } else if (schemat[i] == "Model-Nazwa")
                         {
-                            czyModel = true;
+                            czyNazwa = true;
                         }
-                        if (czyNazwa && czyModel)
+                        if (czySymbol && czyNazwa)
                         {
                             break;
                         }
@@ -667,7 +666,7 @@ namespace Nexo_Import_Towarow_XLS
 
                     var czyWybranoKlucz = SprawdzCzyWybranoKluczRozpoznawaniaNaSchemacie();
 
-                    if (czyNazwa && czyModel)
+                    if (czySymbol && czyNazwa)
                     {
                         if (czyWybranoKlucz)
                         {

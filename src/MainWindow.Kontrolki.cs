@@ -251,10 +251,10 @@ namespace Nexo_Import_Towarow_XLS
             #region ---------------------------------------------------DostawcaPodstawowy
 
             var dostawcaPodstawowyWiersze = wiersze.Where(x => x.schemat.WybranePole.StartsWith("DostawcaPodstawowy-"));
-            var isUProdUKontrMode = wiersze.Any(x => x.schemat.WybranePole == "DostawcaPodstawowy-SymbolUKontrahenta");
+            var isUDostPodstMode = wiersze.Any(x => x.schemat.WybranePole == "DostawcaPodstawowy-SymbolUKontrahenta");
             // Same rule as for Producent, but keyed on SymbolDostawcy or SymbolUProdDost; a
             // missing DostawcaPodstawowy-SymbolPodmiotu only warns and does not block the import.
-            if ((dostawcaPodstawowyWiersze.Count() == 1 && (!isUProdUKontrMode || (WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy && WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolUProdDost)))
+            if ((dostawcaPodstawowyWiersze.Count() == 1 && (!isUDostPodstMode || (WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy && WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolUProdDost)))
                 ||
                 dostawcaPodstawowyWiersze.Count() > 1)
             {
@@ -273,15 +273,15 @@ namespace Nexo_Import_Towarow_XLS
             #region ---------------------------------------------------Dostawca
 
             var dostawcaWiersze = wiersze.Where(x => x.schemat.WybranePole.StartsWith("Dostawca-"));
-            var isUProdUKontrMode2 = wiersze.Any(x => x.schemat.WybranePole == "Dostawca-SymbolUKontrahenta");
+            var isUDostMode = wiersze.Any(x => x.schemat.WybranePole == "Dostawca-SymbolUKontrahenta");
             // Unlike the two sections above, a missing Dostawca-SymbolPodmiotu returns false and
             // blocks the schema.
-            if ((dostawcaWiersze.Count() == 1 && (!isUProdUKontrMode2 || (WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy && WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolUProdDost)))
+            if ((dostawcaWiersze.Count() == 1 && (!isUDostMode || (WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy && WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolUProdDost)))
                 ||
                 dostawcaWiersze.Count() > 1)
             {
-                var podmiotPodstawowyDostawcyPosition = wiersze.FindIndex(x => x.schemat.WybranePole == "Dostawca-SymbolPodmiotu");
-                if (podmiotPodstawowyDostawcyPosition < 0)
+                var podmiotDostawcyPosition = wiersze.FindIndex(x => x.schemat.WybranePole == "Dostawca-SymbolPodmiotu");
+                if (podmiotDostawcyPosition < 0)
                 {
                     if (isInteractive)
                     {
@@ -355,15 +355,15 @@ namespace Nexo_Import_Towarow_XLS
             {
                 if (WyszukiwaczUstawienia.RodzajOperacji == ERodzajOperacji.Aktualizacja || WyszukiwaczUstawienia.RodzajOperacji == ERodzajOperacji.AktualizacjaIImport)
                 {
-                    var kodKreskowyIndex = wiersze.Any(x => x.schemat.WybranePole.Equals("JednostkaMiaryPodstawowa-KodKreskowy"));
-                    var dodJednMiaryKodKreskowyIndex = wiersze.Any(x => x.schemat.WybranePole.Equals("DodatkowaJednostkaMiary-KodKreskowy"));
-                    var jednMiaryPodsKodKreskowyDodatkowyIndex = wiersze.Any(x => x.schemat.WybranePole.Equals("JednostkaMiaryPodstawowa-KodKreskowyDodatkowy"));
+                    var czyKodKreskowyJmPodst = wiersze.Any(x => x.schemat.WybranePole.Equals("JednostkaMiaryPodstawowa-KodKreskowy"));
+                    var czyKodKreskowyDodJm = wiersze.Any(x => x.schemat.WybranePole.Equals("DodatkowaJednostkaMiary-KodKreskowy"));
+                    var czyKodKreskowyDodatkowyJmPodst = wiersze.Any(x => x.schemat.WybranePole.Equals("JednostkaMiaryPodstawowa-KodKreskowyDodatkowy"));
 
-                    if ((kodKreskowyIndex && dodJednMiaryKodKreskowyIndex)
+                    if ((czyKodKreskowyJmPodst && czyKodKreskowyDodJm)
                         || 
-                        (kodKreskowyIndex && jednMiaryPodsKodKreskowyDodatkowyIndex)
+                        (czyKodKreskowyJmPodst && czyKodKreskowyDodatkowyJmPodst)
                         ||
-                        (dodJednMiaryKodKreskowyIndex && jednMiaryPodsKodKreskowyDodatkowyIndex))
+                        (czyKodKreskowyDodJm && czyKodKreskowyDodatkowyJmPodst))
                     {
                         if (isInteractive)
                         {

@@ -689,7 +689,7 @@ namespace Nexo_Import_Towarow_XLS
         {
             // A non-null sender means a real click, so errors are shown in a message box. A null
             // sender, used by batch and profile loading, makes errors throw.
-            bool wczytywanieBezUI = sender != null;
+            bool wyswietlajMessageBox = sender != null;
             try
             {
                 string koncowa_sciezka = sciezkaTextBox.Text;
@@ -718,17 +718,17 @@ namespace Nexo_Import_Towarow_XLS
                 if (isCsv)
                 {
 
-                    wczytajCSV(koncowa_sciezka, wczytywanieBezUI);
+                    wczytajCSV(koncowa_sciezka, wyswietlajMessageBox);
                 }
                 else if (koncowa_sciezka.ToLower().EndsWith("xls"))
                 {
 
-                    wczytajXLS(koncowa_sciezka, wczytywanieBezUI);
+                    wczytajXLS(koncowa_sciezka, wyswietlajMessageBox);
                 }
                 else if (koncowa_sciezka.ToLower().EndsWith("xlsx"))
                 {
 
-                    wczytajXLSX(koncowa_sciezka, wczytywanieBezUI);
+                    wczytajXLSX(koncowa_sciezka, wyswietlajMessageBox);
                 }
                 else
                 {

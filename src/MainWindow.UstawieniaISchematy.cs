@@ -438,15 +438,15 @@ namespace Nexo_Import_Towarow_XLS
             // Schema file format: one line, each field name in double quotes, separated by
             // semicolons, for example "Symbol";"Nazwa". It is read back with ';' and '"' and no
             // header, so the mapping is in row 0.
-            string pliesp = "";
+            string tekstSchematu = "";
             for (int i = 0; i < wiersze.Count(); i++)
             {
-                pliesp += "\"" + wiersze.ElementAt(i).schemat.WybranePole + "\";";
+                tekstSchematu += "\"" + wiersze.ElementAt(i).schemat.WybranePole + "\";";
             }
 
             // Drops the trailing separator. The check keeps an empty grid from calling Remove(-1).
-            if (pliesp.Length > 0)
-                pliesp = pliesp.Remove(pliesp.Length - 1);
+            if (tekstSchematu.Length > 0)
+                tekstSchematu = tekstSchematu.Remove(tekstSchematu.Length - 1);
             var saveFileDialog1 = new Microsoft.Win32.SaveFileDialog();
             saveFileDialog1.Filter = "Pliki schematów|*.impsch";
             saveFileDialog1.Title = "Zapisz schemat importu";
@@ -456,7 +456,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 try
                 {
-                    System.IO.File.WriteAllText(saveFileDialog1.FileName, pliesp);
+                    System.IO.File.WriteAllText(saveFileDialog1.FileName, tekstSchematu);
                 }
                 catch (Exception ex)
                 {
@@ -469,18 +469,18 @@ namespace Nexo_Import_Towarow_XLS
             // The timer thread waits on this flag. It is cleared first and set again after the
             // attempt, whether or not the write succeeded.
             ZapisanoSchematLokalnie = false;
-            string pliesp = "";
+            string tekstSchematu = "";
             for (int i = 0; i < wiersze.Count(); i++)
             {
-                pliesp += "\"" + wiersze.ElementAt(i).schemat.WybranePole + "\";";
+                tekstSchematu += "\"" + wiersze.ElementAt(i).schemat.WybranePole + "\";";
             }
 
             // Drops the trailing separator after the last field.
-            pliesp = pliesp.Remove(pliesp.Length - 1);
+            tekstSchematu = tekstSchematu.Remove(tekstSchematu.Length - 1);
 
             try
             {
-                System.IO.File.WriteAllText(Path.GetTempPath() + "//schematTEMP.txt", pliesp);
+                System.IO.File.WriteAllText(Path.GetTempPath() + "//schematTEMP.txt", tekstSchematu);
                 // Reads the file back with the same parser used for saved schema files, so the
                 // restore goes through the same path as opening a .impsch file.
                 wczytanySchematDT = GetDataTableFromCsv(Path.GetTempPath() + "//schematTEMP.txt", ';', '\"', "utf-8", false);
@@ -534,11 +534,11 @@ namespace Nexo_Import_Towarow_XLS
             if (wczytanySchematDT != null)
             {
 
-                int kolumod = wczytanySchematDT.Columns.Count;
+                int iloscKolumnSchematu = wczytanySchematDT.Columns.Count;
                 bool doSchematu = true;
                 // The prompt appears only when errors are shown. In a silent call, a mismatch is
                 // applied as far as both sides reach.
-                if (wyswietlajBledy == true && kolumod != wiersze.Count)
+                if (wyswietlajBledy == true && iloscKolumnSchematu != wiersze.Count)
                 {
                     MessageBoxResult result = System.Windows.MessageBox.Show($"Ilość kolumn w pliku importu i w pliku schematu się nie zgadza. Czy chcesz otworzyć ten schemat mimo to?", "Czy na pewno chcesz otworzyć?", MessageBoxButton.YesNo, MessageBoxImage.Warning);
                     if (result == MessageBoxResult.No)
@@ -548,7 +548,7 @@ namespace Nexo_Import_Towarow_XLS
                 }
                 if (doSchematu == true)
                 {
-                    for (int i = 0; i < kolumod; i++)
+                    for (int i = 0; i < iloscKolumnSchematu; i++)
                     {
                         // Copies only indexes that exist on both sides. Extra schema columns are
                         // ignored, and extra grid rows keep their current field.

@@ -55,7 +55,7 @@ namespace Nexo_Import_Towarow_XLS
 
         private void wczytajCSV(string source,bool wyswietlajMessageBox = true)
         {
-            bool ustawieniaAktywne = wyswietlajMessageBox;
+            bool pokazOknoUstawien = wyswietlajMessageBox;
             // When the call is not interactive and the CSV settings are not yet confirmed, a
             // settings dialog is required. Batch and timer runs have no user to answer it, so they
             // fail with an error telling the user to save the settings in the profile.
@@ -67,12 +67,12 @@ namespace Nexo_Import_Towarow_XLS
                 }
 
                 // Pierwsze wczytanie pliku - okno jest potrzebne, aby użytkownik potwierdził lub zmienił separator/kodowanie.
-                ustawieniaAktywne = true;
+                pokazOknoUstawien = true;
             }
             char kolumna = CsvKolumna;
-            char separator = CsvSeparator;
+            char ogranicznikTekstu = CsvSeparator;
             string kodowanie = CsvKodowanie;
-            if (ustawieniaAktywne)
+            if (pokazOknoUstawien)
             {
                 using (CsvSettingsForm csvSettingsForm = new CsvSettingsForm(this, source))
                 {
@@ -89,7 +89,7 @@ namespace Nexo_Import_Towarow_XLS
                         return;
                     }
                     kolumna = csvSettingsForm.column;
-                    separator = csvSettingsForm.text;
+                    ogranicznikTekstu = csvSettingsForm.text;
                     kodowanie = csvSettingsForm.encode;
                 }
             }
@@ -100,14 +100,14 @@ namespace Nexo_Import_Towarow_XLS
             {
 
 
-                dTable = GetDataTableFromCsv(source, kolumna, separator, kodowanie);
+                dTable = GetDataTableFromCsv(source, kolumna, ogranicznikTekstu, kodowanie);
 
                 // Settings are stored and marked as confirmed only after the file has parsed. A
                 // wrong separator that throws therefore never gets saved as confirmed.
-                if (ustawieniaAktywne)
+                if (pokazOknoUstawien)
                 {
                     CsvKolumna = kolumna;
-                    CsvSeparator = separator;
+                    CsvSeparator = ogranicznikTekstu;
                     CsvKodowanie = kodowanie;
                     CsvPierwszyHeader = true;
                     CsvUstawieniaPotwierdzone = true;
@@ -165,7 +165,7 @@ namespace Nexo_Import_Towarow_XLS
                 excelConn.Open();
 
                 schemaTable = excelConn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
-                string sheet1;
+                string nazwaArkusza;
                 // The sheet list is filled only when the combo is empty. Later reloads read
                 // whichever sheet the user picked. The first TABLE_NAME becomes the default.
                 if (arkuszeCombo.Items.Count == 0)
@@ -180,7 +180,7 @@ namespace Nexo_Import_Towarow_XLS
                 }
 
                 // SelectedItem, not Text: SelectionChanged (which reloads) comes before Text is updated.
-                sheet1 = arkuszeCombo.SelectedItem.ToString();
+                nazwaArkusza = arkuszeCombo.SelectedItem.ToString();
 
                 #endregion
 
@@ -190,16 +190,16 @@ namespace Nexo_Import_Towarow_XLS
                 #region "excel query"
                 // The sheet name comes from the combo, and OLE DB names already end in "$". The
                 // square brackets allow names with spaces.
-                OleDbDataAdapter oada = new OleDbDataAdapter("select * from [" + sheet1 + "]", excelConn);
+                OleDbDataAdapter adapter = new OleDbDataAdapter("select * from [" + nazwaArkusza + "]", excelConn);
 
                 DataSet ds = new DataSet();
-                oada.Fill(ds, "[" + sheet1 + "]");
+                adapter.Fill(ds, "[" + nazwaArkusza + "]");
 
                 // If Fill throws, the catch below closes excelConn.
                 excelConn.Close();
                 #endregion
 
-                dTable = ds.Tables["[" + sheet1 + "]"];
+                dTable = ds.Tables["[" + nazwaArkusza + "]"];
                 WczytajNaglowkiDoDgv();
 
             }
