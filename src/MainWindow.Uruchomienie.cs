@@ -221,7 +221,7 @@ namespace Nexo_Import_Towarow_XLS
         private DataTable dTable = new DataTable();
 
         /// <summary>
-        /// Lista zawierająca nazwy dostępnych arkuszy w X.
+        /// Lista nazw pól do wyboru w schemacie (pozycje list rozwijanych w siatce).
         /// </summary>
         private List<string> ComboboxLista = new List<string>();
         /// <summary>

@@ -28,8 +28,6 @@ namespace Nexo_Import_Towarow_XLS
         public DataTable GetDataTableFromCsv(string path, char column, char text, string kodowanie = "utf-8", bool firstRowHeader = true)
         {
              
-            string directory = Path.GetDirectoryName(path);
-            string file = Path.GetFileName(path);
 
             DataTable dataTable;
             using (var genericParser = new GenericParserAdapter(path))
