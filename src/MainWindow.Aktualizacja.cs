@@ -99,11 +99,8 @@ namespace Nexo_Import_Towarow_XLS
                         if (string.IsNullOrWhiteSpace(wybranyProfil.CsvKodowanie))
                             throw new Exception("Profil ma niepełne ustawienia pliku CSV (brak kodowania). Wczytaj plik, potwierdź ustawienia CSV i zapisz profil ponownie.");
 
-                        // CsvKolumna gets the column separator and CsvSeparator gets the text
-                        // qualifier; the names are swapped relative to their meaning, so keep this
-                        // mapping when editing.
                         CsvKolumna        = CsvNazwaNaZnak(wybranyProfil.CsvSeparatorKolumn);
-                        CsvSeparator      = CsvNazwaNaZnak(wybranyProfil.CsvOgranicznikTekstu);
+                        CsvOgranicznik    = CsvNazwaNaZnak(wybranyProfil.CsvOgranicznikTekstu);
                         CsvKodowanie      = wybranyProfil.CsvKodowanie.Trim();
                         CsvUstawieniaPotwierdzone = true;
                     }

@@ -522,7 +522,7 @@ namespace Nexo_Import_Towarow_XLS
         /// <summary>
         /// A value kept for the whole program under the given key (the application's properties).
         /// </summary>
-        public static string WczytajWartoscZInternal(string klucz)
+        public static string WczytajWartoscAplikacji(string klucz)
         {
             return Application.Current.Properties[klucz] as string;
         }

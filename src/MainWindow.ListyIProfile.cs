@@ -386,7 +386,7 @@ namespace Nexo_Import_Towarow_XLS
 
                 // Format CSV (zapisywanie w formacie logicznym)
                 CsvSeparatorKolumn = CsvUstawieniaPotwierdzone ? CsvZnakNaNazwe(CsvKolumna) : null,
-                CsvOgranicznikTekstu = CsvUstawieniaPotwierdzone ? CsvZnakNaNazwe(CsvSeparator) : null,
+                CsvOgranicznikTekstu = CsvUstawieniaPotwierdzone ? CsvZnakNaNazwe(CsvOgranicznik) : null,
                 CsvKodowanie = CsvUstawieniaPotwierdzone ? CsvKodowanie : null,
 
                 // Schemat Insert

@@ -68,7 +68,7 @@ namespace Nexo_Import_Towarow_XLS
                 pokazOknoUstawien = true;
             }
             char kolumna = CsvKolumna;
-            char ogranicznikTekstu = CsvSeparator;
+            char ogranicznikTekstu = CsvOgranicznik;
             string kodowanie = CsvKodowanie;
             if (pokazOknoUstawien)
             {
@@ -105,7 +105,7 @@ namespace Nexo_Import_Towarow_XLS
                 if (pokazOknoUstawien)
                 {
                     CsvKolumna = kolumna;
-                    CsvSeparator = ogranicznikTekstu;
+                    CsvOgranicznik = ogranicznikTekstu;
                     CsvKodowanie = kodowanie;
                     CsvPierwszyHeader = true;
                     CsvUstawieniaPotwierdzone = true;

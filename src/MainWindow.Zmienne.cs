@@ -30,7 +30,7 @@ namespace Nexo_Import_Towarow_XLS
         private static bool ZapisanoSchematLokalnie = false;
 
         private static char CsvKolumna = ';'; //domyslny: srednik
-        private static char CsvSeparator = '"'; //domyslny: cudzyslow
+        private static char CsvOgranicznik = '"'; //domyslny: cudzyslow
         private static string CsvKodowanie = "UTF-8";
         private static bool CsvUstawieniaPotwierdzone = false;
         private static bool CsvPierwszyHeader = true;

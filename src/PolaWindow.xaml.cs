@@ -28,7 +28,7 @@ namespace Nexo_Import_Towarow_XLS
 			// The XAML columns bind to the property names nazwa and czyZnormalizowana, so renaming
 			// either one blanks that column. This line needs parent, which is set just above.
 			pola.ForEach(p => listaKolumn.Items.Add(new { nazwa = p, czyZnormalizowana = parent.CzyPoleJestZnormalizowane(p) ? "Tak" : "Nie" }));
-            this.Title += " (\"" + MainWindow.WczytajWartoscZInternal("rdoArkusz") + "\")";
+            this.Title += " (\"" + MainWindow.WczytajWartoscAplikacji("rdoArkusz") + "\")";
         }
 
         private void buttonAnuluj_Click(object sender, RoutedEventArgs e)
