@@ -333,7 +333,7 @@ namespace Nexo_Import_Towarow_XLS
                                 asor.Dane.PodlegaOdwrotnemuObciazeniu = 1;
                             }
                             else if ((wartosc.ToLower() == "zastosuj po przekroczeniu limitu") || (wartosc.ToLower() == "zastosuj z limitem") || (wartosc.ToLower() == "podlega z limitem")){
-                                asor.Dane.PodlegaOdwrotnemuObciazeniu = (byte)2;
+                                asor.Dane.PodlegaOdwrotnemuObciazeniu = 2;
                             }
                             else{
                                 throw new Exception("Określona wartość jest nieznana dla tego pola: " + wartosc);
@@ -460,12 +460,12 @@ namespace Nexo_Import_Towarow_XLS
                 case "Cena Ewidencyjna Waluta":
                     if (String.IsNullOrEmpty(wartosc))
                         break;
-                    var curr = walutyManager.Znajdz(wartosc);
-                    if (curr != null)
+                    var waluta = walutyManager.Znajdz(wartosc);
+                    if (waluta != null)
                     {
                         // Dane is assigned to the product before the found object is disposed.
-                        asor.Dane.WalutaCenyEwidencyjnej = curr.Dane;
-                        curr.Dispose();
+                        asor.Dane.WalutaCenyEwidencyjnej = waluta.Dane;
+                        waluta.Dispose();
                     }
                     else
                         wynik.Bledy += "Nie znaleziono takiej waluty (" + wartosc + ").\n";
@@ -475,9 +475,9 @@ namespace Nexo_Import_Towarow_XLS
                         break;
                     var kryterium = new { procent = (decimal?)null };
                     // "." becomes "," and "%" is dropped before parsing, as for VAT rates.
-                    if (Decimal.TryParse(wartosc.Replace(".", ",").Replace("%", ""), out var aaa))
-                        kryterium = new { procent = (decimal?)aaa };
-                    MinimalnaMarza? mes = null;
+                    if (Decimal.TryParse(wartosc.Replace(".", ",").Replace("%", ""), out var odczytanyProcent))
+                        kryterium = new { procent = (decimal?)odczytanyProcent };
+                    MinimalnaMarza? minimalnaMarza = null;
                     if (kryterium.procent != null)
                     {
                         // Only values strictly above 1 are treated as percentages: "15" and "15%"
@@ -485,27 +485,27 @@ namespace Nexo_Import_Towarow_XLS
                         // equality ignores scale, so 0,15 matches a stored 0,150.
                         if (kryterium.procent > 1)
                             kryterium = new { procent = kryterium.procent / 100 };
-                        mes = minimalneMarzeManager.Dane.Wszystkie().FirstOrDefault(x => x.Procent == kryterium.procent.Value);
+                        minimalnaMarza = minimalneMarzeManager.Dane.Wszystkie().FirstOrDefault(x => x.Procent == kryterium.procent.Value);
                     }
                     else
-                        mes = minimalneMarzeManager.Dane.Wszystkie().FirstOrDefault(x => x.Nazwa.ToLower() == wartosc.Trim().ToLower());
+                        minimalnaMarza = minimalneMarzeManager.Dane.Wszystkie().FirstOrDefault(x => x.Nazwa.ToLower() == wartosc.Trim().ToLower());
 
-                    if (mes != null)
-                        asor.Dane.MinimalnaMarza = mes;
+                    if (minimalnaMarza != null)
+                        asor.Dane.MinimalnaMarza = minimalnaMarza;
                     else
                         wynik.Bledy += "Nie znaleziono minimalnej marży o nazwie lub wartości: " + wartosc + ".\n";
                     break;
                 case "Usługa Recyklingowa":
                     if (String.IsNullOrEmpty(wartosc))
                         break;
-                    IAsortyment? asorIloscR;
+                    IAsortyment? uslugaRecyklingowa;
                     // Looked up with managerAsortymentow.Znajdz. Dane is assigned before the found
                     // product is disposed.
-                    asorIloscR = managerAsortymentow.Znajdz(wartosc);
-                    if (asorIloscR != null){
+                    uslugaRecyklingowa = managerAsortymentow.Znajdz(wartosc);
+                    if (uslugaRecyklingowa != null){
 
-                        asor.Dane.UslugaRec = asorIloscR.Dane;
-                        asorIloscR.Dispose();
+                        asor.Dane.UslugaRec = uslugaRecyklingowa.Dane;
+                        uslugaRecyklingowa.Dispose();
                     }
                     else
                         wynik.Bledy += "Nie znaleziono takiej usługi recyklingowej(" + wartosc + ").\n";
@@ -513,14 +513,14 @@ namespace Nexo_Import_Towarow_XLS
                 case "Asortyment Powiązany":
                     if (String.IsNullOrEmpty(wartosc))
                         break;
-                    IAsortyment? asorIloscA;
+                    IAsortyment? asortymentPowiazany;
 
-                    asorIloscA = managerAsortymentow.Znajdz(wartosc);
-                    if (asorIloscA != null)
+                    asortymentPowiazany = managerAsortymentow.Znajdz(wartosc);
+                    if (asortymentPowiazany != null)
                     {
 
-                        asor.Dane.AsortymentPowiazany = asorIloscA.Dane;
-                        asorIloscA.Dispose();
+                        asor.Dane.AsortymentPowiazany = asortymentPowiazany.Dane;
+                        asortymentPowiazany.Dispose();
                     }
                     else
                         wynik.Bledy += "Nie znaleziono takiego Asortymentu Powiązanego(" + wartosc + ").\n";
@@ -979,18 +979,18 @@ namespace Nexo_Import_Towarow_XLS
                         if (args.Count > 0)
                         {
                             var cena = CzyscCene(args[0]);
-                            var jmAsorId = asor.Dane.PodstawowaJednostkaMiaryAsortymentu;
+                            var wybranaJm = asor.Dane.PodstawowaJednostkaMiaryAsortymentu;
                             var jmStr = args.Count > 1 ? args[1] : null;
                             if (!String.IsNullOrEmpty(jmStr))
                             {
                                 var jmAsor = asor.Dane.JednostkiMiar.FirstOrDefault(x => x.JednostkaMiary.Symbol.ToLower() == jmStr.ToLower() || x.JednostkaMiary.Aliasy.Any(a => a.Alias.ToLower() == jmStr.ToLower()));
                                 if (jmAsor == null)
                                     throw new Exception($"Asortyment nie posiada jednostki miary \"{jmStr}\"");
-                                jmAsorId = jmAsor;
+                                wybranaJm = jmAsor;
                             }
                             if (Decimal.TryParse(cena, out decimal decPriceN))
                             {
-                                try { var jm = asor.Dane.JednostkiMiar.FirstOrDefault(x => x.JednostkaMiary.Id == jmAsorId.JednostkaMiary.Id); if (jm != null) {
+                                try { var jm = asor.Dane.JednostkiMiar.FirstOrDefault(x => x.JednostkaMiary.Id == wybranaJm.JednostkaMiary.Id); if (jm != null) {
                                         // Reuses the unit's current lowest-price record, or
                                         // creates one, adds it to that unit's history and links it
                                         // back to the unit.
