@@ -21,7 +21,7 @@ namespace Nexo_Import_Towarow_XLS
         /// returns a result carrying status and accumulated error text. Throws when a new model has
         /// no name or detaching existing photos fails.
         /// </summary>
-        public static WynikOperacji Dodaj_Model(DataRow dTableRow, System.Collections.Generic.List<DGVRow> schemat)
+        public static WynikOperacji Dodaj_Model(DataRow dTableRow, List<DGVRow> schemat)
         {
              WynikOperacji wynik = new WynikOperacji();
             string _modelSymbol = null;
@@ -34,14 +34,14 @@ namespace Nexo_Import_Towarow_XLS
             {
                 // Column i of the row is matched to entry i of the schema by position, so the
                 // schema must have at least as many entries as the row has cells.
-                string polevalue = schemat[i].schemat.WybranePole.ToString();
-                if (polevalue.Equals("Model-Symbol"))
+                string wybranePole = schemat[i].schemat.WybranePole.ToString();
+                if (wybranePole.Equals("Model-Symbol"))
                     _modelSymbol = dTableRow.ItemArray[i].ToString();
-                else if (polevalue.Equals("Model-Nazwa"))
+                else if (wybranePole.Equals("Model-Nazwa"))
                     _modelNazwa = dTableRow.ItemArray[i].ToString();
-                else if (polevalue.Equals("Model-Opis"))
+                else if (wybranePole.Equals("Model-Opis"))
                     _modelOpis = dTableRow.ItemArray[i].ToString();
-                else if (polevalue.Equals("Model-Usuń"))
+                else if (wybranePole.Equals("Model-Usuń"))
                     _modelUsuńModel = dTableRow.ItemArray[i].ToString();
             }
             // The delete flag and photo columns alone do not make a row worth processing.
@@ -51,9 +51,9 @@ namespace Nexo_Import_Towarow_XLS
             bool czyUsunacModel = false;
             if (!string.IsNullOrWhiteSpace(_modelUsuńModel))
             {
-                // Operation kind 0 never looks up an existing model by symbol below, so a delete
+                // The Import kind never looks up an existing model by symbol below, so a delete
                 // request cannot be honoured there and is only reported.
-                if (WyszukiwaczUstawienia.RodzajOperacji == 0)
+                if (WyszukiwaczUstawienia.RodzajOperacji == ERodzajOperacji.Import)
                 {
                     wynik.Bledy += "Wartość pola Model-Usuń jest pomijana przy imporcie.\n";
                 }
@@ -65,9 +65,9 @@ namespace Nexo_Import_Towarow_XLS
                         // "do not delete".
                         czyUsunacModel = GetBoolValue(_modelUsuńModel, true) ?? false;
                     }
-                    catch (Exception e12)
+                    catch (Exception ex)
                     {
-                        wynik.Bledy = wynik.Bledy + "Błędna wartość pola Model-Usuń: " + e12.Message + "\n";
+                        wynik.Bledy = wynik.Bledy + "Błędna wartość pola Model-Usuń: " + ex.Message + "\n";
                     }
                 }
             }
@@ -84,7 +84,7 @@ namespace Nexo_Import_Towarow_XLS
             }
 
             IModel zmienianyModel = null;
-            if (!string.IsNullOrWhiteSpace(_modelSymbol) && WyszukiwaczUstawienia.RodzajOperacji != 0) //kryterium szukania na obecna chwile tylko to, bo do tynd nie wrzucane
+            if (!string.IsNullOrWhiteSpace(_modelSymbol) && WyszukiwaczUstawienia.RodzajOperacji != ERodzajOperacji.Import) //kryterium szukania na obecna chwile tylko to, bo do tynd nie wrzucane
             {
                 // Symbols are compared case-insensitively, so "ab-1" in the sheet matches an
                 // existing "AB-1". The first match wins if several differ only by case.
@@ -124,12 +124,12 @@ namespace Nexo_Import_Towarow_XLS
                                 galeria.OdlaczZdjecie(zdj);
                             }
                         }
-                        catch (Exception e8)
+                        catch (Exception ex)
                         {
                             // The original exception is wrapped with only its message, so its
                             // stack trace is lost to the caller. The model is released first.
                             zmienianyModel.Dispose();
-                            throw new Exception("Błąd podczas odłączania zdjęcia - " + e8.Message);
+                            throw new Exception("Błąd podczas odłączania zdjęcia - " + ex.Message);
                         }
                     }
 
@@ -210,10 +210,10 @@ namespace Nexo_Import_Towarow_XLS
                                 wynik.Bledy = wynik.Bledy + "Nie udało się usunąć modelu " + _modelSymbol + ": " + Rozszerzenia.getBledy() + "\n";
                             }
                         }
-                        catch (Exception e11)
+                        catch (Exception ex)
                         {
                             wynik.Status = EStatusOperacji.Blad;
-                            wynik.Bledy = wynik.Bledy + "Błąd usuwania modelu " + _modelSymbol + ": " + e11.Message + "\n";
+                            wynik.Bledy = wynik.Bledy + "Błąd usuwania modelu " + _modelSymbol + ": " + ex.Message + "\n";
                         }
                         finally
                         {
@@ -267,13 +267,13 @@ namespace Nexo_Import_Towarow_XLS
             // created above.
             for (int i = 0; i < dTableRow.ItemArray.Length; i++)
             {
-                var wybaneKolumny = schemat[i].schemat.WybranePole.ToString();
+                var wybranePole = schemat[i].schemat.WybranePole.ToString();
                 var wartoscPola = dTableRow.ItemArray[i].ToString();
 
                 if (wartoscPola == "")
                     continue;
 
-                if (wybaneKolumny.Equals("Model-Zdjęcie"))
+                if (wybranePole.Equals("Model-Zdjęcie"))
                 {
                     if (!string.IsNullOrEmpty(wartoscPola))
                     {
@@ -311,11 +311,11 @@ namespace Nexo_Import_Towarow_XLS
                                     zmienianyModel.PobierzGalerieZdjec().DodajZdjecie(tempPath);
                                 }
                             }
-                            catch (Exception e5)
+                            catch (Exception ex)
                             {
                                 // These error messages carry no trailing newline, so the next
                                 // message continues on the same line.
-                                wynik.Bledy = wynik.Bledy + "Błąd pobierania Zdjęcia: " + e5.Message;
+                                wynik.Bledy = wynik.Bledy + "Błąd pobierania Zdjęcia: " + ex.Message;
                             }
                         }
                         else if (wartoscPola.ToLower().Contains(".jpg") || wartoscPola.ToLower().Contains(".png") || wartoscPola.ToLower().Contains(".jpeg") || wartoscPola.ToLower().Contains(".bmp") || wartoscPola.ToLower().Contains(".gif"))
@@ -326,9 +326,9 @@ namespace Nexo_Import_Towarow_XLS
                                 {
                                     zmienianyModel.PobierzGalerieZdjec().DodajZdjecie(wartoscPola);
                                 }
-                                catch (Exception e6)
+                                catch (Exception ex)
                                 {
-                                    wynik.Bledy = wynik.Bledy + "Błąd dodawania Zdjęcia: " + e6.Message;
+                                    wynik.Bledy = wynik.Bledy + "Błąd dodawania Zdjęcia: " + ex.Message;
                                 }
                             }
                             else
@@ -339,7 +339,7 @@ namespace Nexo_Import_Towarow_XLS
                     }
                 }
 
-                if (wybaneKolumny.Equals("Model-ZdjęcieGłówne"))
+                if (wybranePole.Equals("Model-ZdjęcieGłówne"))
                 {
                     if (!string.IsNullOrEmpty(wartoscPola))
                     {
@@ -374,9 +374,9 @@ namespace Nexo_Import_Towarow_XLS
                                         galeria.UstawJakoPodstawowe(zdjGlowne);
                                 }
                             }
-                            catch (Exception e4)
+                            catch (Exception ex)
                             {
-                                wynik.Bledy = wynik.Bledy + "Błąd dodawania Zdjęcia Głównego: " + e4.Message;
+                                wynik.Bledy = wynik.Bledy + "Błąd dodawania Zdjęcia Głównego: " + ex.Message;
                             }
                         }
                         else if (wartoscPola.ToLower().Contains(".jpg") || wartoscPola.ToLower().Contains(".png") || wartoscPola.ToLower().Contains(".jpeg") || wartoscPola.ToLower().Contains(".bmp") || wartoscPola.ToLower().Contains(".gif"))
@@ -391,9 +391,9 @@ namespace Nexo_Import_Towarow_XLS
                                     if (zdjGlowne != null)
                                         galeria.UstawJakoPodstawowe(zdjGlowne);
                                 }
-                                catch (Exception e7)
+                                catch (Exception ex)
                                 {
-                                    wynik.Bledy = wynik.Bledy + "Błąd dodawania Zdjęcia Głównego: " + e7.Message;
+                                    wynik.Bledy = wynik.Bledy + "Błąd dodawania Zdjęcia Głównego: " + ex.Message;
                                 }
                             }
                             else
@@ -414,10 +414,10 @@ namespace Nexo_Import_Towarow_XLS
                     throw new Exception(Rozszerzenia.getBledy());
                 }
             }
-            catch (Exception e13)
+            catch (Exception ex)
             {
                 wynik.Status = EStatusOperacji.Blad;
-                wynik.Bledy = wynik.Bledy + e13.Message + "\n";
+                wynik.Bledy = wynik.Bledy + ex.Message + "\n";
             }
 
             // When Zapisz throws, the exception is caught above, so disposal still runs.
