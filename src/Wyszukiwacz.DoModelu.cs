@@ -30,16 +30,16 @@ namespace Nexo_Import_Towarow_XLS {
             // The schema is indexed by column position, so it needs at least as many entries as
             // the row has columns. For a single-value field, the last column mapped to it wins.
             for (int i = 0; i < dTableRow.ItemArray.Length; ++i) {
-                var temp = schemat[i].schemat.WybranePole.ToString();
-                if (temp.Equals("Model-Symbol")) {
+                var wybranePole = schemat[i].schemat.WybranePole.ToString();
+                if (wybranePole.Equals("Model-Symbol")) {
                     symbolModelu = dTableRow.ItemArray[i].ToString();
-                } else if (temp.Equals("Model-UstawWariant")) {
+                } else if (wybranePole.Equals("Model-UstawWariant")) {
                     symbolAsortymentu = dTableRow.ItemArray[i].ToString();
-                } else if (temp.Equals("Model-DodajWłaściwość")) {
+                } else if (wybranePole.Equals("Model-DodajWłaściwość")) {
                     dodajWlasciwosc.Add(dTableRow.ItemArray[i].ToString());
-                } else if (temp.Equals("Model-CechaWariantu")) {
+                } else if (wybranePole.Equals("Model-CechaWariantu")) {
                     cechaWariantu.Add(dTableRow.ItemArray[i].ToString());
-                } else if (temp.Equals("Model-UsuńWariant")) {
+                } else if (wybranePole.Equals("Model-UsuńWariant")) {
                     wariantDoUsuniecie = dTableRow.ItemArray[i].ToString();
                 }
             }
@@ -180,18 +180,18 @@ namespace Nexo_Import_Towarow_XLS {
                                 return null;
                             }
                             var asortyment = managerAsortymentow.Dane.Wszystkie().Where(a => a.Symbol.ToLower() == symbolAsortymentu.ToLower()).FirstOrDefault();
-                            InsERT.Moria.Asortymenty.IAsortyment ass = null;
+                            InsERT.Moria.Asortymenty.IAsortyment wariant = null;
                             if (asortyment == null) {
                                 throw new Exception("Asortyment o symbolu " + symbolAsortymentu + " nie istnieje\n");
                             }
-                            ass = managerAsortymentow.Znajdz(asortyment);
+                            wariant = managerAsortymentow.Znajdz(asortyment);
                             // The model's collection and the assortment's Model link are both set.
                             // The add is skipped when the variant is already attached, which
                             // avoids a duplicate entry.
                             if (!modelCheck.Asortymenty.Any(a => a.Symbol.ToLower() == symbolAsortymentu.ToLower())) {
                                 modelCheck.Asortymenty.Add(asortyment);
                             }
-                            ass.Dane.Model = modelCheck;
+                            wariant.Dane.Model = modelCheck;
 
                         //
                         // klasyfikuję asortyment
@@ -216,13 +216,13 @@ namespace Nexo_Import_Towarow_XLS {
                         throw new Exception("Model nie ma przypisanej właściowści \"" + cechaNazwaWartosc[0] + "\". Przypisz ją najpierw, aby móc ustawiać warianty.");
                                         }
 
-                                        InsERT.Moria.ModelDanych.WlasciwoscAsortymentu wlasciwoscAsortymentu = ass.Dane.WlasciwosciAsortymentu.Where(x => x.Wlasciwosc.Id == wlasciwoscModelu.Wlasciwosc.Id).FirstOrDefault();
+                                        InsERT.Moria.ModelDanych.WlasciwoscAsortymentu wlasciwoscAsortymentu = wariant.Dane.WlasciwosciAsortymentu.Where(x => x.Wlasciwosc.Id == wlasciwoscModelu.Wlasciwosc.Id).FirstOrDefault();
 
                                         if (wlasciwoscAsortymentu == null) {
                                             // A newly attached property copies Wymagana and
                                             // Unikalna from the model property.
                                             wlasciwoscAsortymentu = new InsERT.Moria.ModelDanych.WlasciwoscAsortymentu();
-                                            ass.Dane.WlasciwosciAsortymentu.Add(wlasciwoscAsortymentu);
+                                            wariant.Dane.WlasciwosciAsortymentu.Add(wlasciwoscAsortymentu);
                                             wlasciwoscAsortymentu.Wlasciwosc = wlasciwoscModelu.Wlasciwosc;
                                             wlasciwoscAsortymentu.Wymagana = wlasciwoscModelu.Wymagana;
                                             wlasciwoscAsortymentu.Unikalna = wlasciwoscModelu.Unikalna;
@@ -253,8 +253,8 @@ namespace Nexo_Import_Towarow_XLS {
                                                     operation.Bledy += "Nie znaleziono Cechy " + cechaNazwaWartosc[1] + " dla Wariantu modelu, więc przypisany domyślną";
                                                 }
 
-                                            ass.WygenerujOpisWariantu();
-                                            ass.WygenerujNazweWariantu();
+                                            wariant.WygenerujOpisWariantu();
+                                            wariant.WygenerujNazweWariantu();
                         }
                                         }
                                     }
@@ -268,15 +268,15 @@ namespace Nexo_Import_Towarow_XLS {
                             // stays Zaktualizowano and the operation is still returned. The
                             // assortment is disposed on both paths, and in the catch if the save
                             // throws.
-                            if (!ass.Zapisz()) {
-                                Rozszerzenia.WypiszBledy(ass);
-                                ass.Dispose();
+                            if (!wariant.Zapisz()) {
+                                Rozszerzenia.WypiszBledy(wariant);
+                                wariant.Dispose();
                                 throw new Exception(Rozszerzenia.getBledy());
                             } else {
-                                ass.Dispose();
+                                wariant.Dispose();
                             }
                         } catch (Exception ex) {
-                            ass.Dispose();
+                            wariant.Dispose();
                             operation.Bledy += "Nie udało się dodać Wariantu do modelu:" + ex.Message;
                         }
                     }
