@@ -59,43 +59,43 @@ namespace Nexo_Import_Towarow_XLS
                                 {
                                     CultureInfo provider = CultureInfo.GetCultureInfo("pl-PL");
 
-                                    List<string> props = wartosc.Split(':').ToList();
+                                    List<string> czesci = wartosc.Split(':').ToList();
 
-                                    if (props.Count == 0)
+                                    if (czesci.Count == 0)
                                     {
                                         throw new Exception("Błędny format wartości Składnik-Dodaj. Schemat podawania: Symbol_Asortymentu:Ilość:JednostkaMiary:Koszt np.: Towar123:5:szt:59,99");
                                     }
-                                    symbol = props.Count > 0 ? props[0] : wartosc;
+                                    symbol = czesci.Count > 0 ? czesci[0] : wartosc;
 
                                     // Any part that is present must parse. "Towar123::szt" fails
                                     // on the empty quantity rather than falling back to 1.
-                                    if (props.Count > 1)
+                                    if (czesci.Count > 1)
                                     {
                                         decimal iloscDec = 0;
                                         // Dots become commas so the pl-PL culture accepts both
                                         // decimal marks: "59.99" and "59,99" both parse to 59.99.
-                                        if (!decimal.TryParse(props[1].ToString().Trim().Replace(".", ","), NumberStyles.Number, provider, out iloscDec))
+                                        if (!decimal.TryParse(czesci[1].Trim().Replace(".", ","), NumberStyles.Number, provider, out iloscDec))
                                         {
                                             throw new Exception("Błędna wartość Ilości składnika - wartość nie jest liczbą");
                                         }
                                         ilosc = iloscDec;
                                     }
 
-                                    if (props.Count > 2)
+                                    if (czesci.Count > 2)
                                     {
                                         // A blank unit part counts as omitted, so the base unit is
                                         // used.
-                                        string tmp = props[2].ToString().Trim();
-                                        if (!string.IsNullOrWhiteSpace(tmp))
+                                        string jmTekst = czesci[2].Trim();
+                                        if (!string.IsNullOrWhiteSpace(jmTekst))
                                         {
-                                            jm = tmp;
+                                            jm = jmTekst;
                                         }
                                     }
 
-                                    if (props.Count > 3)
+                                    if (czesci.Count > 3)
                                     {
                                         decimal kosztDec = 0;
-                                        if (!decimal.TryParse(props[3].ToString().Trim().Replace(".", ","), NumberStyles.Number, provider, out kosztDec))
+                                        if (!decimal.TryParse(czesci[3].Trim().Replace(".", ","), NumberStyles.Number, provider, out kosztDec))
                                         {
                                             throw new Exception("Błędna wartość Kosztu składnika - wartość nie jest liczbą");
                                         }
@@ -298,16 +298,16 @@ namespace Nexo_Import_Towarow_XLS
 
                                     ZdjeciaLocalPath.Add(fileToSave);
                                     webClient.DownloadFile(wartosc, fileToSave);
-                                    var tmpG = asor.PobierzGalerieZdjec();
-                                    tmpG.DodajZdjecie(fileToSave);
+                                    var galeria = asor.PobierzGalerieZdjec();
+                                    galeria.DodajZdjecie(fileToSave);
                                     // The photo just added is taken to be the last one in the
                                     // gallery, and that one is made the main photo. If the gallery
                                     // returns nothing, the photo stays added but is not marked as
                                     // main.
-                                    var tmpZal = tmpG.PobierzZdjecia().LastOrDefault();
-                                    if (tmpZal != null)
+                                    var ostatnieZdjecie = galeria.PobierzZdjecia().LastOrDefault();
+                                    if (ostatnieZdjecie != null)
                                     {
-                                        tmpG.UstawJakoPodstawowe(tmpZal);
+                                        galeria.UstawJakoPodstawowe(ostatnieZdjecie);
                                     }
                                 }
                             }
@@ -325,12 +325,12 @@ namespace Nexo_Import_Towarow_XLS
                                     // The order matters here: the photo must be added before the
                                     // gallery is read back, or an earlier photo would be marked as
                                     // main.
-                                    var tmpG = asor.PobierzGalerieZdjec();
-                                    tmpG.DodajZdjecie(wartosc);
-                                    var tmpZal = tmpG.PobierzZdjecia().LastOrDefault();
-                                    if (tmpZal != null)
+                                    var galeria = asor.PobierzGalerieZdjec();
+                                    galeria.DodajZdjecie(wartosc);
+                                    var ostatnieZdjecie = galeria.PobierzZdjecia().LastOrDefault();
+                                    if (ostatnieZdjecie != null)
                                     {
-                                        tmpG.UstawJakoPodstawowe(tmpZal);
+                                        galeria.UstawJakoPodstawowe(ostatnieZdjecie);
                                     }
                                 }
                                 catch (Exception exc)
