@@ -17,7 +17,7 @@ namespace Nexo_Import_Towarow_XLS
 {
     public static partial class Wyszukiwacz
     {
-        //Dodaje dodatkową jednostkę miary (ale nie zapisuje - Zapiszuje w Dodaj_towar)
+        //Dodaje dodatkową jednostkę miary (ale nie zapisuje - towar zapisuje wywołujący)
         public static WynikOperacji Dodaj_DodatkowaJm(ref IAsortyment asor, DataRow dTableRow, List<DGVRow> schemat)
         {
             WynikOperacji wynikOperacji = new WynikOperacji();
@@ -397,11 +397,11 @@ namespace Nexo_Import_Towarow_XLS
 
                 for (int i = 0; i < dTableRow.ItemArray.Length; i++)
                 {
-                    string wybranePolePracownika = schemat[i].schemat.WybranePole.ToString();
-                    if (wybranePolePracownika.Equals("Załącznik-Link")) Link = dTableRow.ItemArray[i].ToString();
-                    else if (wybranePolePracownika.Equals("Załącznik-Nazwa")) Nazwa = dTableRow.ItemArray[i].ToString();
-                    else if (wybranePolePracownika.Equals("Załącznik-Opis")) Opis = dTableRow.ItemArray[i].ToString();
-                    else if (wybranePolePracownika.Equals("Załącznik-Kategoria")) Kategoria = dTableRow.ItemArray[i].ToString();
+                    string wybranePole = schemat[i].schemat.WybranePole.ToString();
+                    if (wybranePole.Equals("Załącznik-Link")) Link = dTableRow.ItemArray[i].ToString();
+                    else if (wybranePole.Equals("Załącznik-Nazwa")) Nazwa = dTableRow.ItemArray[i].ToString();
+                    else if (wybranePole.Equals("Załącznik-Opis")) Opis = dTableRow.ItemArray[i].ToString();
+                    else if (wybranePole.Equals("Załącznik-Kategoria")) Kategoria = dTableRow.ItemArray[i].ToString();
                 }
 
                 if (!string.IsNullOrEmpty(Link))
@@ -419,7 +419,7 @@ namespace Nexo_Import_Towarow_XLS
                             // The temp name is a new GUID. An extension is appended only for the
                             // four image types below; other downloads get none.
                             string tempPath = Path.GetTempPath() + Guid.NewGuid().ToString();
-                            //Jeśli da się wykrzyknąć typ załącznika po nazwie strony, nadaj mu typ
+                            //Jeśli da się wykryć typ załącznika po nazwie strony, nadaj mu typ
                             if (Link.ToLower().EndsWith(".jpg")) tempPath += ".jpg";
                             if (Link.ToLower().EndsWith(".jpeg")) tempPath += ".jpeg";
                             if (Link.ToLower().EndsWith(".png")) tempPath += ".png";
@@ -526,14 +526,14 @@ namespace Nexo_Import_Towarow_XLS
             {
                 // The downloaded temp copy is deleted here too.
                 if (czyPobranyPoHttps) try { File.Delete(Link); } catch (Exception) { }
-                string s = ex.Message;
+                string komunikat = ex.Message;
                 // The inner message is appended because the wrapping exceptions above carry only a
                 // generic text.
                 if (ex.InnerException != null && ex.InnerException.Message != "")
                 {
-                    s += "\n" + ex.InnerException.Message;
+                    komunikat += "\n" + ex.InnerException.Message;
                 }
-                wynikOperacji.Bledy += "Błąd dodawania załącznika: " + s + "\n";
+                wynikOperacji.Bledy += "Błąd dodawania załącznika: " + komunikat + "\n";
             }
             return wynikOperacji;
         }
@@ -545,8 +545,8 @@ namespace Nexo_Import_Towarow_XLS
             // and when the row has no such column the value from an earlier call stays in place.
             for (int i = 0; i < dTableRow.ItemArray.Length; i++)
             {
-                string name = schemat[i].schemat.WybranePole.ToString();
-                if (name.Equals("StanDlaMagazynu"))
+                string wybranePole = schemat[i].schemat.WybranePole.ToString();
+                if (wybranePole.Equals("StanDlaMagazynu"))
                 {
                     WybranyMagazyn = dTableRow.ItemArray[i].ToString();
                 }
