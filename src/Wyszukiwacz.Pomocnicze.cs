@@ -12,7 +12,7 @@ using InsERT.Mox.ObiektyBiznesowe;
 namespace Nexo_Import_Towarow_XLS
 {
     /// <summary>
-    /// Search for an object and if not fo und returns error
+    /// Search for an object and if not found returns error
     /// </summary>
     public static partial class Wyszukiwacz
     {
@@ -275,9 +275,9 @@ namespace Nexo_Import_Towarow_XLS
                 DodajCecheDoWlasciwosci(dane[4], wlasciwosc.Dane);
             }
 
-            int wlNo = wlasciwosc.Dane.Id;
+            int idWlasciwosci = wlasciwosc.Dane.Id;
             wlasciwosc?.Dispose();
-            return wlNo;
+            return idWlasciwosci;
         }
 
         private static void DodajCecheDoWlasciwosci(string nazwaCechy, Wlasciwosc wlasciwosc)
