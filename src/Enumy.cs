@@ -1,7 +1,7 @@
 namespace Nexo_Import_Towarow_XLS
 {
     /// <summary>
-    /// The run that the user started. Import must stay 0: the model code compares with 0.
+    /// The run that the user started.
     /// </summary>
     public enum ERodzajOperacji
     {
